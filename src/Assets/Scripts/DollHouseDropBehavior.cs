@@ -1,0 +1,18 @@
+using UnityEngine;
+
+public class DollHouseDropBehavior : MonoBehaviour
+{
+    [SerializeField] private SpriteRenderer[] torsoSprites;
+    [SerializeField] private ParticleSystem deathParticles;
+    [SerializeField] private SpriteRenderer bloodsplatter;
+
+    public void DropTheHouse()
+    {
+        foreach(SpriteRenderer x in torsoSprites)
+        {
+            x.enabled = true;
+        }
+        deathParticles.Play();
+        bloodsplatter.enabled = true;
+    }
+}

@@ -1,0 +1,573 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using Com.LuisPedroFonseca.ProCamera2D;
+using PixelCrushers.DialogueSystem;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using HeathenEngineering.SteamworksIntegration.API;
+using System;
+using Febucci.UI.Effects;
+using DG.Tweening;
+
+public class EnvironmentManager : MonoBehaviour
+{
+    private const float topBoundary = 1.275f;
+    private const float bottomBoundary = -1.51f;
+    public static EnvironmentManager Instance;
+    [SerializeField]
+    private EnvironmentDataController environmentDataController;
+    Dictionary<Room, EnvironmentRoom> rooms;
+    EnvironmentRoom currentRoom;
+    [SerializeField]
+    private VoidEventChannel environmentTransitionStart;
+    [SerializeField]
+    private VoidEventChannel environmentTransitionDark;
+    [SerializeField]
+    private VoidEventChannel environmentTransitionEnd;
+
+    Transform activeAccessPoint;
+
+    private PlayerController playerController;
+
+    [SerializeField]
+    public TimePeriod startTime;
+
+    public PathFinding pathFinder;
+
+    [SerializeField]
+    private ProCamera2DNumericBoundaries triggerBoundaries;
+
+    private Dictionary<TimePeriod, Room> startRooms;
+
+    private SaveData saveData;
+
+    [SerializeField]
+    private VoidEventChannel enableColorBlind;
+
+    [SerializeField]
+    private WiggleBehavior wiggle;
+    [SerializeField]
+    private WaveBehavior wave;
+
+    public SaveData GetSaveData() {
+        return saveData;
+    }
+
+    public void SetCharactersTimePeriod() {
+        NPCBehavior[] npcbehaviors = FindObjectsOfType<NPCBehavior>();
+
+        foreach (NPCBehavior npcBehavior in npcbehaviors)
+        {
+            npcBehavior.SetNPCToTimePosition(startTime);
+        }
+    }
+
+    private void Awake()
+    {
+        if (Instance == null) {
+            Instance = this;
+        } else {
+            Destroy(this);
+        }
+
+        //Initialize Rooms
+        EnvironmentRoom[] roomsList = GetComponentsInChildren<EnvironmentRoom>(true);
+        playerController = FindObjectOfType<PlayerController>();
+
+        startRooms = new Dictionary<TimePeriod, Room>();
+
+        rooms = new Dictionary<Room, EnvironmentRoom>();
+        foreach (EnvironmentRoom r in roomsList) {
+            rooms.Add(r.GetRoom(), r);
+        }
+
+        environmentDataController.InitializeCurrentTime(startTime);
+
+        SetActiveRoom(GetStartRoom());
+        saveData = SaveLoadFile.LoadGame(PlayerPrefs.GetInt("ActiveFile"));
+
+        InitializeUnlockVariables();
+    }
+
+    private void TurnOffNewFile() {
+        if(saveData.newFile) {
+            saveData.newFile = false;
+            saveData.SaveGame();
+        }
+    }
+
+    private void TurnOffMonstermonTutorial() {
+        if(saveData.monstermonTutorial) {
+            saveData.monstermonTutorial = false;
+            saveData.SaveGame();
+        }
+    }
+
+    public void InitializeUnlockVariables() {
+
+        if(saveData.unlocks[0]) {
+            DialogueLua.SetVariable("UnlockedItem.Playbook", true);
+        }
+
+        if(saveData.unlocks[1]) {
+            DialogueLua.SetVariable("UnlockedItem.VentMap", true);
+        }
+
+        if(saveData.unlocks[2]) {
+            DialogueLua.SetVariable("UnlockedItem.Mop", true);
+        }
+
+        if(saveData.unlocks[3]) {
+            DialogueLua.SetVariable("UnlockedItem.GatorNugget", true);
+        }
+
+        if(saveData.unlocks[4]) {
+            DialogueLua.SetVariable("UnlockedItem.WhiteFlower", true);
+        }
+
+        if(saveData.unlocks[5]) {
+            DialogueLua.SetVariable("UnlockedItem.SuperCure", true);
+        }
+
+        if(saveData.unlocks[6]) {
+            DialogueLua.SetVariable("UnlockedItem.Decoder", true);
+        }
+        
+        if(saveData.unlocks[7]) {
+            DialogueLua.SetVariable("UnlockedItem.CarRemote", true);
+        }
+        
+        FindAnyObjectByType<ItemShelfBehavior>().InitializeItems(saveData);
+        saveData.SaveGame();
+    }
+
+    public void UnlockFinal() {
+        GetSaveData().Day++;
+
+        if(!saveData.unlocks[8]) {
+            saveData.monstermonTutorial = true;
+            SetUnlockedItem(8);
+        } else {
+            saveData.SaveGame();
+        }
+    }
+
+    public void SetEndWorld() {
+        SetAchievement("Apocalypse");
+        saveData.endedTheWorld = true;
+        saveData.SaveGame();
+    }
+
+    private void SetUnlockedItem(string x) {
+        SetUnlockedItem(int.Parse(x));
+    }
+
+    public void SetUnlockedItem(int x) {
+        saveData.unlocks[x] = true;
+        saveData.SaveGame();
+        switch(x) {
+            case 0:
+                SetAchievement("TeacherMission");
+                break;
+            case 1:
+                SetAchievement("CarlaMission");
+                break;
+            case 2:
+                SetAchievement("JanitorMission");
+                break;
+            case 3:
+                SetAchievement("DaveyMission");
+                break;
+            case 4:
+                SetAchievement("EmmyMission");
+                break;
+            case 5:
+                if(QuestLog.GetQuestEntryState("FelixStudyHall", 3) != QuestState.Success)
+                    SetAchievement("FelixMission");
+                else
+                    SetAchievement("MontyMission");   
+                break;
+            case 6:
+                SetAchievement("AliceMission");
+                break;
+            case 7:
+                SetAchievement("NuggetMission");
+                break;
+            case 8:
+                SetAchievement("FinalMission");
+                break;
+        }
+    }
+
+    private void SetUnlockedMonstermon(string x) {
+        SetUnlockedMonstermon(int.Parse(x));
+    }
+
+    public void SetUnlockedMonstermon(int x, bool uiPopout = true) {
+        if(!saveData.monstermon[x]) {
+            SetAchievement("FirstMonstermon");
+            SFXManager.instance.PlayGetItem();
+            if(uiPopout)
+                FindAnyObjectByType<MonstermonUnlockedPanel>().PopOut(x);
+            saveData.monstermon[x] = true;
+            saveData.SaveGame();
+        }
+    }
+
+    public void SetAchievement(string x) {
+        print("Unlocked achievement " + x);
+        StatsAndAchievements.Client.SetAchievement(x);
+        StatsAndAchievements.Client.StoreStats();
+    }
+
+    private Room GetStartRoom() {
+
+        switch(startTime) {
+            
+            case TimePeriod.BedroomTime:
+                return Room.Bedroom;
+            case TimePeriod.SchoolyardTime:
+                return Room.Schoolyard;
+            case TimePeriod.MorningTime:
+                return Room.Classroom;
+
+            case TimePeriod.LunchTime:
+                if(QuestLog.GetQuestState("FinalMorningTime") == QuestState.Success)
+                    return Room.Hallway;
+                else
+                    return Room.Cafeteria;
+
+            case TimePeriod.RecessTime:
+                if(DialogueLua.GetVariable("StudyHall").asBool)
+                    return Room.Library;
+                else if(QuestLog.GetQuestState("FinalMorningTime") == QuestState.Success)
+                    return Room.Lab2;
+                else
+                    return Room.Playground;
+
+            case TimePeriod.EndTime:
+                if(DialogueLua.GetVariable("Player.StartLab").asBool)
+                    return Room.Lab;
+                else if(QuestLog.GetQuestState("FinalMorningTime") == QuestState.Success)
+                    return Room.Lab3;
+                else
+                    return Room.Schoolyard;
+
+            case TimePeriod.NuggetTime:
+                return Room.NuggetCave;
+
+            case TimePeriod.TrueEndTime:
+                return Room.Schoolyard;
+
+            default:
+                return Room.None;
+        }
+    }
+
+    private void Start() {
+        ProCamera2DTransitionsFX.Instance.TransitionEnter();
+        environmentDataController.SetCurrentTime(startTime);
+        environmentDataController.SetPlayerState(PlayerState.Actionable, true);
+        environmentDataController.SetCurrentApple(0);
+        environmentTransitionEnd.RaiseEvent();
+        pathFinder.UpdateGrid();
+
+        startRooms.Add(startTime, GetCurrentRoom());
+
+        if(PlayerPrefs.GetInt("ColorBlind") == 1)
+            enableColorBlind.RaiseEvent();
+        if(PlayerPrefs.GetInt("TextFX", 1) == 1) {
+            wave.baseAmplitude = 0.5f;
+            wiggle.baseAmplitude = 0.2f;
+        } else {
+            wave.baseAmplitude = 0f;
+            wiggle.baseAmplitude = 0f;
+        }
+    }
+    public void OverrideCameraBoundries(float overrideValue) {
+        DOTween.To(()=> triggerBoundaries.TopBoundary, x=> triggerBoundaries.TopBoundary = x, overrideValue, 0.5f);
+    }
+
+    public void OverrideBottomBoundaries(float overrideValue) {
+        DOTween.To(()=> triggerBoundaries.BottomBoundary, x=> triggerBoundaries.BottomBoundary = x, overrideValue, 0.5f);
+    }
+
+    public void ResetCameraBoundaries() {
+        OverrideCameraBoundries(topBoundary);
+        OverrideBottomBoundaries(bottomBoundary);
+    }
+
+    public Room GetCurrentRoom() {
+        return currentRoom.GetRoom();
+    }
+
+    private void SetActiveRoom(Room r) {
+        foreach (EnvironmentRoom environmentRoom in rooms.Values) {
+            environmentRoom.Deactivate();
+        }
+        currentRoom = rooms[r];
+        currentRoom.gameObject.SetActive(true);
+        currentRoom.Activate();
+        environmentDataController.SetCurrentRoom(rooms[r]);
+    }
+
+    public EnvironmentRoom GetRoom(Room room) {
+        if(rooms.ContainsKey(room))
+            return rooms[room];
+        Debug.LogError("Couldn't find room " + room.ToString());
+        return null;
+    }
+
+    #region Change Room Code
+
+    public void ChangeRoom(string s) {
+        Room r = (Room)Enum.Parse(typeof(Room), s);
+
+        SetActiveAccessPoint(GetRoom(r).GetPlayerStartPoint(currentRoom.GetRoom()));
+        ChangeRoom(r);
+    }
+
+    public void ChangeRoomFromRoom(string x) {
+        string[] s = x.Split(' ');
+        Room fromRoom = (Room)Enum.Parse(typeof(Room), s[0]);
+        Room r = (Room)Enum.Parse(typeof(Room), s[1]);
+
+        ChangeRoom(fromRoom, r);
+    }
+    
+    public void ChangeRoom(Room toRoom, Room fromRoom, UnityAction a = null) {
+        SetActiveAccessPoint(GetRoom(toRoom).GetPlayerStartPoint(fromRoom));
+        ChangeRoom(toRoom, a);
+    }
+
+    public void ChangeRoomVent(string s) {
+        Room r = (Room)Enum.Parse(typeof(Room), s);
+        
+        if(s == "Classroom") {
+
+            bool beanstalk = DialogueLua.GetVariable("Env.GrewBeanstalk").asBool;
+            if(beanstalk) {
+                SetActiveAccessPoint(GetRoom(r).GetPlayerStartPointVent());
+            }
+            else {
+                playerController.SetCollider2D(false);
+                playerController.SetMaskInteraction(true);
+                GameObject.Find("PlayerVentMask").GetComponent<SpriteMask>().enabled = true;
+                SetActiveAccessPoint(GetRoom(r).GetPlayerStartPointVent(1));
+            }
+
+
+            ChangeRoom(r, () => {
+                if(beanstalk) {
+                    playerController.SetOnBeanstalk();
+                    playerController.SetCollider2D(true);
+                    OverrideCameraBoundries(1.575f);
+                }
+                else
+                    playerController.FallOffBeanstalk();
+            });
+        } else {
+            if(s == "NurseOffice") {
+                if(NPCManager.Instance.GetNPC("Nurse").GetCurrentNPCStatus() == "None")
+                    NPCManager.Instance.GetNPC("Nurse").UpdateNPCStatus("Vent");
+            }
+
+            SetActiveAccessPoint(GetRoom(r).GetPlayerStartPointVent());
+
+            ChangeRoom(r, () => {
+                playerController.SetCollider2D(true);
+            });
+        }
+    }
+
+    public void ChangeRoomFromID(Room r, int id = 0, UnityAction a = null) {
+        SetActiveAccessPoint(GetRoom(r).GetPlayerStartPoint(currentRoom.GetRoom(), id));
+        ChangeRoom(r, a, true);
+    }
+
+    public void ChangeRoomFromID(string s) {
+        int id = int.Parse(s.Split(' ')[1]);
+        Room r = (Room)Enum.Parse(typeof(Room), s.Split(' ')[0]);
+
+        SetActiveAccessPoint(GetRoom(r).GetPlayerStartPoint(currentRoom.GetRoom(), id));
+        ChangeRoom(r);
+    }
+
+    public void ChangeRoomFromID(string s, UnityAction a = null) {
+        int id = int.Parse(s.Split(' ')[1]);
+        Room r = (Room)Enum.Parse(typeof(Room), s.Split(' ')[0]);
+
+        SetActiveAccessPoint(GetRoom(r).GetPlayerStartPoint(currentRoom.GetRoom(), id));
+        ChangeRoom(r, a, true);
+    }
+
+    public void ChangeRoom(Room r, UnityAction a = null, bool setAccessPoint = false) {
+        if(activeAccessPoint == null)
+            SetActiveAccessPoint(GetRoom(r).GetPlayerStartPoint(currentRoom.GetRoom()));
+        environmentTransitionStart.RaiseEvent();
+        StartCoroutine(WaitForRoomTransition(r, a, ProCamera2DTransitionsFX.Instance.DurationEnter));
+    }
+
+    public void SetActiveAccessPoint(Transform t) {
+        activeAccessPoint = t;
+    }
+
+    IEnumerator WaitForRoomTransition(Room r, UnityAction a, float delay) {
+
+        environmentDataController.SetPlayerState(PlayerState.Transitioning, false);
+        ProCamera2DTransitionsFX.Instance.TransitionExit();
+        environmentDataController.AddWait();
+
+        if(r == Room.Lab || currentRoom.GetRoom() == Room.Lab)
+            SFXManager.instance.FadeOutMusic(delay, "None");
+
+        yield return new WaitForSeconds(delay);
+
+        currentRoom.Deactivate();
+        currentRoom = GetRoom(r);
+
+        yield return null;
+
+
+        currentRoom.Activate();
+        if(activeAccessPoint != null) {
+            playerController.SetPosition(activeAccessPoint.position);
+            SetActiveAccessPoint(null);
+        } else {
+            playerController.SetPosition(currentRoom.GetPlayerStartPoint(Room.Bedroom, 0).position);
+        }
+        playerController.ResetAnimator();
+
+        if(a != null)
+            a();
+
+        environmentDataController.SetCurrentRoom(currentRoom);
+        playerController.SetPlayerAsCameraTarget();
+        ProCamera2DTransitionsFX.Instance.TransitionEnter();
+
+        if (r == Room.Lab)
+        {
+            SFXManager.instance.PlayMusicTrack("LabTheme", 0.5f, 1f);
+        }
+        else if (r != Room.Lab2 && r != Room.Lab3)
+        {
+            SFXManager.instance.PlayMusicTrack("KG3ThemeNew", 0.5f, 1f);
+        }
+
+        yield return new WaitForSeconds(delay);
+
+        environmentDataController.SetPlayerState(PlayerState.Actionable, true);
+
+        pathFinder.UpdateGrid();
+
+        environmentDataController.RemoveWait();
+
+        environmentTransitionEnd.RaiseEvent();
+    }
+
+    IEnumerator WaitForTransition(UnityAction a) {
+        environmentDataController.AddWait();
+        yield return new WaitForSeconds(ProCamera2DTransitionsFX.Instance.DurationEnter);
+        a();
+        ProCamera2DTransitionsFX.Instance.TransitionEnter();
+        yield return new WaitForSeconds(ProCamera2DTransitionsFX.Instance.DurationEnter);
+        environmentDataController.RemoveWait();
+        environmentDataController.SetPlayerState(PlayerState.Actionable, false);
+    }
+
+    #endregion
+
+    public void QuitToMenu() {
+        StartCoroutine(DelayQuit());
+    }
+
+    IEnumerator DelayQuit() {
+        environmentDataController.AddWait();
+        ProCamera2DTransitionsFX.Instance.TransitionExit();
+        SFXManager.instance.FadeOutMusic(ProCamera2DTransitionsFX.Instance.DurationEnter, "None");
+        yield return new WaitForSeconds(0.75f);
+        DialogueManager.instance.ResetDatabase();
+        environmentDataController.RemoveWait();
+        SceneManager.LoadScene("TitleScreen");
+    }
+
+    public void MoveNPCToRoom(Transform t, Room r, Vector2 v) {
+        rooms[r].SetNPCToRoom(t, v);
+    }
+    
+    public void ChangeTimePeriod(string t) {
+        string[] s = t.Split(" ");
+        TimePeriod time = (TimePeriod)Enum.Parse(typeof(TimePeriod), s[0]);
+        Room r = (Room)Enum.Parse(typeof(Room), s[1]);
+
+        ChangeTimePeriod(time, r);
+    }
+
+    public void ChangeTimePeriod() {
+
+        ChangeTimePeriod(environmentDataController.GetCurrentTime());
+    }
+
+    public void ChangeTimePeriod(TimePeriod t, Room r) {
+
+        if(!startRooms.ContainsKey(t))
+            startRooms.Add(t, r);
+        else 
+            startRooms[t] = r;
+
+
+        StartCoroutine(WaitForRoomTransition(r, ()=>
+        {
+            playerController.SetCollider2D(true);
+            if(currentRoom.GetRoom() == Room.Schoolyard && t == TimePeriod.SchoolyardTime)
+                SFXManager.instance.PlayMusicTrack("KG3ThemeNew", 0.25f, 0.5f);
+            else if(t == TimePeriod.NuggetTime || t == TimePeriod.BedroomTime)
+                SFXManager.instance.FadeOutMusic(0.5f, "None");
+
+            environmentDataController.SetCurrentTime(t);
+        }, ProCamera2DTransitionsFX.Instance.DurationEnter));
+    }
+
+    
+
+    public void ChangeTimePeriod(TimePeriod t) {
+        ChangeTimePeriod(t, startRooms[t]);
+    }
+
+    public void ChangeTimePeriodQS() {
+        TimePeriod time = startTime;
+        Room r = GetStartRoom();
+
+        StartCoroutine(WaitForRoomTransition(r, ()=>
+        {
+            environmentDataController.SetCurrentTime(time);
+        }, ProCamera2DTransitionsFX.Instance.DurationEnter));
+    }
+
+    public void RestartRoom() {
+
+    }
+
+    public Vector3[] GetPath(Vector3 startpos, Vector3 endpos, bool nearPoint = false) {
+        return pathFinder.GetPath(startpos, endpos, nearPoint);
+    }
+
+    public void ClimbThroughFrontWindow() {
+        environmentDataController.AddStartEvent(()=> {
+            if(NPCManager.Instance.GetNPC("Stevie").GetMyRoom() == Room.Hallway && environmentDataController.GetCurrentTime() == TimePeriod.SchoolyardTime)
+                NPCManager.Instance.GetNPC("Stevie").FireDialogue("InspectingWindow");
+        }, Room.Hallway, 0);
+        ChangeRoomFromID("Hallway 1", ()=>playerController.SetPortraitIndex(8));
+    }
+
+    public void ClimbThroughFrontWindowFromHallway() {
+        environmentDataController.AddStartEvent(()=> {
+        }, Room.Hallway, 0);
+        ChangeRoomFromID("Schoolyard 1");
+    }
+
+    public void RefreshGrid() {
+        pathFinder.UpdateGrid();
+    }
+}

@@ -1,0 +1,101 @@
+using Sirenix.OdinInspector;
+using UnityEngine;
+
+public class EnvironmentRoom : SerializedMonoBehaviour
+{
+    [SerializeField]
+    private Room room;
+    private AccessPoint[] accessPoints;
+
+    [SerializeField]
+    private bool activeRoom;
+
+    [SerializeField]
+    private Transform npcs;
+    
+
+    private void SetAsActiveRoom() {
+        foreach(EnvironmentRoom r in FindObjectsOfType<EnvironmentRoom>()) {
+            r.transform.position = new Vector3(0, 20, 0);
+        }
+
+        transform.position = Vector3.zero;
+    }
+
+    public bool IsActive() {
+        return activeRoom;
+    }
+
+    private void Awake() {
+        accessPoints = GetComponentsInChildren<AccessPoint>();
+    }
+
+    public Room GetRoom() {
+        return room;
+    }
+
+    public Transform GetPlayerStartPoint(Room previousRoom) {
+        foreach (AccessPoint accessPoint in accessPoints) {
+            if(accessPoint.fromRoom == previousRoom) {
+                return accessPoint.transform;
+            }
+        }
+        print("no access point " + previousRoom.ToString());
+        return null;
+    }
+
+    public Transform GetPlayerStartPointVent() {
+        return GetPlayerStartPointVent(0);
+    }
+
+    public Transform GetPlayerStartPointVent(int x) {
+        foreach (AccessPoint accessPoint in accessPoints) {
+            if(accessPoint.fromVent && accessPoint.accessID == x) {
+                return accessPoint.transform;
+            }
+        }
+        return null;
+    }
+
+    public Transform GetPlayerStartPoint(Room previousRoom, int id) {
+        foreach (AccessPoint accessPoint in accessPoints) {
+            if(accessPoint.fromRoom == previousRoom && accessPoint.accessID == id) {
+                if(id != 0)
+                    print(accessPoint.transform.name);
+                return accessPoint.transform;
+            }
+        }
+        return accessPoints[0].transform;
+    }
+
+    public void Deactivate() {
+        transform.position = new Vector3(0, 20, 0);
+        activeRoom = false;
+        SetLights(false);
+    }
+
+    public void Activate() {
+        activeRoom = true;
+        transform.position = new Vector3(0, 0, 0);
+        SetLights(true);
+
+        if(room == Room.Lab) {
+            EnvironmentManager.Instance.SetAchievement("EnterLab");
+        }
+    }
+
+    void SetLights(bool x) {
+        foreach (Light light in GetComponentsInChildren<Light>()) {
+            light.enabled = x;
+        }
+    }
+
+    public void SetNPCToRoom(Transform t, Vector2 v) {
+        t.parent = npcs;
+        t.localPosition = v;
+    }
+
+    public Transform GetNPCTransform() {
+        return npcs;
+    }
+}

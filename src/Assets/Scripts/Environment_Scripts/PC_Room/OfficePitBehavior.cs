@@ -1,0 +1,31 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class OfficePitBehavior : MonoBehaviour
+{
+    [SerializeField]
+    private Animator animator;
+    [SerializeField]
+    private EnvironmentDataController environmentDataController;
+    [SerializeField]
+    private SpriteMask mask;
+
+    public void OpenDoor(float x)
+    {
+        SFXManager.instance.PlayEnvironmentSFX("TrapDoorOpen");
+        animator.SetTrigger("Open");
+        mask.enabled = true;
+        StartCoroutine(DelayCloseDoor(x));
+    }
+
+    IEnumerator DelayCloseDoor(float x)
+    {
+        environmentDataController.AddWait();
+        yield return new WaitForSeconds(x);
+        animator.SetTrigger("Close");
+        yield return new WaitForSeconds(1);
+        environmentDataController.RemoveWait();
+        mask.enabled = false;
+    }
+}

@@ -1,0 +1,930 @@
+using DG.Tweening;
+using DG.Tweening.Plugins.Core.PathCore;
+using DG.Tweening.Plugins.Options;
+using PixelCrushers.DialogueSystem;
+using Sirenix.OdinInspector;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Rendering;
+
+public class NPCBehavior : SerializedMonoBehaviour, IInteractable
+{
+    private string pendingPunchCharacter = "";
+    private string pendingPunchSoundEffect = "";
+
+    protected KindergartenDialogueActor dialogueActor;
+    protected DialogueSystemTrigger dialogueTrigger;
+
+    [SerializeField] protected EnvironmentDataController environmentDataController;
+    protected Animator animator;
+    protected SpriteRenderer shadow;
+    Collider2D[] colliders;
+    protected SortingGroup sortingGroup;
+    bool overrideMovement, lockDirection;
+
+    protected Room myRoom;
+
+    [SerializeField] private float exclamationOffset;
+
+    protected Vector3 startPos;
+    [SerializeField] protected SpriteRenderer headSprite;
+    [SerializeField] protected SpriteRenderer overlaySprite;
+
+    [SerializeField] protected Dictionary<TimePeriod, Transform> startPoints;
+
+
+    private Transform pendingHeldItem;
+    UnityAction onGetHit;
+    Vector2 pendingOffset;
+    Vector3 pendingEuler;
+    UnityAction onPickUp;
+    int activeHeadSprite;
+    protected float walkDelay;
+
+    [SerializeField] private Room RoomToSet;
+
+    void SetNPCToRoom()
+    {
+        var eRooms = FindObjectsOfType<EnvironmentRoom>();
+
+        foreach(var eRoom in eRooms)
+        {
+            if(eRoom.GetRoom() == RoomToSet)
+            {
+                transform.parent = eRoom.GetNPCTransform();
+                transform.localPosition = Vector2.zero;
+            }
+        }
+    }
+
+    private void SetStartPosForTime()
+    {
+        TimePeriod t = FindObjectOfType<EnvironmentManager>().startTime;
+
+        if (startPoints.ContainsKey(t))
+        {
+            startPoints[t].position = transform.position;
+            startPoints[t].localScale = transform.localScale;
+        }
+    }
+
+    protected void AddStartEventDelay(UnityAction a, Room r, int p = 0)
+    {
+        StartCoroutine(DelayAddStartEvent(a, r, p));
+    }
+
+    IEnumerator DelayAddStartEvent(UnityAction a, Room r, int p = 0)
+    {
+        yield return null;
+        environmentDataController.AddStartEvent(a, r, p);
+    }
+
+    protected HeldObjectBehavior heldObject;
+    private bool switchHand;
+
+    private void Awake()
+    {
+        animator = GetComponentInChildren<Animator>();
+        colliders = GetComponents<Collider2D>();
+        dialogueActor = GetComponent<KindergartenDialogueActor>();
+        dialogueTrigger = GetComponent<DialogueSystemTrigger>();
+        myRoom = GetComponentInParent<EnvironmentRoom>().GetRoom();
+        sortingGroup = GetComponent<SortingGroup>();
+
+        if (transform.Find("shadow") != null)
+        {
+            shadow = transform.Find("shadow").GetComponent<SpriteRenderer>();
+        }
+        startPos = transform.localPosition;
+    }
+
+
+    void Start()
+    {
+        UpdateDialogueRoom();
+    }
+
+    public virtual void OnTimePeriodUpdated()
+    {
+        StopAllCoroutines();
+        CancelWalk();
+
+        SetLockDirection(false);
+        ResetHeldObject();
+        SetOverrideWalkAnim(false);
+        SetAnimatorTrigger("Idle");
+        Animator.StringToHash("Base Layer.Idle");
+
+        if (IsDead())
+        {
+            SetPosition(new Vector2(0, 100f));
+            print(transform.name + " is dead");
+            return;
+        }
+
+        if (startPoints.ContainsKey(environmentDataController.GetCurrentTime()))
+        {
+            if (startPoints[environmentDataController.GetCurrentTime()] != null)
+            {
+
+
+                Room r = startPoints[environmentDataController.GetCurrentTime()].GetComponentInParent<EnvironmentRoom>().GetRoom();
+                ChangeRoom(r, startPoints[environmentDataController.GetCurrentTime()].localPosition);
+                SetDirection(startPoints[environmentDataController.GetCurrentTime()].localScale.x == 1);
+                startPos = startPoints[environmentDataController.GetCurrentTime()].localPosition;
+            }
+            else
+            {
+                SetPosition(new Vector2(0, 5f));
+            }
+        }
+        else if(environmentDataController.GetCurrentTime() == TimePeriod.TrueEndTime)
+        {
+            if (startPoints.ContainsKey(TimePeriod.SchoolyardTime))
+            {
+                if (startPoints[TimePeriod.SchoolyardTime] != null)
+                {
+                    Room r = startPoints[TimePeriod.SchoolyardTime].GetComponentInParent<EnvironmentRoom>().GetRoom();
+                    ChangeRoom(r, startPoints[TimePeriod.SchoolyardTime].localPosition);
+                    SetDirection(startPoints[TimePeriod.SchoolyardTime].localScale.x == 1);
+                    startPos = startPoints[TimePeriod.SchoolyardTime].localPosition;
+                }
+                else
+                {
+                    SetPosition(new Vector2(0, 5f));
+                }
+            }
+            else
+            {
+                SetPosition(new Vector2(0, 5f));
+            }
+        }
+        else
+        {
+            SetPosition(new Vector2(0, 5f));
+        }
+
+        
+
+        SetOverlay(DialogueLua.GetActorField(transform.name, "Overlay").asString);
+        activeHeadSprite = DialogueLua.GetActorField(transform.name, "PortraitIndex").asInt;
+        SetPortraitIndex(activeHeadSprite);
+
+        if (animator.GetCurrentAnimatorClipInfo(0)[0].clip.name == "Kid_Idle")
+        {
+            animator.Play("Idle", -1, UnityEngine.Random.value);
+        }
+
+        if (environmentDataController.GetCurrentTime() != TimePeriod.EndTime)
+        {
+            SetMaskInteraction(false);
+        }
+
+        SetSpriteColor(Color.white);
+        OverrideSortingGroup(0);
+        animator.speed = 1;
+        SetColliders(true);
+    }
+
+    protected void SlowAnimator(float endValue = 0)
+    {
+        StartCoroutine(SlowAnimatorCoroutine(endValue));
+    }
+
+    protected IEnumerator SlowAnimatorCoroutine(float endValue = 0)
+    {
+        float currentSpeed = endValue * 100;
+        for (int i = 100; i > currentSpeed; i--)
+        {
+            animator.speed = i * 0.01f;
+            yield return null;
+        }
+        animator.speed = endValue;
+    }
+
+    protected NPCBehavior GetNPC(string x) { return NPCManager.Instance.GetNPC(x);  }
+    protected PlayerController GetPlayerController() {  return NPCManager.Instance.GetPlayerController(); }
+
+    public void OverrideSortingGroup(int x)
+    {
+        if(GetComponent<SortingGroup>() != null)
+        {
+            GetComponent<SortingGroup>().sortingOrder = x;
+        }
+        
+    }
+
+    public void OverrideSortingLayer(string x)
+    {
+        GetComponent<SortingGroup>().sortingLayerName = x;
+    }
+
+    public void SetShadow(bool x)
+    {
+        shadow.enabled = x;
+    }
+
+
+    public void UpdateDialogueRoom()
+    {
+        DialogueLua.SetActorField(transform.name, "CurrentRoom", myRoom.ToString());
+    }
+    public void UpdateNPCStatus(string x){
+        prevStatus = DialogueLua.GetActorField(transform.name, "Status").asString;
+        DialogueLua.SetActorField(transform.name, "Status", x);
+    }
+
+    private void RevertStatus()
+    {
+        print("revert status to prev status");
+        DialogueLua.SetActorField(transform.name, "Status", prevStatus);
+    }
+
+    public string GetCurrentNPCStatus() { return DialogueLua.GetActorField(transform.name, "Status").asString; }
+
+    public void SetDead() { DialogueLua.SetActorField(transform.name, "Dead", true); }
+
+    public void SetDead(bool x) { DialogueLua.SetActorField(transform.name, "Dead", x); }
+
+    public bool IsDead() { return DialogueLua.GetActorField(transform.name, "Dead").AsBool; }
+
+    public void EnterRoomFromAccessPoint(Room toRoom, Room fromRoom)
+    {
+        Vector2 v = EnvironmentManager.Instance.GetRoom(toRoom).GetPlayerStartPoint(fromRoom).position;
+        ChangeRoom(toRoom, v);
+    }
+
+    public void EnterRoomFromAccessPoint(Room toRoom, Room fromRoom, int id)
+    {
+        Vector2 v = EnvironmentManager.Instance.GetRoom(toRoom).GetPlayerStartPoint(fromRoom, id).position;
+        ChangeRoom(toRoom, v);
+    }
+
+    public void ChangeRoom(Room r, Vector2 v)
+    {
+
+        EnvironmentManager.Instance.MoveNPCToRoom(transform, r, v);
+        myRoom = r;
+
+        UpdateDialogueRoom();
+        NPCManager.Instance.RemoveCameraTarget(transform.name);
+    }
+
+    public Room GetMyRoom()
+    {
+        return myRoom;
+    }
+
+    public void ChangeRoom(Transform r)
+    {
+        transform.parent = r.parent.parent.GetComponent<EnvironmentRoom>().GetNPCTransform();
+        SetPosition(r.localPosition);
+    }
+
+    public void SetPortraitIndex(string x) { SetPortraitIndex(int.Parse(x)); }
+    public virtual void SetPortraitIndex(int x)
+    {
+
+
+        if (headSprite && environmentDataController.GetPlayerState() == PlayerState.Dialogue)
+        {
+            FindAnyObjectByType<PortraitController>().PortraitOverride(headSprite.sprite, DialogueManager.masterDatabase.GetActor(transform.name).spritePortraits[x],
+                DialogueManager.masterDatabase.GetActor(transform.name).spritePortraits[x+1]);
+        }
+
+        activeHeadSprite = x;
+        DialogueLua.SetActorField(transform.name, "PortraitIndex", x);
+        UpdateHeadSprite();
+    }
+
+    public virtual void UpdateHeadSprite()
+    {
+        if (headSprite)
+        {
+            headSprite.sprite = DialogueManager.masterDatabase.GetActor(transform.name).spritePortraits[activeHeadSprite];
+        }
+    }
+
+    public void OverrideHeadSprite(Sprite x)
+    {
+        if (headSprite)
+        {
+            headSprite.sprite = x;
+        }
+    }
+
+    public Transform HeadTransform()
+    {
+        if (headSprite)
+        {
+            return headSprite.transform;
+        }
+        else
+        {
+            return null;
+        }
+    }
+
+    public void SetHeadSprite(Sprite x)
+    {
+        headSprite.sprite = x;
+    }
+
+    public void SetOverlay(string x)
+    {
+         if (overlaySprite == null)
+        {
+            return;
+        }
+
+        DialogueLua.SetActorField(transform.name, "Overlay", x);
+
+        if (x == "" || x == "None")
+        {
+            overlaySprite.enabled = false;
+        }
+        else
+        {
+            OverlaySO overlayInfo = NPCManager.Instance.GetOverlay(x);
+            overlaySprite.sprite = overlayInfo.GetOverlaySprite();
+            overlaySprite.transform.localPosition = overlayInfo.GetOverlayWorldOffset();
+            overlaySprite.enabled = true;
+        }
+    }
+
+    public void SetCameraToSelf()
+    {
+        NPCManager.Instance.SetCameraToNPC(transform.name);
+    }
+
+    public virtual void HoldObject(Transform t, Vector2 offset, Vector3 rot, bool leftHand = false)
+    {
+        t.SetParent(null);
+        Vector3 x = t.localScale;
+        if (!leftHand)
+        {
+            t.SetParent(transform.Find("PlayerRoot/bodyBone/armRightBone/armRight"));
+        }
+        else
+        {
+            t.SetParent(transform.Find("PlayerRoot/bodyBone/armLeftBone/armLeft"));
+        }
+        t.localPosition = offset;
+        t.localRotation = Quaternion.Euler(rot);
+        
+        if(transform.localScale.x < 0)
+        {
+            t.localScale = new Vector3(-Mathf.Abs(x.x), x.y, 1);
+        }
+
+        if(!leftHand)
+        {
+            t.GetComponent<SpriteRenderer>().sortingLayerName = "ArmRight";
+        }
+        else
+        {
+            t.GetComponent<SpriteRenderer>().sortingLayerName = "ArmLeft";
+        }
+        
+        heldObject = t.GetComponent<HeldObjectBehavior>();
+    }
+
+    protected void ClearHeldObject()
+    {
+        heldObject = null;
+        pendingHeldItem = null;
+    }
+
+    public void CheckPickupItem()
+    {
+        if (pendingHeldItem)
+        {
+            HoldObject(pendingHeldItem, pendingOffset, pendingEuler, switchHand);
+
+            if (onPickUp != null)
+            {
+                onPickUp();
+            }
+
+            pendingHeldItem = null;
+            onPickUp = null;
+            return;
+        }
+
+        if (pendingPunchCharacter != "")
+        {
+            NPCManager.Instance.GetNPC(pendingPunchCharacter).SetAnimatorTrigger("GetHit");
+            NPCManager.Instance.GetNPC(pendingPunchCharacter).PlayOnGetHit();
+            SFXManager.instance.PlayEnvironmentSFX(pendingPunchSoundEffect);
+            pendingPunchCharacter = "";
+        }
+    }
+
+    public void SetOnGetHit(UnityAction a)
+    {
+        onGetHit = a;
+    }
+
+    public void PlayOnGetHit()
+    {
+        if (onGetHit != null)
+        {
+            onGetHit();
+            onGetHit = null;
+        }
+    }
+
+    public void FinishPickUp()
+    {
+        if (onPickUp != null)
+        {
+            onPickUp();
+        }
+        onPickUp = null;
+    }
+
+    public void SetPickupItem(Transform t, Vector2 offset, Vector3 rot,  UnityAction e, bool leftHand = false)
+    {
+        pendingHeldItem = t;
+        pendingOffset = offset;
+        pendingEuler = rot;
+        onPickUp = e;
+        switchHand = leftHand;
+    }
+
+    public void SetPunchCharacter(string x, string sfx = "BasicHit")
+    {
+        pendingPunchCharacter = x;
+        pendingPunchSoundEffect = sfx;
+    }
+
+    public void ThrowObject(Vector3 dest, float duration, TweenCallback callback)
+    {
+        ThrowObject(heldObject.transform, dest, duration, callback);
+
+    }
+
+    public void ThrowObject(Transform t, Vector3 dest, float duration, TweenCallback callback)
+    {
+        StartCoroutine(WaitReleaseObject(t, dest, duration, callback));
+    }
+
+    private IEnumerator WaitReleaseObject(Transform t, Vector3 dest, float duration, TweenCallback callback)
+    {
+        SetAnimatorTrigger("Punch");
+
+        yield return new WaitForSeconds(0.2f);
+        t.GetComponent<SpriteRenderer>().sortingLayerName = "Default";
+        t.transform.parent = EnvironmentManager.Instance.GetRoom(myRoom).transform;
+        t.transform.eulerAngles = Vector3.zero;
+        t.DOLocalMove(dest, duration).SetEase(Ease.Linear).onComplete += callback;
+    }
+
+    public void CheckTurnAround()
+    {
+        if (!lockDirection)
+        {
+            SetDirection(FindObjectOfType<PlayerController>().transform.position.x > transform.position.x);
+        }
+    }
+
+    public void SetDirection(bool x)
+    {
+        transform.localScale = new Vector3(x ? 1 : -1, 1, 1);
+    }
+
+    public void SetDirection(string x)
+    {
+        SetDirection(x == "true" || x == "True");
+    }
+
+    public void FacePlayer()
+    {
+        SetDirection(transform.position.x < NPCManager.Instance.GetPlayerController().transform.position.x);
+    }
+
+    public void SetRight()
+    {
+        SetDirection(true);
+    }
+
+    public void SetLeft()
+    {
+        SetDirection(false);
+    }
+
+    public void SetLockDirection(bool x)
+    {
+        lockDirection = x;
+    }
+
+    public void SetLockDirection(string x)
+    {
+        SetLockDirection(x == "true" || x == "True");
+    }
+
+    float latestDuration;
+
+    public float GetLatestDuration()
+    {
+        return latestDuration;
+    }
+
+
+    public void CancelWalk()
+    {
+        transform.DOKill();
+        StopAllCoroutines();
+        SetColliders(true);
+        SetAnimatorBool(false, "IsMoving");
+        if(heldObject != null)
+        {
+            heldObject.transform.DOKill();
+        }
+
+    }
+
+    public void SetWalkDelay(float x)
+    {
+        walkDelay = x;
+    }
+
+    public void WalkStraightLine(Vector3 destination, float duration, TweenCallback callback = null, bool setPlayerStatus = false, bool isLocal = false)
+    {
+        if(walkDelay > 0)
+        {
+            
+            StartCoroutine(DelayWalkStraightLine(destination, duration, callback, setPlayerStatus));
+            return;
+        }
+
+
+        if (duration == 0)
+        {
+            duration = Vector3.Distance(destination, transform.position);
+        }
+        latestDuration = duration;
+
+        SetAnimatorBool(true, "IsMoving");
+        SetColliders(false);
+
+        if (destination.x != transform.position.x && !lockDirection)
+        {
+            SetDirection(destination.x > transform.position.x);
+        }
+
+
+        if (setPlayerStatus)
+        {
+            environmentDataController.AddWait();
+        }
+
+        if (!isLocal)
+        {
+            transform.DOMove(destination, duration).SetEase(Ease.Linear).OnComplete(() =>
+            {
+                SetColliders(true);
+                SetAnimatorBool(false, "IsMoving");
+                if (setPlayerStatus)
+                {
+                    environmentDataController.RemoveWait();
+                }
+            }).onComplete += callback;
+        }
+        else
+        {
+            transform.DOLocalMove(destination, duration).SetEase(Ease.Linear).OnComplete(() => {
+                SetColliders(true);
+                SetAnimatorBool(false, "IsMoving");
+                if (setPlayerStatus)
+                {
+                    environmentDataController.RemoveWait();
+                }
+            }).onComplete += callback;
+        }
+    }
+
+    IEnumerator DelayWalkStraightLine(Vector3 destination, float duration, TweenCallback callback = null, bool setPlayerStatus = false)
+    {
+        yield return new WaitForSeconds(walkDelay);
+
+        SetWalkDelay(0);
+        WalkStraightLine(destination, duration, callback, setPlayerStatus);
+    }
+
+    public void WalkToPoint(Vector3 destination, float duration, bool setPlayerState = false)
+    {
+        WalkToPoint(destination, duration, setPlayerState, () => { });
+    }
+
+    public void WalkToAccessPoint(Room r, float duration, bool setPlayerState = false, TweenCallback t = null)
+    {
+        Vector3 dest = EnvironmentManager.Instance.GetRoom(myRoom).GetPlayerStartPoint(r).position;
+        WalkToPoint(dest, duration, setPlayerState, t);
+    }
+
+    public void WalkToAccessPointStraightLine(Room r, float duration, bool setPlayerState = false, TweenCallback t = null)
+    {
+        Vector3 dest = EnvironmentManager.Instance.GetRoom(myRoom).GetPlayerStartPoint(r).position;
+        WalkStraightLine(dest, duration, t, setPlayerState);
+    }
+
+    public bool CheckPath(Vector3 destination)
+    {
+        return EnvironmentManager.Instance.GetPath(shadow.transform.position, destination) != null;
+    }
+
+    public void WalkToPoint(Vector3 destination, float duration, bool setPlayerState, TweenCallback callback, bool nearPoint = false)
+    {
+        if (walkDelay > 0)
+        {
+            StartCoroutine(DelayWalk(destination, duration, setPlayerState, callback, nearPoint));
+            return;
+        }
+        Vector3[] path = EnvironmentManager.Instance.GetPath(shadow.transform.position, destination, nearPoint);
+
+        if (path == null)
+        {
+            print("no path found. walking straight line");
+            WalkStraightLine(destination, duration, callback, false);
+            return;
+        }
+
+        if (duration == 0)
+        {
+            duration = path.Length * 0.075f;
+        }
+        if (duration == -1)
+        {
+            duration = path.Length * 0.25f;
+        }
+
+        latestDuration = duration;
+
+        SetAnimatorBool(true, "IsMoving");
+        SetColliders(false);
+
+        if (setPlayerState)
+        {
+            environmentDataController.AddWait();
+        }
+
+        
+        transform.DOPath(path, duration, PathType.Linear, PathMode.Full3D).SetEase(Ease.Linear).OnWaypointChange(i =>
+        {
+            if(i < path.Length && !lockDirection && transform.localPosition.x != path[i].x)
+            {
+                SetDirection(transform.localPosition.x < path[i].x);
+            }
+        }).OnComplete(() =>
+        {
+            if (setPlayerState)
+            {
+                environmentDataController.RemoveWait();
+            }
+
+            SetColliders(true);
+            SetAnimatorBool(false, "IsMoving");
+        }).onComplete += callback;
+    }
+
+    IEnumerator DelayWalk(Vector3 destination, float duration, bool setPlayerState, TweenCallback callback, bool nearPoint = false)
+    {
+        yield return new WaitForSeconds(walkDelay);
+
+        SetWalkDelay(0);
+        WalkToPoint(destination, duration, setPlayerState, callback, nearPoint);
+    }
+
+    public void ReturnToStartPoint()
+    {
+        WalkToPoint(startPos, 0, true);
+    }
+
+    public void ReturnToStartPoint(float duration, bool setPlayerState = false, TweenCallback callback = null)
+    {
+        WalkToPoint(startPos, duration, setPlayerState, callback);
+    }
+
+    public void SetAnimatorWeight(int x, float w)
+    {
+        animator.SetLayerWeight(x, w);
+    }
+
+    public void SetAnimatorTrigger(string x)
+    {
+        animator.SetTrigger(x);
+    }
+
+    public void DelaySetAnimatorTrigger(string x, float delay)
+    {
+        StartCoroutine(DelayTrigger(x, delay));
+    }
+
+    private IEnumerator DelayTrigger(string x, float delay)
+    {
+        yield return new WaitForSeconds(delay);
+        SetAnimatorTrigger(x);
+    }
+
+    public void SetAnimatorBool(bool x, string y)
+    {
+        animator.SetBool(y, x);
+    }
+
+    public void SetAnimatorBool(string x, bool y)
+    {
+        SetAnimatorBool(y, x);
+    }
+
+    public void SetColliders(bool x)
+    {
+        foreach(Collider2D c in colliders)
+        {
+            c.enabled = x;
+        }
+    }
+
+    public float GetOffset() { return exclamationOffset; }
+
+    public void SetNPCToTimePosition(TimePeriod t)
+    {
+        if(t == TimePeriod.TrueEndTime)
+        {
+            t = TimePeriod.SchoolyardTime;
+        }
+        if(startPoints != null)
+        {
+            if (startPoints.ContainsKey(t))
+            {
+                if (startPoints[t] == null)
+                {
+                    transform.position = new Vector3(0, 5, 0);
+                }
+                else
+                {
+                    ChangeRoom(startPoints[t]);
+                    SetDirection(startPoints[t].localScale.x == 1);
+                }
+            }
+            else
+            {
+                transform.position = new Vector3(0, 5, 0);
+            }
+        }
+    }
+
+    public void ResetHeldObject()
+    {
+        if (heldObject)
+        {
+            heldObject.ResetObject();
+            heldObject = null;
+        }
+    }
+
+    public void DelayStartInteract(string x)
+    {
+        DelayStartInteract(float.Parse(x));
+    }
+
+    public void DelayStartInteract(float duration)
+    {
+        environmentDataController.AddWait();
+        StartCoroutine(WaitToInteract(duration));
+    }
+
+    public void DelayStartInteract(float d, string x)
+    {
+        UpdateNPCStatus(x);
+        DelayStartInteract(d);
+    }
+
+    IEnumerator WaitToInteract(float x)
+    {
+        yield return new WaitForSeconds(x);
+        dialogueTrigger.Fire(transform);
+        environmentDataController.RemoveWait();
+    }
+
+    public void SetPosition(Vector2 v)
+    {
+        transform.localPosition = v;
+    }
+
+    public void SetToStartPos()
+    {
+        SetPosition(startPos);
+    }
+
+    public void FireDialogue()
+    {
+        dialogueTrigger.Fire(transform);
+    }
+
+    public void FireDialogue(string x)
+    {
+        UpdateNPCStatus(x);
+        FireDialogue();
+    }
+
+    private string prevStatus;
+    public void FireTempDialogue(string x)
+    {
+        prevStatus = DialogueLua.GetActorField(transform.name, "Status").asString;
+
+        UpdateNPCStatus(x);
+        FireDialogue();
+        UpdateNPCStatus(prevStatus);
+    }
+
+    public void SetOverrideWalkAnim(bool x)
+    {
+        SetAnimatorBool(x, "OverrideWalk");
+    }
+
+    protected void SetSpriteColor(Color c)
+    {
+       foreach(var sprite in GetComponentsInChildren<SpriteRenderer>())
+        {
+            if(sprite != shadow 
+                && sprite.transform.name != "ExclamationSprite" 
+                && sprite.transform.name != "NuggetCureGlow"
+                && !sprite.transform.name.Contains("Shadow"))
+            {
+                sprite.color = c;
+            }
+        }
+    }
+
+    public void SetMaskInteraction(bool x)
+    {
+        foreach (var sprite in GetComponentsInChildren<SpriteRenderer>())
+        {
+            if (sprite.transform.name != "ExclamationSprite" )
+            {
+                if (x)
+                {
+
+                    sprite.maskInteraction = SpriteMaskInteraction.VisibleOutsideMask;
+                }
+                else
+                {
+                    sprite.maskInteraction = SpriteMaskInteraction.None;
+                }
+            }
+        }
+    }
+
+    public void SetMaskInteractionInsideMask()
+    {
+        foreach (var sprite in GetComponentsInChildren<SpriteRenderer>())
+        {
+            if (sprite.transform.name != "ExclamationSprite")
+            {
+                sprite.maskInteraction = SpriteMaskInteraction.VisibleInsideMask;
+                
+            }
+            
+        }
+    }
+
+    //INTERFACE
+
+    public bool IsNPC()
+    {
+        return true;
+    }
+
+    public virtual void WalkHomeEndDay(float duration)
+    {
+        bool deadBool = DialogueLua.GetActorField(transform.name, "Dead").asBool;
+        if(!deadBool)
+        {
+            WalkStraightLine(new Vector3(Random.Range(-1.1f,-0.6f), -1.75f), duration, () => {
+                SetPosition(new Vector2(0, 20f));
+            });
+        }
+    }
+
+    public virtual void WalkToEndDayPoint(float duration)
+    {
+        WalkToPoint(new Vector2(0,-0.7f), duration, false, () =>
+        {
+            UpdateNPCStatus("EndDay");
+            SetDirection(false);
+        });
+    }
+
+    protected virtual void LeaveClassFinal()
+    {
+        SetCameraToSelf();
+        WalkToAccessPoint(Room.Hallway, 3, false, () =>
+        {
+            ChangeRoom(Room.Hallway, Vector2.zero);
+
+        });
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using PixelCrushers.DialogueSystem;
+using System;
+
+public class ShuffleResponses : MonoBehaviour
+{
+        void OnConversationResponseMenu(Response[] responses) {
+        for (int i = 0; i < responses.Length; i++) {
+            var location = responses[i];
+            var r = UnityEngine.Random.Range(i, responses.Length);
+            responses[i] = responses[r];
+            responses[r] = location;
+        }
+    }
+}

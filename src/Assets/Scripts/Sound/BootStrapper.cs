@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class BootStrapper : MonoBehaviour
+{
+    void Start()
+    {
+        SceneManager.LoadScene("TitleScreen");
+    }
+    
+}

@@ -1,0 +1,34 @@
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+
+public class ColorBlindEnabler : MonoBehaviour
+{
+    [SerializeField]
+    private Canvas[] colorBlindCanvases;
+
+    bool cbEnabled = false;
+
+    [SerializeField]
+    private VoidEventChannel enableColorBlind = default;
+
+    private void OnEnable()
+    {
+        enableColorBlind.OnEventRaised += SetColorBlind;
+    }
+    private void OnDisable()
+    {
+        enableColorBlind.OnEventRaised -= SetColorBlind;
+    }
+    void SetColorBlind()
+    {
+        cbEnabled = !cbEnabled;
+        foreach(Canvas c in colorBlindCanvases)
+        {
+            c.enabled = cbEnabled;
+        }
+    }
+    void Awake()
+    {
+    }
+}

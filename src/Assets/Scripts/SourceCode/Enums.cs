@@ -1,0 +1,6 @@
+using Febucci.UI;
+using UnityEngine;
+
+public class Enums : MonoBehaviour
+{
+}

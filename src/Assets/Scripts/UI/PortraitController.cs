@@ -1,0 +1,123 @@
+using DG.Tweening;
+using Febucci.UI;
+using Febucci.UI.Core.Parsing;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+public class PortraitController : MonoBehaviour
+{
+    AudioSource dialoguePop;
+    [SerializeField] private Image portrait, overlayImage;
+    private Sprite mouthOpen, mouthClose;
+    private bool isMouthOpen; //True means the active mouth is in the open state
+    private int mCharCount;
+    [SerializeField] private TextAnimator_TMP mText;
+    [SerializeField] private Animator animator;
+    [SerializeField] private VoidEventChannel resetPortrait;
+    private Sprite tempC, tempMo;
+
+    private string setOverlay = "";
+
+    private void OnEnable()
+    {
+        resetPortrait.OnEventRaised += TypeWriterEnded;
+    }
+
+    private void OnDisable()
+    {
+        resetPortrait.OnEventRaised -= TypeWriterEnded;
+    }
+
+    public void OnMessage(EventMarker msg)
+    {
+        print(msg.name);
+    }
+
+
+    private void Start()
+    {
+        dialoguePop = SFXManager.instance.GetDialoguePop();
+    }
+
+    public void CharacterPrinted()
+    {
+        mCharCount++;
+        if (mCharCount % 4 == 0)
+        {
+            dialoguePop.Play();
+            if (isMouthOpen)
+            {
+                transform.DORotate(new Vector3(0,0,0), 0.1f);
+                portrait.sprite = mouthOpen;
+            }
+            else
+            {
+                transform.DORotate(new Vector3(0, 0, 3), 0.1f);
+                portrait.sprite = mouthClose;
+            }
+            isMouthOpen = !isMouthOpen;
+        }
+    }
+
+    public void TypeWriterEnded()
+    {
+        mCharCount = 0;
+        transform.DOKill();
+        transform.DORotate(new Vector3(0, 0, 0), 0.1f);
+        portrait.sprite = mouthClose;
+    }
+
+    public void PortraitOverride(Sprite og, Sprite mc, Sprite mo)
+    {
+        if (og == mouthClose)
+        {
+            mouthOpen = mo;
+            mouthClose = mc;
+        }
+    }
+
+    public void SetSprites(Sprite c, Sprite mo, string overlay = "")
+    {
+        portrait.sprite = c;
+        tempC = c;
+        tempMo = mo;
+        mouthOpen = mo;
+        mouthClose = c;
+        tempC = null;
+        tempMo = null;
+        setOverlay = "";
+        if (overlay != "" && overlay != "None")
+        {
+            OverlaySO os = GetOverlay(overlay);
+            overlayImage.enabled = true;
+            overlayImage.sprite = os.GetOverlaySprite();
+            overlayImage.rectTransform.anchoredPosition = os.GetOverlayOffset();
+        }
+        else
+        {
+            overlayImage.enabled = false;
+        }
+    }
+
+    public void SwapHead(Sprite c, Sprite mo, string overlay)
+    {
+        animator.SetTrigger("Swap");
+        tempC = c;
+        tempMo = mo;
+        setOverlay = overlay;
+    }
+
+    public void ExectuteSwap()
+    {
+        if (tempC != null)
+        {
+            SetSprites(tempC, tempMo, setOverlay);
+        }
+    }
+
+    private OverlaySO GetOverlay(string overlayName)
+    {
+        return NPCManager.Instance.GetOverlay(overlayName);
+    }
+}

@@ -1,0 +1,191 @@
+using PixelCrushers;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class MissionMapUIPanel : UIPanel
+{
+    [SerializeField] private Image victoryScreen;
+
+    [SerializeField] private TMP_Text victoryQuestionMark;
+
+    [SerializeField] private Image[] faceIcons;
+
+    [SerializeField] private MissionMapEntryBehavior[] entries;
+
+    [SerializeField] private TMP_Text missionDescription;
+
+    [SerializeField] private TMP_Text noneText;
+
+    [SerializeField] private Image[] requirementImages;
+
+    [SerializeField] private GameObject[] requirementObjects;
+
+    private SaveData saveData;
+
+    [SerializeField] private TextTable entryData;
+
+    private bool initialized = false;
+
+    public override void Open()
+    {
+        base.Open();
+        if (!initialized)
+        {
+            InitializeEntries();
+            initialized = true;
+        }
+    }
+
+    public void InitializeEntries()
+    {
+        if (saveData == null)
+        {
+            saveData = EnvironmentManager.Instance.GetSaveData();
+        }
+        for (int i = 0; i < entries.Length; i++)
+        {
+            entries[i].InitializeEntry(saveData,entryData);
+        }
+    }
+    public void UpdatePanel(MissionMapData data)
+    {
+        if (saveData == null)
+        {
+            saveData = new SaveData(0);
+        }
+        SetFaces(data);
+        SetRequirements(data);
+        if (saveData.unlocks[data.CharacterKey])
+        {
+            missionDescription.text = entryData.GetFieldText(data.NPCName + "Description");
+            victoryScreen.sprite = data.VictoryScreen;
+            victoryScreen.color = Color.white;
+            victoryQuestionMark.enabled = false;
+            SetFaceDarken(false);
+        }
+        else
+        {
+            victoryScreen.color = Color.black;
+            victoryQuestionMark.enabled = true;
+            if (CheckRequirements(data.Requirements))
+            {
+                SetFaceDarken(false);
+                missionDescription.text = entryData.GetFieldText(data.NPCName + "Description");
+                return;
+            }
+            SetFaceDarken(true);
+            string[] requirementTitles = new string[data.Requirements.Length];
+            for (int i = 0; i < requirementTitles.Length; i++)
+            {
+                if (entries[data.Requirements[i]].IsAvailable)
+                {
+                    requirementTitles[i] = entryData.GetFieldText(IntToNPCIndex(data.Requirements[i]) + "Title");
+                }
+                else
+                {
+                    requirementTitles[i] = "???";
+                }
+                
+
+            }
+            missionDescription.text = string.Format(entryData.GetFieldText("Requirement" + requirementTitles.Length.ToString()),requirementTitles.Select(x => x.ToString()).ToArray());
+        }
+
+    }
+
+    private string IntToNPCIndex(int x)
+    {
+        switch (x)
+        {
+            case 0:
+                return "Teacher";
+            case 1:
+                return "Carla";
+            case 2:
+                return "Janitor";
+            case 3:
+                return "Davey";
+            case 4:
+                return "Emmy";
+            case 5:
+                return "Felix";
+            case 6:
+                return "Alice";
+            case 7:
+                return "Nugget";
+            case 8:
+                return "Lily";
+            default:
+                return "Error";
+        }
+    }
+
+    private bool CheckRequirements(int[] s)
+    {
+        for (int i = 0; i < s.Length; i++)
+        {
+            if (!saveData.unlocks[s[i]])
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+    
+    private void SetRequirements(MissionMapData m)
+    {
+        noneText.enabled = m.Requirements.Length == 0;
+        for (int i = 0; i < requirementObjects.Length; i++)
+        {
+            if (i < m.Requirements.Length)
+            {
+                requirementObjects[i].SetActive(true);
+                requirementImages[i].sprite = m.RequirementSprites[i];
+                if (saveData.unlocks[m.Requirements[i]])
+                {
+                    requirementImages[i].color = Color.white;
+                }
+                else
+                {
+                    requirementImages[i].color = Color.black;
+                }
+            }
+            else
+            {
+                requirementObjects[i].SetActive(false);
+            }
+        }
+    }
+    private void SetFaces(MissionMapData m)
+    {
+        for (int i = 0; i < faceIcons.Length; i++)
+        {
+            if (i < m.Faces.Length)
+            {
+                faceIcons[i].enabled = true;
+                faceIcons[i].sprite = m.Faces[i];
+            }
+            else
+            {
+                faceIcons[i].enabled = false;
+            }
+        }
+    }
+
+    private void SetFaceDarken(bool x)
+    {
+        for (int i = 0;i < faceIcons.Length; i++)
+        {
+            if (x)
+            {
+                faceIcons[i].color = Color.black;
+            }
+            else
+            {
+                faceIcons[i].color = Color.white;
+            }
+        }
+    }
+}

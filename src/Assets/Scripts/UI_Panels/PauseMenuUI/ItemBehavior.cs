@@ -1,0 +1,29 @@
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ItemBehavior : MonoBehaviour
+{
+    [SerializeField] private Image itemImage;
+
+    [SerializeField] private Animator animator;
+
+    private string myItem;
+    public void SetItem(string i, Sprite s)
+    {
+        myItem = i;
+        itemImage.sprite = s;
+        animator.SetTrigger("Open");
+    }
+
+    public void HideItem()
+    {
+        animator.SetTrigger("Close");
+        myItem = "None";
+    }
+
+    public string GetItem()
+    {
+        return myItem;
+    }
+}

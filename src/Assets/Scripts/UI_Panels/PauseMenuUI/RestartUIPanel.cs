@@ -1,0 +1,54 @@
+using PixelCrushers;
+using PixelCrushers.DialogueSystem;
+using System.Collections;
+using UnityEngine;
+
+public class RestartUIPanel : UIPanel
+{
+    [SerializeField] private VoidEventChannel pausePressed;
+
+    [SerializeField] private EnvironmentDataController environmentDataController;
+
+    [SerializeField] private GameObject[] restartButtons;
+
+    [SerializeField] private VoidEventChannel callRestart;
+
+    public void CallBack()
+    {
+        pausePressed.RaiseEvent();
+    }
+
+    public void CallRestart(int x)
+    {
+        Time.timeScale = 1;
+        Close();
+        callRestart.RaiseEvent();
+        StartCoroutine(DelayTimePeriodChange(x));
+        
+    }
+
+    private IEnumerator DelayTimePeriodChange(int x)
+    {
+        yield return null;
+        print("call restart");
+        DialogueManager.StopAllConversations();
+        EnvironmentManager.Instance.ChangeTimePeriod((TimePeriod)x);
+
+    }
+
+    public void InitializeButtons()
+    {
+        int timeIndex = (int)environmentDataController.GetCurrentTime()-1;
+        for (int i = 0; i < restartButtons.Length; i++)
+        {
+            restartButtons[i].SetActive(i < timeIndex);
+        }
+        m_lastSelected = restartButtons[timeIndex-1];
+    }
+
+    public override void Open()
+    {
+        InitializeButtons();
+        base.Open();
+    }
+}

@@ -1,0 +1,244 @@
+using UnityEngine;
+using System.Collections.Generic;
+using Com.LuisPedroFonseca.ProCamera2D;
+using UnityEngine.Events;
+
+public class NPCManager : MonoBehaviour
+{
+    public static NPCManager Instance;
+    Dictionary<string, NPCBehavior> npcs;
+
+    [SerializeField] private VoidEventChannel timePeriodUpdated;
+    [SerializeField] private VoidEventChannel callRestart;
+    ProCamera2D proCamera2D;
+    PlayerController playerController;
+
+    public TimePeriod timeToSet;
+
+    [SerializeField] private OverlaySO[] overlays;
+
+    bool lockCameraToNPC;
+
+
+    public void SetCharactersTimePeriod(NPCBehavior excluded, TimePeriod t)
+    {
+        NPCBehavior[] characters = FindObjectsOfType<NPCBehavior>();
+
+        foreach(NPCBehavior c in characters)
+        {
+            if(excluded != c)
+            {
+                c.SetNPCToTimePosition(t);
+            }
+        }
+    }
+
+    private void Awake()
+    {
+        if (Instance == null)
+        {
+            Instance = this;
+            InitializeNPCManager();
+        }
+        else
+        {
+            Instance.InitializeNPCManager();
+            Destroy(this);
+        }
+    }
+
+    /// <summary>
+    /// Called on awake. Adds NPCs to the dictionary
+    /// used to facilitate easier access
+    /// </summary>
+    public void InitializeNPCManager()
+    {
+        playerController = FindObjectOfType<PlayerController>();
+        npcs = new Dictionary<string, NPCBehavior>();
+        NPCBehavior[] temp = FindObjectsOfType<NPCBehavior>();
+
+        foreach (NPCBehavior n in temp)
+        {
+            npcs.Add(n.gameObject.name, n);
+        }
+
+        proCamera2D = FindObjectOfType<ProCamera2D>();
+    }
+
+    public void UpdateNPCStatus(string NPC, string status)
+    {
+        GetNPC(NPC).UpdateNPCStatus(status);
+    }
+
+
+    private void OnEnable()
+    {
+
+        timePeriodUpdated.OnEventRaised += OnTimePeriodUpdated;
+        callRestart.OnEventRaised += OnCallRestart;
+    }
+
+    private void OnDisable()
+    {
+        timePeriodUpdated.OnEventRaised -= OnTimePeriodUpdated;
+        callRestart.OnEventRaised -= OnCallRestart;
+    }
+
+    public NPCBehavior GetNPC(string name)
+    {
+        if (npcs.ContainsKey(name))
+        {
+            return npcs[name];
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    /// ON CALL
+    /// Calls OnTimePeriodUpdated for all character in dictionary
+    /// </summary>
+    void OnTimePeriodUpdated()
+    {
+        foreach (NPCBehavior b in npcs.Values)
+        {
+            b.UpdateNPCStatus("None");
+            b.OnTimePeriodUpdated();
+        }
+    }
+
+    private void OnCallRestart()
+    {
+        foreach (NPCBehavior n in npcs.Values)
+        {
+            n.CancelWalk();
+        }
+    }
+
+
+
+    /// <summary>
+    /// Sets camera to x npcs name
+    /// if they are in the same room
+    /// </summary>
+    /// <param name="x"></param>
+    public void SetCameraToNPC(string x)
+    {
+        if(!lockCameraToNPC && GetNPC(x).GetMyRoom() == EnvironmentManager.Instance.GetCurrentRoom())
+        {
+            proCamera2D.RemoveAllCameraTargets(0f);
+            proCamera2D.AddCameraTarget(GetNPC(x).transform, 1f, 1f, 0f, Vector2.zero);
+        }
+    }
+
+    public void SetCameraToTransform(Transform t)
+    {
+        if(!lockCameraToNPC)
+        {
+            proCamera2D.RemoveAllCameraTargets(0f);
+            proCamera2D.AddCameraTarget(t, 1f, 1f, 0f, Vector2.zero);
+        }
+    }
+
+    /// <summary>
+    /// Sets camera targets to the NPCS in the string
+    /// if they are in the same room
+    /// </summary>
+    /// <param name="x"></param>
+    public void SetCameraToNPC(string[] x)
+    {
+        proCamera2D.RemoveAllCameraTargets(0f);
+        for(int i = 0; i < x.Length; i++)
+        {
+            if(GetNPC(x[i]).GetMyRoom() == EnvironmentManager.Instance.GetCurrentRoom())
+            {
+                proCamera2D.AddCameraTarget(GetNPC(x[i]).transform, 1f, 1f, 0f, Vector2.zero);
+                print("added target");
+            }
+        }
+    }
+
+
+    /// <summary>
+    /// Removes from camera based on name
+    /// </summary>
+    /// <param name="x"></param>
+    public void RemoveCameraTarget(string x)
+    {
+        proCamera2D.RemoveCameraTarget(GetNPC(x).transform, 0f);
+    }
+
+
+    /// <summary>
+    /// Adds to camera if: Not Locked, doesnt already exist and same room
+    /// </summary>
+    /// <param name="x"></param>
+    public void AddCameraTarget(string x)
+    {
+        if (!lockCameraToNPC)
+        {
+            foreach (var characterTarget in proCamera2D.CameraTargets)
+            {
+                if (characterTarget.TargetTransform.name == x)
+                {
+                    return;
+                }
+            }
+
+            if(GetNPC(x) != null && GetNPC(x).GetMyRoom() == EnvironmentManager.Instance.GetCurrentRoom())
+            {
+                proCamera2D.AddCameraTarget(GetNPC(x).transform, 1f, 1f, 0f, Vector2.zero);
+            }
+        }
+    }
+
+    public void AddCameraTarget(Transform t)
+    {
+        proCamera2D.AddCameraTarget(t, 1f, 1f, 0f, Vector2.zero);
+    }
+
+    public void RemoveCameraTarget(Transform t)
+    {
+        proCamera2D.RemoveCameraTarget(t, 0f);
+    }
+
+    public void SetLockCamera(bool x)
+    {
+        lockCameraToNPC = x;
+    }
+
+    public void ShakeCamera(int x)
+    {
+        proCamera2D.GetComponent<ProCamera2DShake>().Shake(x);
+    }
+
+
+    public void SetExclamation(Transform t)
+    {
+        playerController.SetExclamation(t);
+    }
+
+    public PlayerController GetPlayerController()
+    {
+        return playerController;
+    }
+
+    public Vector3 GetPlayerPosition()
+    {
+        return playerController.transform.position;
+    }
+
+    public OverlaySO GetOverlay(string x)
+    {
+        for(int i = 0; i < overlays.Length; i++)
+        {
+            if(overlays[i].GetOverlayName() == x)
+            {
+                return overlays[i];
+            }
+        }
+
+        Debug.Log("Could not find overlay " + x);
+        return null;
+    }
+}

@@ -1,0 +1,507 @@
+using UnityEngine.Audio;
+using UnityEngine;
+using System.Collections;
+
+public class SFXManager : MonoBehaviour
+{
+    public enum SFXType
+    {
+        UI = 0,
+        Environment = 1,
+        Music = 2,
+    }
+
+    private static SFXManager _instance;
+    [SerializeField] private AudioMixerGroup environmentMixer;
+    [SerializeField] private AudioMixerGroup uiMixer;
+    [SerializeField] private AudioMixerGroup musicMixer;
+
+    [SerializeField] private AudioSource defaultAudioSource;
+    [SerializeField] private AudioSource[] backupAudioSource;
+    [SerializeField] private AudioSource[] lowerVolumeSources;
+    [SerializeField] private AudioSource[] alternatePitchSources;
+    [SerializeField] AudioSource musicAudioSource;
+
+    public System.Collections.Generic.List<AudioClip> uiSFX;
+    public System.Collections.Generic.List<AudioClip> environmentSFX;
+    public System.Collections.Generic.List<AudioClip> musicSFX;
+
+
+
+    /// <summary>
+    /// UI SFX
+    /// </summary>
+    [SerializeField] private AudioSource dialoguePop;
+    [SerializeField] private AudioSource buttonPop;
+    [SerializeField] private AudioSource failed;
+    [SerializeField] private AudioSource getItem;
+    [SerializeField] private AudioSource useItem;
+    [SerializeField] private AudioSource confirm;
+    [SerializeField] private AudioSource eat;
+    [SerializeField] private AudioSource deathTone;
+
+    [SerializeField] private AudioSource looping;
+    [SerializeField] private AudioSource looping2;
+
+    float environmentVolume = 0f;
+    float uiVolume = 0f;
+    float musicVolume = 0f;
+
+
+    public static SFXManager instance
+    {
+        get
+        {
+            if (_instance == null)
+            {
+                _instance = FindObjectOfType<SFXManager>();
+            }
+            return _instance;
+        }
+    }
+
+    public float GetEnvironmentVolume()
+    {
+        return environmentVolume;
+    }
+
+    public float GetUIVolume()
+    {
+        return uiVolume;
+    }
+
+    public float GetMusicVolume()
+    {
+        return musicVolume;
+    }
+
+    private void Awake()
+    {
+        if (instance != this)
+        {
+            Destroy(this);
+        }
+    }
+
+    IEnumerator Start()
+    {
+        yield return null;
+        SetMusicVolume(PlayerPrefs.GetFloat("MusicVolume", 0.5f));
+        SetEnvironmentVolume(PlayerPrefs.GetFloat("SFXVolume", 0.5f));
+        SetUIVolume(uiVolume = PlayerPrefs.GetFloat("UIVolume", 0.5f));
+    }
+
+    public void SetMusicVolume(float x)
+    {
+        musicVolume = x;
+        if(x != 0)
+        {
+            musicMixer.audioMixer.SetFloat("MusicVolume", Mathf.Log10(x) * 20);
+        }
+        else
+        {
+            musicMixer.audioMixer.SetFloat("MusicVolume", 0);
+        }
+    }
+
+    public void SetEnvironmentVolume(float x)
+    {
+        environmentVolume = x;
+
+        if (x != 0)
+        {
+            environmentMixer.audioMixer.SetFloat("SFXVolume", Mathf.Log10(x) * 20);
+        }
+        else
+        {
+            environmentMixer.audioMixer.SetFloat("SFXVolume", 0);
+        }
+    }
+
+    public void SetUIVolume(float x)
+    {
+        uiVolume = x;
+
+        if(x != 0)
+        {
+            uiMixer.audioMixer.SetFloat("UIVolume", Mathf.Log10(x)*20);
+        }
+        else
+        {
+            uiMixer.audioMixer.SetFloat("UIVolume", 0);
+        }
+    }
+
+    public void PlayEnvironmentSFX(string x)
+    {
+        foreach (AudioClip s in environmentSFX)
+        {
+            if (s.name == x)
+            {
+                PlaySFX(s, false, GetAvailableSource(), 1f);
+                return;
+            }
+        }
+    }
+
+    public void PlayEnvironmentSFX(string x, float volume)
+    {
+        foreach (AudioClip s in environmentSFX)
+        {
+            if (s.name == x)
+            {
+                PlaySFX(s, false, GetAvailableSource(), volume);
+                return;
+            }
+        }
+    }
+
+    public void PlayLoopingSFX(string x, float volume = 1f)
+    {
+        foreach (AudioClip s in environmentSFX)
+        {
+            if (s.name == x)
+            {
+                PlaySFX(s, false, looping, volume);
+            }
+        }
+    }
+
+    public void PlayLoopingSFX(string x, float volume, bool second = false)
+    {
+        foreach (AudioClip s in environmentSFX)
+        {
+            if (s.name == x)
+            {
+                if (!second)
+                {
+                    PlaySFX(s, false, looping, volume);
+                }
+                else
+                {
+                    PlaySFX(s, false, looping2, volume);
+                }
+            }
+        }
+    }
+
+    public void FadeInLoop(float x)
+    {
+        StartCoroutine(FadeInSFX(x));
+    }
+
+    public void FadeOutLoop(float x)
+    {
+        StartCoroutine(FadeOutSFX(x));
+    }
+
+    public void StopLoop()
+    {
+        looping.Stop();
+    }
+
+    public void PlayEnvironmentSFX(string x, int backup)
+    {
+        foreach (AudioClip s in environmentSFX)
+        {
+            if (s.name == x)
+            {
+                PlaySFX(s, false, GetAvailableSource(), 1f);
+            }
+        }
+    }
+
+    public void PlayLowVolumeSFX(string x)
+    {
+        foreach (AudioClip s in environmentSFX)
+        {
+            if (s.name == x)
+            {
+                PlaySFX(s, false, GetAvailableLowVolume(), 1f);
+            }
+        }
+    }
+
+    public void PlayPitch(string x, float pitch)
+    {
+        foreach (AudioClip s in environmentSFX)
+        {
+            if (s.name == x)
+            {
+                AudioSource temp = GetAvailablePitchSource();
+                temp.pitch = pitch;
+                PlaySFX(s, false, temp, 1f);
+            }
+        }
+    }
+
+    public void DelayEnvironmentSFX(string x, float delay)
+    {
+        StartCoroutine(StartDelay(x, delay));
+    }
+
+    IEnumerator StartDelay(string x, float delay)
+    {
+        yield return new WaitForSeconds(delay);
+        PlayEnvironmentSFX(x);
+    }
+
+    public AudioSource GetAvailableSource()
+    {
+        for (int i = 0; i < backupAudioSource.Length; i++)
+        {
+            if (!backupAudioSource[i].isPlaying)
+            {
+                return backupAudioSource[i];
+            }
+        }
+
+        return defaultAudioSource;
+    }
+
+    public AudioSource GetAvailableLowVolume()
+    {
+        for (int i = 0; i < lowerVolumeSources.Length; i++)
+        {
+            if (!lowerVolumeSources[i].isPlaying)
+            {
+                return lowerVolumeSources[i];
+            }
+        }
+
+        return defaultAudioSource;
+    }
+
+    public AudioSource GetAvailablePitchSource()
+    {
+        for (int i = 0; i < alternatePitchSources.Length; i++)
+        {
+            if (!alternatePitchSources[i].isPlaying)
+            {
+                return alternatePitchSources[i];
+            }
+        }
+
+        return alternatePitchSources[0];
+    }
+
+
+    /// <summary>
+    /// Plays a clip with default values, on the default source if none is given
+    /// </summary>
+    public static void PlaySFX(AudioClip sfx, bool waitToFinish = true, AudioSource audioSource = null, float volume = 1f)
+    {
+        if (audioSource == null)
+            audioSource = instance.defaultAudioSource;
+        if (audioSource == null)
+            Debug.LogError("No audio source");
+
+        if (!audioSource.isPlaying || !waitToFinish)
+        {
+            audioSource.volume = volume;
+            audioSource.clip = sfx;
+            audioSource.Play();
+        }
+    }
+
+    public void PlayMusicTrack(string x)
+    {
+        PlayMusicTrack(x, 1f, 1f);
+    }
+
+
+    public void PlayMusicTrack(string trackName, float fadeDuration, float volume)
+    {
+        if(musicAudioSource.volume > 0 && musicAudioSource.clip != null)
+        {
+            if(trackName != musicAudioSource.clip.name)
+            {
+                FadeOutMusic(fadeDuration, trackName);
+            }
+            return;
+        }
+
+        foreach (AudioClip track in musicSFX)
+        {
+            if (track.name == trackName)
+            {
+                PlayMusic(track, musicAudioSource);
+                if (fadeDuration > 0)
+                {
+                    FadeInMusic(fadeDuration, volume);
+                }
+                return;
+            }
+        }
+
+        Debug.LogError("Couldnt find music track " + trackName);
+    }
+
+    public static void PlayMusic(AudioClip trackName, AudioSource musicSource)
+    {
+        musicSource.clip = trackName;
+        musicSource.Play();
+    }
+
+    public void StopMusic()
+    {
+        musicAudioSource.volume = 0;
+    }
+
+    public string CurrentTrackName()
+    {
+        if (musicAudioSource.clip == null)
+            return "None";
+        return musicAudioSource.clip.name;
+    }
+
+    public void FadeOutMusic(float x, string fadeInTrack = "None")
+    {
+        StartCoroutine(FadeOutMusicCoroutine(x, fadeInTrack));
+    }
+
+    public void FadeInMusic(float x, float volume = 1f)
+    {
+        StartCoroutine(FadeInMusicCoroutine(x, volume));
+    }
+
+    /// <summary>
+    /// When window change, pause music
+    /// </summary>
+    /// <param name="x"></param>
+    public void SetFocusMusic(bool x)
+    {
+        if (x == false)
+        {
+            musicAudioSource.Pause();
+        }
+        else
+        {
+            musicAudioSource.UnPause();
+        }
+    }
+
+
+
+    IEnumerator FadeOutMusicCoroutine(float x, string fadeInTrack = "None")
+    {
+        if(musicAudioSource.volume == 0)
+        {
+            yield break;
+        }
+        float startVolume = musicAudioSource.volume;
+        for (float i = 0; i < x; i+= Time.deltaTime)
+        {
+            musicAudioSource.volume = startVolume - (i / x);
+            yield return null;
+        }
+        musicAudioSource.volume = 0f;
+        if (fadeInTrack != "None")
+        {
+            PlayMusicTrack(fadeInTrack, x, 1f);
+        }
+    }
+
+    IEnumerator FadeInMusicCoroutine(float x, float volume)
+    {
+        for (float i = 0; i < x; i+=Time.deltaTime)
+        {
+            musicAudioSource.volume = (i / x) * volume;
+            yield return null;
+        }
+        musicAudioSource.volume = volume;
+    }
+
+    IEnumerator FadeInSFX(float x)
+    {
+        float i = 0;
+        while(i < x)
+        {
+            looping.volume = i/x;
+            yield return null;
+            i += Time.deltaTime;
+        }
+    }
+
+    IEnumerator FadeOutSFX(float x)
+    {
+        float i = x;
+        while(i > 0)
+        {
+            looping.volume = i / x;
+            yield return null;
+            i -= Time.deltaTime;
+        }
+    }
+
+    public void StartFadeOutLoops(float t)
+    {
+        StartCoroutine(FadeOutLoops(t));
+    }
+
+    IEnumerator FadeOutLoops(float t)
+    {
+        float i = t;
+        while (i > 0)
+        {
+            looping.volume = i / t;
+            looping2.volume = i/t;
+            yield return null;
+            i -= Time.deltaTime;
+        }
+    }
+
+    private void AddAudioSource()
+    {
+        defaultAudioSource = gameObject.GetComponent<AudioSource>();
+        if (defaultAudioSource == null)
+            defaultAudioSource = gameObject.AddComponent<AudioSource>();
+    }
+
+
+
+
+    #region UI SFX FUNCTIONS
+
+    public void PlayButtonPop()
+    {
+        buttonPop.Play();
+    }
+
+    public void PlayFailed()
+    {
+        failed.Play();
+    }
+
+    public void PlayGetItem()
+    {
+        getItem.Play();
+    }
+
+    public void PlayUseItem()
+    {
+        useItem.Play();
+    }
+
+    public void PlayConfirm()
+    {
+        confirm.Play();
+    }
+
+    public AudioSource GetDialoguePop()
+    {
+        return dialoguePop;
+    }
+
+    public void PlayEatSound()
+    {
+        eat.Play();
+    }
+
+    public void PlayDeathTone()
+    {
+        deathTone.Play();
+    }
+
+    #endregion
+}

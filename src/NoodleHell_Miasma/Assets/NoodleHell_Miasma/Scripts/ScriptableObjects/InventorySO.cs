@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Sirenix.OdinInspector;
+
+[CreateAssetMenu(menuName = "ScriptableObjects/UI/Inventory")]
+public class InventorySO : SerializedScriptableObject
+{
+    //If you need this one day just make it an inventory object.
+    //Actually I really dont know why I built inventory as a separate 
+    //Crap then just made it not type independent lmao.
+    private List<string> items = new List<string>();
+
+    [SerializeField] private VoidEventChannel ItemsUpdated;
+
+    public void AddItem(string i)
+    {
+        //Assume all items are different and are not
+        //Pickupable types. 
+        items.Add(i);
+        ItemsUpdated.RaiseEvent();
+    }
+
+    public void RemoveItem(string i)
+    {
+        items.Remove(i);
+        ItemsUpdated.RaiseEvent();
+    }
+
+    private void TestPrint()
+    {
+        Debug.Log("so worked");
+        return;
+    }
+}

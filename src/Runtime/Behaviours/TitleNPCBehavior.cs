@@ -1,0 +1,29 @@
+using UnityEngine;
+
+public class TitleNPCBehavior : MonoBehaviour
+{
+    [SerializeField]
+    private Transform[] startPoints;
+
+    private string[] overrideAnims;
+
+    [SerializeField]
+    private Animator animator;
+
+    private void Awake()
+    {
+        if (animator.GetCurrentAnimatorClipInfo(0)[0].clip.name == "Kid_Idle")
+            animator.Play("Idle", 0, Random.Range(0f, 1f));
+    }
+
+    public void SetToStartPoint(int x)
+    {
+        if (startPoints[x] != null)
+            transform.position = startPoints[x].position;
+        else
+            transform.position = (Vector2)new Vector2(0, 10);
+
+        if (overrideAnims != null)
+            animator.SetTrigger(overrideAnims[x]);
+    }
+}

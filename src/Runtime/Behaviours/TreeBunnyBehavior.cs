@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class TreeBunnyBehavior : BunnyBehavior
+{
+    private void Start()
+    {
+        
+    }
+    private void Update()
+    {
+        
+    }
+
+
+
+
+}

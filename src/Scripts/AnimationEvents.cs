@@ -1,0 +1,34 @@
+using UnityEngine;
+using DG.Tweening;
+
+public class AnimationEvents : MonoBehaviour
+{
+
+    public bool isPlayer;
+
+    public virtual void Kick() { }
+    public virtual void SetKissExpression() { }
+    public virtual void ResetExpression() { }
+
+    public void PickUpItem() {
+        if (!isPlayer) { GetComponentInParent<NPCBehavior>().CheckPickupItem(); }
+    }
+    public void OnCompletedPickup() {
+        if (!isPlayer) { GetComponentInParent<NPCBehavior>().FinishPickUp(); }
+    }
+    public void TurnAround() {
+        if (!isPlayer) { GetComponentInParent<NPCBehavior>().SetDirection(true); }
+    }
+    public void PlaySfx(string x) {
+        if (isPlayer) {
+            SFXManager.instance.PlayEnvironmentSFX(x);
+        }
+        else if (transform.GetComponentInParent<NPCBehavior>().GetMyRoom() == EnvironmentManager.Instance.GetCurrentRoom())
+        {
+            SFXManager.instance.PlayEnvironmentSFX(x);
+        }
+    }
+    public void ShakeCamera(int x) {
+        NPCManager.Instance.ShakeCamera(x);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class RegisMonsterNPC : NPCBehavior
+{
+    public override void OnTimePeriodUpdated()
+    {
+        SetLockDirection(true);
+    }
+}

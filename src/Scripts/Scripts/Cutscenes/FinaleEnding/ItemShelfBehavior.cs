@@ -1,0 +1,25 @@
+using UnityEngine;
+
+public class ItemShelfBehavior : MonoBehaviour
+{
+    [SerializeField] private SpriteRenderer[] itemSprites;
+
+    public void InitializeItems(SaveData mData)
+    {
+        for (int i = 0; i < itemSprites.Length; i++)
+        {
+             if (mData.unlocks[i]) { itemSprites[i].color = Color.white; }
+                else { itemSprites[i].color = Color.black; }
+        }
+    }
+
+    public void DarkenItem(int x)
+    {
+        itemSprites[x].color = Color.black;
+    }
+
+    public void LightenItem(int x)
+    {
+        itemSprites[x].color = Color.white;
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class EnvironmentDataReference : MonoBehaviour
+{
+    public EnvironmentDataController environmentDataController;
+}

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+
+[System.Serializable]
+public class AppleEvent : IKindergartenEvent, System.IComparable<AppleEvent>
+{
+    [SerializeField]
+    private string EventID;
+    
+    public List<RoomEvent> roomEvents;
+    [SerializeField]
+    private Sprite appleIcon;
+    [SerializeField]
+    private UnityEvent generalAction;
+
+
+    [SerializeField]
+    private UnityEvent inactiveEvent;
+
+    [SerializeField]
+    private Sprite inactiveIcon;
+
+    private int priority;
+
+    public void SetPriority(int x)
+    {
+        priority = x;   
+    }
+    public int GetPriority() 
+    { return priority; }
+    public int CompareTo(AppleEvent other)
+    {
+        if (other.GetPriority() < priority)
+            return 1;
+        else if (other.GetPriority() > priority)
+            return -1;
+        return 0;
+    }
+    public AppleEvent()
+    {
+        roomEvents = new List<RoomEvent>();
+    }
+    public AppleEvent(RoomEvent roomEvent, Sprite icon = null)
+    {
+        roomEvents = new List<RoomEvent>() { roomEvent };
+        appleIcon = icon;
+    }
+    public void AddRoomEvent(RoomEvent r)
+    {
+        roomEvents.Add(r);
+    }
+    public bool InvokeEvent(Room r)
+    {
+        generalAction.Invoke();
+
+        foreach(RoomEvent aRoomEvent in roomEvents)
+        {
+            if(aRoomEvent.GetRoom() == r)
+            {
+                aRoomEvent.InvokeEvent();
+                return true;
+            }
+        }
+
+        inactiveEvent.Invoke();
+        return false;
+    }
+    public Sprite GetAppleIcon() { return appleIcon; }
+    public Sprite GetInactiveAppleIcon() { return inactiveIcon; }
+    public string GetEventID()
+    {
+        return EventID;
+    }
+}
+
+[System.Serializable]
+public class RoomEvent
+{
+    [SerializeField]
+    private Room activeRoom;
+    [SerializeField]
+    private UnityEvent eventAction;
+
+    public RoomEvent(Room r, UnityAction are, bool os = true)
+    {
+        activeRoom = r;
+    }
+    public void InvokeEvent()
+    {
+        eventAction.Invoke();
+    }
+    public Room GetRoom() { return activeRoom; }
+}
