@@ -262,7 +262,7 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         ChangeRoom(toRoom, v);
     }
 
-    public void ChangeRoom(Room r, Vector2 v)
+    public void ChangeRoom(Room r, Vector2 v = default)
     {
 
         EnvironmentManager.Instance.MoveNPCToRoom(transform, r, v);
@@ -359,7 +359,7 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         NPCManager.Instance.SetCameraToNPC(transform.name);
     }
 
-    public virtual void HoldObject(Transform t, Vector2 offset, Vector3 rot, bool leftHand = false)
+    public virtual void HoldObject(Transform t, Vector2 offset = default, Vector3 rot = default, bool leftHand = false)
     {
         t.SetParent(null);
         Vector3 x = t.localScale;
@@ -445,7 +445,7 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         onPickUp = null;
     }
 
-    public void SetPickupItem(Transform t, Vector2 offset, Vector3 rot,  UnityAction e, bool leftHand = false)
+    public void SetPickupItem(Transform t, Vector2 offset, Vector3 rot,  UnityAction e = null, bool leftHand = false)
     {
         pendingHeldItem = t;
         pendingOffset = offset;
@@ -551,7 +551,7 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         walkDelay = x;
     }
 
-    public void WalkStraightLine(Vector3 destination, float duration, TweenCallback callback = null, bool setPlayerStatus = false, bool isLocal = false)
+    public void WalkStraightLine(Vector3 destination, float duration = 0, TweenCallback callback = null, bool setPlayerStatus = false, bool isLocal = false)
     {
         if(walkDelay > 0)
         {
@@ -619,13 +619,13 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         WalkToPoint(destination, duration, setPlayerState, () => { });
     }
 
-    public void WalkToAccessPoint(Room r, float duration, bool setPlayerState = false, TweenCallback t = null)
+    public void WalkToAccessPoint(Room r, float duration = 0, bool setPlayerState = false, TweenCallback t = null)
     {
         Vector3 dest = EnvironmentManager.Instance.GetRoom(myRoom).GetPlayerStartPoint(r).position;
         WalkToPoint(dest, duration, setPlayerState, t);
     }
 
-    public void WalkToAccessPointStraightLine(Room r, float duration, bool setPlayerState = false, TweenCallback t = null)
+    public void WalkToAccessPointStraightLine(Room r, float duration = 0, bool setPlayerState = false, TweenCallback t = null)
     {
         Vector3 dest = EnvironmentManager.Instance.GetRoom(myRoom).GetPlayerStartPoint(r).position;
         WalkStraightLine(dest, duration, t, setPlayerState);

@@ -60,7 +60,7 @@ public class Alice : NPCBehavior
         environmentDataController.AddWait();
         if(QuestLog.GetQuestState("AliceSchoolyard") == QuestState.Success)
             SetCameraToSelf();
-        WalkStraightLine(new Vector3(-2.06f, -0.935f), delay: 0.0f, () =>
+        WalkStraightLine(new Vector3(-2.06f, -0.935f), duration: 0.0f, () =>
         {
             SetDirection(true);
             SetLockDirection(true);
@@ -355,7 +355,7 @@ public class Alice : NPCBehavior
     {
         environmentDataController.AddWait();
         SetWalkDelay(1.0f);
-        WalkStraightLine(new Vector2(-0.013f, -1.457f), delay: 0.0f, () =>
+        WalkStraightLine(new Vector2(-0.013f, -1.457f), duration: 0.0f, () =>
         {
             ChangeRoom(Room.Playground, new Vector2(0.41f, 0.328f));
             GetNPC("Austin").SetPosition(new Vector2(0.214f, 0.328f));
@@ -391,7 +391,7 @@ public class Alice : NPCBehavior
             SetAnimatorBool("OverrideWalk", true);
             SetAnimatorTrigger("Sit");
             SetMaskInteraction(true);
-            WalkStraightLine(new Vector2(0.906f, 0.441f), delay: 0.5f, null, false, false);
+            WalkStraightLine(new Vector2(0.906f, 0.441f), duration: 0.5f, null, false, false);
         }, false, false);
         NPCBehavior austin = GetNPC("Austin");
         austin.SetWalkDelay(2.0f);
@@ -401,7 +401,7 @@ public class Alice : NPCBehavior
             austin.SetAnimatorBool("OverrideWalk", true);
             austin.SetAnimatorTrigger("Sit");
             austin.SetMaskInteraction(true);
-            austin.WalkStraightLine(new Vector2(0.906f, 0.441f), delay: 0.5f, null, false, false);
+            austin.WalkStraightLine(new Vector2(0.906f, 0.441f), duration: 0.5f, null, false, false);
             StartCoroutine(DelayAustinSlide(austin));
             environmentDataController.RemoveWait();
         }, false, false);
@@ -412,7 +412,7 @@ public class Alice : NPCBehavior
         environmentDataController.AddWait();
         yield return new WaitForSeconds(2.0f);
         austin.SetPosition(new Vector2(0.766f, -0.064f));
-        austin.WalkStraightLine(new Vector2(1.038f, -0.29f), delay: 0.5f, null, false, false);
+        austin.WalkStraightLine(new Vector2(1.038f, -0.29f), duration: 0.5f, null, false, false);
         yield return new WaitForSeconds(2.0f);
         austin.SetAnimatorBool("OverrideWalk", false);
         austin.SetAnimatorTrigger("Idle");
@@ -430,7 +430,7 @@ public class Alice : NPCBehavior
         SetMaskInteraction(true);
         SetAnimatorTrigger("FallDown");
         SetAnimatorBool("OverrideWalk", true);
-        WalkStraightLine(new Vector2(-0.528f, -0.069f), delay: 0.5f, () =>
+        WalkStraightLine(new Vector2(-0.528f, -0.069f), duration: 0.5f, () =>
         {
             environmentDataController.AddAppleEvent(1, turnIntoMonster);
             SetAnimatorBool("OverrideWalk", false);

@@ -841,7 +841,7 @@ public class PlayerController : SerializedMonoBehaviour
         });
     }
 
-    public void WalkToPoint(Vector2 destination, float duration, TweenCallback del = null, bool nearPoint = false)
+    public void WalkToPoint(Vector2 destination, float duration = 0, TweenCallback del = null, bool nearPoint = false)
     {
         Vector3[] wayPoints = EnvironmentManager.Instance.GetPath(shadow.position, destination, nearPoint);
 
@@ -881,7 +881,7 @@ public class PlayerController : SerializedMonoBehaviour
             })).onComplete += del + t;
     }
     
-    public void WalkStraightLine(Vector2 destination, float duration, TweenCallback del = null)
+    public void WalkStraightLine(Vector2 destination, float duration = 0, TweenCallback del = null)
     {
         if (transform.position.x != destination.x)
         {

@@ -215,7 +215,7 @@ public class Regis : NPCBehavior
         {
             environmentDataController.AddWait();
             GetNPC("Nugget").SetPosition(new Vector2(-0.716f, -0.468f));
-            GetNPC("Nugget").WalkStraightLine(new Vector2(1.947f, -0.364f), onComplete: () =>
+            GetNPC("Nugget").WalkStraightLine(new Vector2(1.947f, -0.364f), callback: () =>
             {
                 environmentDataController.RemoveWait();
             });
@@ -255,14 +255,14 @@ public class Regis : NPCBehavior
     void LeavePlayground()
     {
         environmentDataController.AddWait();
-        WalkToAccessPoint(Room.Hallway, onComplete: () =>
+        WalkToAccessPoint(Room.Hallway, t: () =>
         {
             ChangeRoom(Room.Office);
             GetNPC("Lily").EnterRoomFromAccessPoint(Room.Playground, Room.Alcove);
             GetNPC("Lily").SetCameraToSelf();
             GetNPC("Nugget").SetDirection(true);
             GetNPC("Nugget").SetLockDirection(true);
-            GetNPC("Lily").WalkStraightLine(new Vector3(0.4f, -0.377f), 0, onComplete: () =>
+            GetNPC("Lily").WalkStraightLine(new Vector3(0.4f, -0.377f), 0, callback: () =>
             {
                 SFXManager.instance.PlayEnvironmentSFX("Bell");
                 GetNPC("Lily").DelayStartInteract(0.5f, "GoodWork");
@@ -273,7 +273,7 @@ public class Regis : NPCBehavior
     }
     void PlayerAwayFromTree()
     {
-        GetPlayerController().WalkToPoint(new Vector2(1.64f, -0.55f), onComplete:() =>
+        GetPlayerController().WalkToPoint(new Vector2(1.64f, -0.55f), del:() =>
         {
             
         });
@@ -391,7 +391,7 @@ public class Regis : NPCBehavior
     void AliceWalkToTrapDoor()
     {
         environmentDataController.AddWait();
-        GetNPC("Alice").WalkStraightLine(new Vector3(0.552f, -0.515f), 0, onComplete: () =>
+        GetNPC("Alice").WalkStraightLine(new Vector3(0.552f, -0.515f), 0, callback: () =>
         {
             environmentDataController.RemoveWait();
         });
@@ -403,7 +403,7 @@ public class Regis : NPCBehavior
             FindObjectOfType<OfficePitBehavior>().OpenDoor(2.5f);
             GetNPC("Alice").SetMaskInteraction(true);
             GetNPC("Alice").SetAnimatorTrigger("Flail");
-            GetNPC("Alice").WalkStraightLine(new Vector3(0.552f, -4), moveSpeed: 1);
+            GetNPC("Alice").WalkStraightLine(new Vector3(0.552f, -4), duration: 1);
             SFXManager.instance.DelayEnvironmentSFX("Thud", 2);
             DelayStartInteract(3.0f, "TakesCare");
             DialogueLua.SetVariable("Witnessed.AliceDrop", true);
@@ -468,7 +468,7 @@ public class Regis : NPCBehavior
     void LetBoobooOut()
     {
         GetNPC("Applegate_Lunch").ChangeRoom(Room.Cafeteria, new Vector2(0.651f, -0.043f));
-        WalkToAccessPoint(Room.Hallway, onComplete: () =>
+        WalkToAccessPoint(Room.Hallway, t: () =>
         {
             ChangeRoom(Room.Playground, new Vector2(0.361f, 0.253f));
             GetPlayerController().JumpOutOfPot("true");
@@ -481,7 +481,7 @@ public class Regis : NPCBehavior
     }
     void LeaveFromPicture()
     {
-        WalkToAccessPoint(Room.Hallway, onComplete: () =>
+        WalkToAccessPoint(Room.Hallway, t: () =>
         {
             ChangeRoom(Room.Lab, new Vector2(0.361f, 0.253f));
             GetPlayerController().JumpOutOfPot("true");
@@ -495,7 +495,7 @@ public class Regis : NPCBehavior
         {
             print("didn't take keys");
             environmentDataController.AddWait();
-            WalkStraightLine(new Vector3(1.523f, -0.226f), onComplete: () =>
+            WalkStraightLine(new Vector3(1.523f, -0.226f), callback: () =>
             {
                 environmentDataController.RemoveWait();
                 UpdateNPCStatus("KickOutLunch");
@@ -528,7 +528,7 @@ public class Regis : NPCBehavior
     {
         EnterRoomFromAccessPoint(Room.Bathroom, Room.Hallway);
         SetCameraToSelf();
-        WalkStraightLine(new Vector2(1.914f, -0.2f), onComplete: () =>
+        WalkStraightLine(new Vector2(1.914f, -0.2f), callback: () =>
         {
             GameObject.Find("Stall1").GetComponent<InteractableObjectBehavior>().SetSprite(0);
         });
@@ -672,13 +672,13 @@ public class Regis : NPCBehavior
     {
         environmentDataController.AddWait();
         environmentDataController.RemoveAppleEvent("RegisShootPlayerPlaygroundFinal");
-        WalkStraightLine(new Vector3(0.44f, 0.321f), onComplete: () =>
+        WalkStraightLine(new Vector3(0.44f, 0.321f), callback: () =>
         {
             SetAnimatorTrigger("Dive");
             SetMaskInteraction(true);
             SetOverrideWalkAnim(true);
             SetWalkDelay(0.5f);
-            WalkStraightLine(new Vector2(0.914f, 0.458f), 0.25f, onComplete: () =>
+            WalkStraightLine(new Vector2(0.914f, 0.458f), 0.25f, callback: () =>
             {
                 ChangeRoom(Room.Lab, new Vector2(0, 5));
                 StartCoroutine(SlideBeepCoroutine());
@@ -713,7 +713,7 @@ public class Regis : NPCBehavior
     {
         SetCameraToSelf();
         environmentDataController.AddWait();
-        WalkToAccessPoint(Room.Playground, onComplete: () =>
+        WalkToAccessPoint(Room.Playground, t: () =>
         {
             ChangeRoom(Room.EmptyClassroom, new Vector2(100, 0));
             environmentDataController.RemoveWait();
@@ -733,7 +733,7 @@ public class Regis : NPCBehavior
         GetPlayerController().SetDirection(false);
         GetPlayerController().SetAnimatorTrigger("FallDown");
         GetPlayerController().SetAnimatorBool("OverrideWalk", true);
-        GetPlayerController().WalkStraightLine(new Vector2(0.026f, -0.091f), 0.5f, onComplete: () =>
+        GetPlayerController().WalkStraightLine(new Vector2(0.026f, -0.091f), 0.5f, del: () =>
         {
             GetPlayerController().SetSortingGroup(SortingGroupID.Player);
             GetPlayerController().SetAnimatorBool("OverrideWalk", false);
@@ -754,19 +754,19 @@ public class Regis : NPCBehavior
         environmentDataController.AddWait();
         SetLockDirection(false);
         CodeModuleBehavior cmb = FindAnyObjectByType<CodeModuleBehavior>();
-        WalkStraightLine(new Vector3(0.996f, -0.54f), 0.75f, onComplete: () =>
+        WalkStraightLine(new Vector3(0.996f, -0.54f), 0.75f, callback: () =>
         {
             cmb.EnterShape(3);
             SetWalkDelay(0.5f);
-            WalkStraightLine(new Vector3(0.997f, -0.2f), 0.75f, onComplete: () =>
+            WalkStraightLine(new Vector3(0.997f, -0.2f), 0.75f, callback: () =>
             {
                 cmb.EnterShape(8);
                 SetWalkDelay(0.5f);
-                WalkStraightLine(new Vector3(1.341f, -0.142f), 0.75f, onComplete: () =>
+                WalkStraightLine(new Vector3(1.341f, -0.142f), 0.75f, callback: () =>
                 {
                     cmb.EnterShape(4);
                     SetWalkDelay(0.5f);
-                    WalkStraightLine(new Vector3(1.723f, -0.065f), 0.75f, onComplete: () =>
+                    WalkStraightLine(new Vector3(1.723f, -0.065f), 0.75f, callback: () =>
                     {
                         DelayStartInteract(0.5f, "Pay");
                         cmb.SubmitCode();
@@ -781,7 +781,7 @@ public class Regis : NPCBehavior
     {
         GetNPC("Kevin").WalkStraightLine(new Vector3(3.1f, -0.368f));
         environmentDataController.AddWait();
-        WalkStraightLine(new Vector3(2.75f, -0.42f), onComplete: () =>
+        WalkStraightLine(new Vector3(2.75f, -0.42f), callback: () =>
         {
             environmentDataController.AddAppleEvent(4, this.labExplode);
             GameObject.Find("LabSideDoor").GetComponent<InteractableObjectBehavior>().EnableObject();
@@ -854,7 +854,7 @@ public class Regis : NPCBehavior
     void WalkToCage()
     {
         environmentDataController.AddWait();
-        WalkStraightLine(new Vector3(-0.531f, -0.493f), onComplete: () =>
+        WalkStraightLine(new Vector3(-0.531f, -0.493f), callback: () =>
         {
             environmentDataController.RemoveWait();
         });

@@ -355,7 +355,7 @@ public class SFXManager : MonoBehaviour
         return musicAudioSource.clip.name;
     }
 
-    public void FadeOutMusic(float x, string fadeInTrack = "None")
+    public void FadeOutMusic(float x = 1f, string fadeInTrack = "None")
     {
         StartCoroutine(FadeOutMusicCoroutine(x, fadeInTrack));
     }

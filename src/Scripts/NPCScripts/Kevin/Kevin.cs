@@ -39,7 +39,7 @@ public class Kevin : NPCBehavior
                     if (QuestLog.GetQuestState("FinalMorningTime") == QuestState.Success)
                     {
                         ChangeRoom(Room.Lab2, new Vector2(1.037f, 0.035f));
-                        SetDirection(faceLeft: false);
+                        SetDirection(false);
                         SetAnimatorTrigger("Idle");
                         OverrideSortingGroup(-3);
                     }
@@ -98,11 +98,11 @@ public class Kevin : NPCBehavior
         SFXManager.instance.PlayEnvironmentSFX("KevinWakeUp");
 
         yield return new WaitForSeconds(1f);
-        WalkToPoint(new Vector3(-0.158f, -0.46f), tweenCallback: () =>
+        WalkToPoint(new Vector3(-0.158f, -0.46f), 0, false, () =>
         {
             GetNPC("Principal").DelayStartInteract(0.5f, "Fire!");
             environmentDataController.RemoveWait();
-        }, cutWalkDelay: false);
+        });
     }
 
     IEnumerator WakeUp()
@@ -134,11 +134,11 @@ public class Kevin : NPCBehavior
             }
         }
 
-        WalkToPoint(NPCManager.Instance.GetPlayerPosition() + offset, tweenCallback: () =>
+        WalkToPoint(NPCManager.Instance.GetPlayerPosition() + offset, 0, false, () =>
         {
             FacePlayer();
             NPCManager.Instance.GetPlayerController().FaceNPC("Kevin");
-        }, cutWalkDelay: false);
+        });
         yield return new WaitForSeconds(GetLatestDuration() + 0.5f);
 
         animEvents.SetSlashTarget("Player");
@@ -183,7 +183,7 @@ public class Kevin : NPCBehavior
     {
         environmentDataController.AddWait();
         animEvents.SetSlashTarget("Principal");
-        WalkStraightLine(new Vector2(2.2f, -0.84f), 0f, tweenCallback: () =>
+        WalkStraightLine(new Vector2(2.2f, -0.84f), 0f, callback: () =>
         {
             OverrideSortingGroup(1);
             SetAnimatorTrigger("Slash");
@@ -218,11 +218,11 @@ public class Kevin : NPCBehavior
             offset = new Vector3(0.3f, 0.025f, 0f);
         }
 
-        WalkToPoint(NPCManager.Instance.GetPlayerPosition() + offset, tweenCallback: () =>
+        WalkToPoint(NPCManager.Instance.GetPlayerPosition() + offset, 0, false, () =>
         {
             FacePlayer();
             NPCManager.Instance.GetPlayerController().FaceNPC("Kevin");
-        }, cutWalkDelay: false);
+        });
         yield return new WaitForSeconds(GetLatestDuration() + 0.5f);
 
         SetAnimatorTrigger("Slash");
@@ -248,13 +248,13 @@ public class Kevin : NPCBehavior
         environmentDataController.AddWait();
         SetAnimatorTrigger("Roar");
         SetWalkDelay(2f);
-        WalkToPoint(new Vector3(1.668f, -0.5f), 3f, tweenCallback: () =>
+        WalkToPoint(new Vector3(1.668f, -0.5f), 3f, false, () =>
         {
             SetAnimatorTrigger("Roar");
             GetNPC("Nugget").DelayStartInteract(1f, "CodeIs");
             FindAnyObjectByType<CodeModuleBehavior>().GenerateLindaCode();
             environmentDataController.RemoveWait();
-        }, cutWalkDelay: false);
+        });
     }
 
     void KevinExplainLinda()
@@ -276,7 +276,7 @@ public class Kevin : NPCBehavior
             environmentDataController.AddWait();
             SetAnimatorTrigger("Roar");
             SetWalkDelay(1f);
-            WalkStraightLine(new Vector2(-1.873f, -0.368f), tweenCallback: () =>
+            WalkStraightLine(new Vector2(-1.873f, -0.368f), callback: () =>
             {
                 animEvents.SetSlashTarget("Nugget");
                 SetAnimatorTrigger("Slash");

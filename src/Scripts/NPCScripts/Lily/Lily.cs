@@ -17,7 +17,7 @@ public class Lily : NPCBehavior
                     if (QuestLog.GetQuestState("NuggetSchoolyard") == QuestState.Success)
                     {
                         ChangeRoom(Room.EmptyClassroom, new Vector2(1.873f, -0.24f));
-                        SetDirection(faceLeft: true);
+                        SetDirection(true);
                         UpdateNPCStatus("Freaked");
                     }
                 }
@@ -26,7 +26,7 @@ public class Lily : NPCBehavior
                 {
                     if (QuestLog.GetQuestEntryState("NuggetMorningTime", 1) == QuestState.Success)
                     {
-                        SetDirection(faceLeft: false);
+                        SetDirection(false);
                         ChangeRoom(Room.Cafeteria, new Vector2(2.4f, -0.25f));
                     }
                 }
@@ -55,7 +55,7 @@ public class Lily : NPCBehavior
                     {
                         ChangeRoom(Room.Lab, new Vector2(-1.441f, -0.382f));
                         SetShadow(true);
-                        SetDirection(faceLeft: false);
+                        SetDirection(false);
                         SetLockDirection(true);
                     }
                 }
@@ -65,7 +65,7 @@ public class Lily : NPCBehavior
 
     void ApproachLily()
     {
-        GetPlayerController().WalkStraightLine(new Vector2(0f, 0.16f), tweenCallback: () =>
+        GetPlayerController().WalkStraightLine(new Vector2(0f, 0.16f), del: () =>
         {
             if (QuestLog.GetQuestEntryState("NuggetSchoolyard", 3) == QuestState.Active)
             {
@@ -84,15 +84,15 @@ public class Lily : NPCBehavior
     void LeaveAlcove()
     {
         Vector3 walkPoint = new Vector3(-0.013f, -1.457f);
-        WalkStraightLine(walkPoint, tweenCallback: () =>
+        WalkStraightLine(walkPoint, callback: () =>
         {
             ChangeRoom(Room.Playground, new Vector2(-1.846f, -0.336f));
             environmentDataController.AddStartEvent(() =>
             {
-                SetDirection(faceLeft: false);
+                SetDirection(false);
                 SetLockDirection(true);
                 GetNPC("Teacher").SetCameraToSelf();
-                GetNPC("Nugget").SetDirection(faceLeft: false);
+                GetNPC("Nugget").SetDirection(false);
                 GetNPC("Nugget").SetLockDirection(true);
                 GetNPC("Nugget").SetPosition(new Vector2(-1.586f, -0.344f));
                 DelayStartInteract(0.5f, "CaughtByLovelett");
@@ -102,29 +102,29 @@ public class Lily : NPCBehavior
 
     void GoInside()
     {
-        WalkToAccessPoint(Room.Hallway, tweenCallback: () =>
+        WalkToAccessPoint(Room.Hallway, t: () =>
         {
             GetNPC("Nugget").SetLockDirection(false);
             ChangeRoom(Room.Library, Vector2.zero);
-        }, setEndDirectionLater: true);
+        });
     }
 
     void MeetWithNugget()
     {
         environmentDataController.AddWait();
 
-        GetNPC("Nugget").WalkStraightLine(new Vector3(0.8f, -0.44f), tweenCallback: () =>
+        GetNPC("Nugget").WalkStraightLine(new Vector3(0.8f, -0.44f), callback: () =>
         {
-            GetNPC("Nugget").SetDirection(faceLeft: true);
-        }, skipDirectionCalc: false);
+            GetNPC("Nugget").SetDirection(true);
+        });
 
-        WalkStraightLine(new Vector3(1.047f, -0.24f), tweenCallback: () =>
+        WalkStraightLine(new Vector3(1.047f, -0.24f), callback: () =>
         {
             FireDialogue("Okay");
             environmentDataController.RemoveWait();
-        }, skipDirectionCalc: false);
+        });
 
-        GetPlayerController().WalkStraightLine(new Vector2(1.3f, -0.44f), tweenCallback: () =>
+        GetPlayerController().WalkStraightLine(new Vector2(1.3f, -0.44f), del: () =>
         {
         });
     }
@@ -132,32 +132,32 @@ public class Lily : NPCBehavior
     void LeaveForPlay()
     {
         environmentDataController.AddWait();
-        SetLockDirection(lockDirection: false);
+        SetLockDirection(false);
 
-        WalkToAccessPoint(Room.Hallway, tweenCallback: () =>
+        WalkToAccessPoint(Room.Hallway, t: () =>
         {
             environmentDataController.RemoveWait();
             ChangeRoom(Room.Classroom, new Vector2(1.557f, -0.33f));
         });
 
         environmentDataController.AddWait();
-        GetNPC("Nugget").SetLockDirection(lockDirection: false);
-        GetNPC("Nugget").WalkToAccessPoint(Room.Hallway, tweenCallback: () =>
+        GetNPC("Nugget").SetLockDirection(false);
+        GetNPC("Nugget").WalkToAccessPoint(Room.Hallway, t: () =>
         {
             environmentDataController.RemoveWait();
             GetNPC("Nugget").ChangeRoom(Room.Classroom, new Vector2(1.2f, -0.33f));
-            GetNPC("Nugget").SetDirection(faceLeft: true);
+            GetNPC("Nugget").SetDirection(true);
         });
     }
 
     void WalkToPlayerNuggetDead()
     {
         environmentDataController.AddWait();
-        WalkToPoint(GetPlayerController().transform.position, tweenCallback: () =>
+        WalkToPoint(GetPlayerController().transform.position, 0, false, () =>
         {
             DelayStartInteract(0.5f, "Glad");
             environmentDataController.RemoveWait();
-        }, cutWalkDelay: true);
+        });
     }
 
     void LeaveFail()
@@ -166,7 +166,7 @@ public class Lily : NPCBehavior
 
         if (GetMyRoom() == Room.EmptyClassroom)
         {
-            WalkToAccessPoint(Room.Hallway, tweenCallback: () =>
+            WalkToAccessPoint(Room.Hallway, t: () =>
             {
                 SetPosition(new Vector2(0, 20f));
                 environmentDataController.RemoveWait();
@@ -175,14 +175,14 @@ public class Lily : NPCBehavior
         else if (GetMyRoom() == Room.Schoolyard)
         {
             Vector3 walkPoint = new Vector3(0.113f, -1.5f);
-            WalkToPoint(walkPoint, tweenCallback: () =>
+            WalkToPoint(walkPoint, 0, false, () =>
             {
                 environmentDataController.RemoveWait();
-            }, cutWalkDelay: false);
+            });
         }
         else if (GetMyRoom() == Room.Hallway)
         {
-            WalkStraightLine(new Vector3(1.785f, -1f), tweenCallback: () =>
+            WalkStraightLine(new Vector3(1.785f, -1f), callback: () =>
             {
                 SetPosition(new Vector2(0, 20f));
                 environmentDataController.RemoveWait();
@@ -192,12 +192,12 @@ public class Lily : NPCBehavior
 
     void LeaveLunch()
     {
-        WalkStraightLine(new Vector2(2.41f, -0.531f), speed: 1.5f, tweenCallback: () =>
+        WalkStraightLine(new Vector2(2.41f, -0.531f), duration: 1.5f, callback: () =>
         {
             ChangeRoom(Room.Alcove, Vector2.zero);
             SetDead();
             GetNPC("Nugget").UpdateNPCStatus("Sigh");
-        }, skipDirectionCalc: true);
+        });
     }
 
     void JulietWakeUp()
@@ -224,12 +224,12 @@ public class Lily : NPCBehavior
     void StabSelf()
     {
         environmentDataController.AddWait();
-        SetLockDirection(lockDirection: false);
+        SetLockDirection(false);
 
         Vector3 adjust = new Vector2(1.68f, -0.12f);
         WalkStraightLine(adjust, 2f, () =>
         {
-            SetDirection(faceLeft: false);
+            SetDirection(false);
             SetAnimatorTrigger("Stab"); 
             SFXManager.instance.PlayEnvironmentSFX("GoreSplat4");          
             SetLockDirection(true);
@@ -245,7 +245,7 @@ public class Lily : NPCBehavior
 
     void LeaveForNurse()
     {
-        SetLockDirection(lockDirection: false);
+        SetLockDirection(false);
         SetOverrideWalkAnim(true);
         SetAnimatorTrigger("Jump");
         environmentDataController.AddWait();
@@ -272,7 +272,7 @@ public class Lily : NPCBehavior
         }
         else
         {
-            SetDirection(faceLeft: false);
+            SetDirection(false);
             SetLockDirection(true);
             EnterRoomFromAccessPoint(Room.Cafeteria, Room.Hallway);
             if (QuestLog.GetQuestState("NuggetLunch") == QuestState.Success)
@@ -297,9 +297,9 @@ public class Lily : NPCBehavior
     void WalkToNuggetDead()
     {
         environmentDataController.AddWait();
-        WalkStraightLine(new Vector3(1.568f, -0.378f), tweenCallback: () =>
+        WalkStraightLine(new Vector3(1.568f, -0.378f), callback: () =>
         {
-            SetLockDirection(lockDirection: true);
+            SetLockDirection(true);
             DelayStartInteract(0.5f, "Sorry");
             environmentDataController.RemoveWait();
         });
@@ -308,9 +308,9 @@ public class Lily : NPCBehavior
     void WalkToNuggetAlive()
     {
         environmentDataController.AddWait();
-        WalkStraightLine(new Vector3(1.568f, -0.378f), tweenCallback: () =>
+        WalkStraightLine(new Vector3(1.568f, -0.378f), callback: () =>
         {
-            SetLockDirection(lockDirection: true);
+            SetLockDirection(true);
             DelayStartInteract(0.5f, "Worried");
             environmentDataController.RemoveWait();
         });
@@ -318,12 +318,12 @@ public class Lily : NPCBehavior
 
     void LeaveForPlayground()
     {
-        SetLockDirection(lockDirection: false);
+        SetLockDirection(false);
 
-        WalkToAccessPointStraightLine(Room.Hallway, tweenCallback: () =>
+        WalkToAccessPointStraightLine(Room.Hallway, t: () =>
         {
             ChangeRoom(Room.Playground, Vector2.zero);
-        }, setEndDirectionLater: true);
+        });
     }
 
     void WalkToCave()
@@ -335,7 +335,7 @@ public class Lily : NPCBehavior
     void JumpIntoGator()
     {
         environmentDataController.AddWait();
-        WalkStraightLine(new Vector3(-1.612f, -0.22f), tweenCallback: () =>
+        WalkStraightLine(new Vector3(-1.612f, -0.22f), callback: () =>
         {
             SetOverrideWalkAnim(true);
             SetAnimatorTrigger("Jump");
@@ -350,7 +350,7 @@ public class Lily : NPCBehavior
     void EndDayRC()
     {
         environmentDataController.AddWait();
-        WalkStraightLine(new Vector2(0.567f, -0.652f), tweenCallback: () =>
+        WalkStraightLine(new Vector2(0.567f, -0.652f), callback: () =>
         {
             WalkStraightLine(new Vector2(0.403f, -1.474f));
         });
@@ -371,21 +371,21 @@ public class Lily : NPCBehavior
     {
         EnterRoomFromAccessPoint(Room.Playground, Room.Alcove);
         GetPlayerController().FaceNPC("Lily");
-        SetDirection(faceLeft: false);
+        SetDirection(false);
     }
 
     void ApproachDad()
     {
-        WalkStraightLine(new Vector2(2f, -0.373f), skipDirectionCalc: true);
+        WalkStraightLine(new Vector2(2f, -0.373f));
         GetNPC("Nugget").WalkStraightLine(new Vector2(1.838f, -0.546f));
-        SetLockDirection(lockDirection: true);
+        SetLockDirection(true);
     }
 
     void GoToFinalDoor()
     {
-        WalkStraightLine(new Vector2(2.23f, -0.4f), skipDirectionCalc: true);
+        WalkStraightLine(new Vector2(2.23f, -0.4f));
         GetNPC("Nugget").WalkStraightLine(new Vector2(2.234f, -0.7f));
-        SetLockDirection(lockDirection: false);
+        SetLockDirection(false);
     }
 
     void EnterLab2()
@@ -394,9 +394,9 @@ public class Lily : NPCBehavior
         // So there's an issue where the boundaries are a bit behind, so little Linda's not allowed to be at the farthest back layer. This overrides that to let her walk there.
         EnvironmentManager.Instance.OverrideBottomBoundaries(-1.2f);
         GetPlayerController().WalkStraightLine(new Vector2(-1.1f, -0.5f), 3f);
-        GetPlayerController().SetLockDirection(lockDirection: true);
+        GetPlayerController().SetLockDirection(true);
         SetWalkDelay(0.25f);
-        WalkStraightLine(new Vector3(-1.25f, -0.35f), 3f, tweenCallback: () =>
+        WalkStraightLine(new Vector3(-1.25f, -0.35f), 3f, callback: () =>
         {
             DelayStartInteract(0.5f, "SoDark");
             GameObject.Find("LabDoorLeft").GetComponent<SpriteRenderer>().enabled = true;

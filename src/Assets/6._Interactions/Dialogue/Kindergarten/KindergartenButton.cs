@@ -18,4 +18,10 @@ public class KindergartenContinueButton : TextAnimatorContinueButtonFastForward
         }
 
     }
+
+    // Skips the typewriter and continues, whatever the player's state.
+    public void OnFastForwardSkip()
+    {
+        base.OnFastForward();
+    }
 }

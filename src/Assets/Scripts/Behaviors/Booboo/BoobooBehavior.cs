@@ -127,7 +127,7 @@ public class BoobooBehavior : MonoBehaviour
     {
         animator.SetTrigger(x);
     }
-    public void WalkStraightLine(Vector2 destination, float duration, TweenCallback del = null)
+    public void WalkStraightLine(Vector2 destination, float duration = 0, TweenCallback del = null)
     {
         if (transform.position.x != destination.x)
         {

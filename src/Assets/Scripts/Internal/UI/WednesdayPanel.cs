@@ -1,4 +1,5 @@
 using DG.Tweening;
+using PixelCrushers;
 using PixelCrushers.DialogueSystem;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,0 +1,4 @@
+public interface IInteractable
+{
+    bool IsNPC();
+}

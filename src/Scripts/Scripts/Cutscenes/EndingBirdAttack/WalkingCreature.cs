@@ -1,0 +1,169 @@
+using DG.Tweening;
+using System.Collections;
+using UnityEngine;
+using UnityEngine.Rendering;
+
+// A creature of the final sequence: walks in its room's local space and is put back in place at each time period.
+public class WalkingCreature : MonoBehaviour
+{
+    [SerializeField] protected EnvironmentDataController environmentDataController;
+    protected Animator animator;
+    protected Transform shadow;
+    protected Room myRoom;
+    private bool lockDirection;
+    private float walkDelay;
+
+    private void Awake()
+    {
+        animator = GetComponentInChildren<Animator>();
+        shadow = transform.Find("shadow");
+        myRoom = GetComponentInParent<EnvironmentRoom>().GetRoom();
+    }
+
+    protected virtual void OnEnable()
+    {
+        environmentDataController.timePeriodUpdated.OnEventRaised += ResetCreature;
+    }
+
+    private void OnDisable()
+    {
+        environmentDataController.timePeriodUpdated.OnEventRaised -= ResetCreature;
+    }
+
+    protected virtual void ResetCreature()
+    {
+        StopAllCoroutines();
+        transform.DOKill();
+        walkDelay = 0;
+        lockDirection = false;
+        SetShadow(true);
+        SetAnimatorBool("IsMoving", false);
+    }
+
+    protected NPCBehavior GetNPC(string x) { return NPCManager.Instance.GetNPC(x); }
+
+    public void SetPosition(Vector3 v)
+    {
+        transform.localPosition = v;
+    }
+
+    public virtual void SetDirection(bool x)
+    {
+        transform.localScale = new Vector3(x ? 1 : -1, 1, 1);
+    }
+
+    public void SetLockDirection(bool x)
+    {
+        lockDirection = x;
+    }
+
+    public void SetWalkDelay(float x)
+    {
+        walkDelay = x;
+    }
+
+    public void SetShadow(bool x)
+    {
+        shadow.GetComponent<SpriteRenderer>().enabled = x;
+    }
+
+    public void SetSortingOrder(int x)
+    {
+        GetComponent<SortingGroup>().sortingOrder = x;
+    }
+
+    public void SetMaskInteraction(bool x)
+    {
+        foreach (var sprite in GetComponentsInChildren<SpriteRenderer>())
+        {
+            sprite.maskInteraction = x ? SpriteMaskInteraction.VisibleOutsideMask : SpriteMaskInteraction.None;
+        }
+    }
+
+    public void SetAnimatorTrigger(string x)
+    {
+        animator.SetTrigger(x);
+    }
+
+    public void SetAnimatorBool(string x, bool y)
+    {
+        animator.SetBool(x, y);
+    }
+
+    public void DelayAnimatorTrigger(string x, float delay)
+    {
+        StartCoroutine(DelayTrigger(x, delay));
+    }
+
+    IEnumerator DelayTrigger(string x, float delay)
+    {
+        yield return new WaitForSeconds(delay);
+        SetAnimatorTrigger(x);
+    }
+
+    // Walks straight to a point; a duration of 0 takes as long as the distance.
+    public void WalkStraightLine(Vector2 destination, float duration = 0, TweenCallback function = null)
+    {
+        if (walkDelay > 0)
+        {
+            StartCoroutine(DelayWalk(() => WalkStraightLine(destination, duration, function)));
+            return;
+        }
+        if (duration == 0)
+        {
+            duration = Vector2.Distance(destination, transform.position);
+        }
+        if (!lockDirection && destination.x != transform.position.x)
+        {
+            SetDirection(destination.x > transform.position.x);
+        }
+        SetAnimatorBool("IsMoving", true);
+        transform.DOMove(destination, duration).SetEase(Ease.Linear).OnComplete(() =>
+        {
+            SetAnimatorBool("IsMoving", false);
+        }).onComplete += function;
+    }
+
+    // Walks the room's path to a point, or straight there when there is none.
+    public void WalkToPoint(Vector3 destination, float duration, bool setPlayerState, TweenCallback function, bool nearPoint = false)
+    {
+        if (walkDelay > 0)
+        {
+            StartCoroutine(DelayWalk(() => WalkToPoint(destination, duration, setPlayerState, function, nearPoint)));
+            return;
+        }
+        if (setPlayerState)
+        {
+            environmentDataController.AddWait();
+            function += environmentDataController.RemoveWait;
+        }
+        Vector3[] path = EnvironmentManager.Instance.GetPath(shadow.position, destination, nearPoint);
+        if (path == null)
+        {
+            WalkStraightLine(destination, duration, function);
+            return;
+        }
+        if (duration == 0)
+        {
+            duration = path.Length * 0.075f;
+        }
+        SetAnimatorBool("IsMoving", true);
+        transform.DOPath(path, duration, PathType.Linear, PathMode.Full3D).SetEase(Ease.Linear).OnWaypointChange(i =>
+        {
+            if (i < path.Length && !lockDirection && transform.position.x != path[i].x)
+            {
+                SetDirection(transform.position.x < path[i].x);
+            }
+        }).OnComplete(() =>
+        {
+            SetAnimatorBool("IsMoving", false);
+        }).onComplete += function;
+    }
+
+    IEnumerator DelayWalk(System.Action walk)
+    {
+        yield return new WaitForSeconds(walkDelay);
+        walkDelay = 0;
+        walk();
+    }
+}

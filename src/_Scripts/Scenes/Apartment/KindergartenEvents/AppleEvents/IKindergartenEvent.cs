@@ -1,0 +1,4 @@
+public interface IKindergartenEvent
+{
+    bool InvokeEvent(Room r);
+}

@@ -1,0 +1,80 @@
+// Stand-in for Unity's Animator, AnimatorClipInfo, AnimationClip and legacy Animation (UnityEngine).
+// No curves are sampled: the Animator remembers its parameters, layer weights and the state last played or triggered,
+// and reports that state as its current clip.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class AnimationClip : Object
+    {
+        public AnimationClip(string name) { this.name = name; }
+    }
+
+    public struct AnimatorClipInfo
+    {
+        private readonly AnimationClip c;
+        public AnimatorClipInfo(AnimationClip clip) { c = clip; }
+        public AnimationClip clip { get { return c; } }
+    }
+
+    public class Animator : Behaviour
+    {
+        private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
+        private readonly Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
+        private string state = "Entry";
+        private float stateTime;
+
+        public float speed = 1f;
+
+        public void SetTrigger(string name) { parameters[name] = true; EnterState(name, 0f); }
+        public void SetBool(string name, bool value) { parameters[name] = value; }
+        public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && v is bool && (bool)v; }
+
+        public void SetLayerWeight(int layerIndex, float weight) { layerWeights[layerIndex] = Mathf.Clamp01(weight); }
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { EnterState(stateName, normalizedTime); }
+
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
+        {
+            AnimationClip clip;
+            if (!clips.TryGetValue(state, out clip)) clips[state] = clip = new AnimationClip(state);
+            return new[] { new AnimatorClipInfo(clip) };
+        }
+
+        // A stable 32-bit FNV-1a hash of the name, standing in for Unity's name hash.
+        public static int StringToHash(string name)
+        {
+            unchecked
+            {
+                uint h = 2166136261;
+                foreach (char ch in name) { h ^= ch; h *= 16777619; }
+                return (int)h;
+            }
+        }
+
+        private void EnterState(string name, float normalizedTime)
+        {
+            state = name;
+            stateTime = float.IsInfinity(normalizedTime) || float.IsNaN(normalizedTime) ? 0f : normalizedTime;
+        }
+
+        private void Update() { stateTime += Time.deltaTime * speed; }
+    }
+
+    public class Animation : Behaviour
+    {
+        private string playing;
+
+        public AnimationClip clip;
+
+        public bool Play()
+        {
+            if (clip == null) return false;
+            playing = clip.name;
+            return true;
+        }
+
+        public bool Play(string animation) { playing = animation; return true; }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for Unity's Canvas and CanvasGroup (UnityEngine).
+namespace UnityEngine
+{
+    [RequireComponent(typeof(RectTransform))]
+    public class Canvas : Behaviour { }
+
+    public class CanvasGroup : Behaviour
+    {
+        private float a = 1f;
+        public float alpha { get { return a; } set { a = Mathf.Clamp01(value); } }
+        public bool blocksRaycasts = true;
+    }
+}
