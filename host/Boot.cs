@@ -7,6 +7,7 @@ public static class Boot
     public static void Start()
     {
         SceneManager.AddBuilder("TitleScreen", TitleScreenScene.Build);
+        SceneManager.AddBuilder("Kindergarten3", K3.Build);
         new GameObject("BootStrapper").AddComponent<BootStrapper>();
         Engine.Frame();
     }

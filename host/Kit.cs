@@ -29,7 +29,7 @@ public static class Kit
     {
         Button b = Add<Button>(name, parent);
         b.gameObject.AddComponent<Image>();
-        b.onClick.AddListener(onClick);
+        if (onClick != null) b.onClick.AddListener(onClick);
         return b;
     }
 

@@ -53,6 +53,7 @@ namespace UnityEngine
             foreach (var go in objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
             foreach (var so in assets.ToArray()) DestroyNow(so);
             objects.Clear(); components.Clear(); assets.Clear(); pendingDestroy.Clear();
+            ScriptableObject.heldAssets.Clear();
             Coroutine.Clear();
             frameCount = 0;
             holdAwake = 0;

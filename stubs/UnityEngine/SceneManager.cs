@@ -43,6 +43,8 @@ namespace UnityEngine.SceneManagement
             Engine.holdAwake++;
             try { builders[sceneName](); }
             finally { Engine.holdAwake--; }
+            foreach (var so in ScriptableObject.heldAssets.ToArray()) ScriptableObject.Enable(so);
+            ScriptableObject.heldAssets.Clear();
             foreach (var go in Engine.objects.ToArray())
                 if (!go.destroyed && go.transform.parent is null) Engine.SyncTree(go);
         }
