@@ -535,6 +535,7 @@ public class Gator : MonoBehaviour
         {
             SFXManager.instance.PlayEnvironmentSFX("LindaGrowl");
             SetAnimatorTrigger("HoldMouthOpen");
+            environmentDataController.RemoveWait();
         });
         
         gatorCollider.enabled = true;

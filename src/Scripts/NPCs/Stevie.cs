@@ -94,7 +94,7 @@ public class Stevie : NPCBehavior
         {
             SetPosition(startPos);
         }, false);
-        UpdateNPCStatus("GaurdingDoor");
+        UpdateNPCStatus("GuardingDoor");
         environmentDataController.AddStartEvent(InterceptJanitorWound, Room.Hallway, 1);
     }
 

@@ -13,6 +13,23 @@ namespace PixelCrushers.DialogueSystem
         public string actor;
     }
 
+    // Turns the conversation messages that its object receives into events that the scene wires.
+    public class DialogueSystemEvents : MonoBehaviour
+    {
+        [System.Serializable]
+        public class ConversationEvents
+        {
+            public UnityEvent<Transform> onConversationEnd = new UnityEvent<Transform>();
+        }
+
+        public ConversationEvents conversationEvents = new ConversationEvents();
+
+        private void OnConversationEnd(Transform actor)
+        {
+            conversationEvents.onConversationEnd.Invoke(actor);
+        }
+    }
+
     // Marks an object the player can use; the ProximitySelector sends it OnUse(Transform user).
     public class Usable : MonoBehaviour
     {

@@ -537,7 +537,7 @@ public class Davey : NPCBehavior
         Transform blood = GameObject.Find("ApplegateBloodColliderOffice").transform;
         foreach (Transform child in blood)
         {
-            blood.GetComponent<BoxCollider2D>().enabled = true;
+            child.GetComponent<BoxCollider2D>().enabled = true;
         }
         StartCoroutine(DelaySFX(1, "BasicHit"));
         DelayStartInteract(2f, "ItWorked");

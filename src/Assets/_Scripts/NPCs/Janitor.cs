@@ -822,9 +822,9 @@ public class Janitor : NPCBehavior
         GetNPC("Austin").WalkToAccessPoint(Room.Hallway, 0, false, delegate ()
         {
             GetNPC("Austin").ChangeRoom(Room.Playground, new Vector2(0.552f, -0.9f));
-            SetDirection(true);
-            SetLockDirection(true);
-            UpdateNPCStatus("PickingRockForJanitor");
+            GetNPC("Austin").SetDirection(true);
+            GetNPC("Austin").SetLockDirection(true);
+            GetNPC("Austin").UpdateNPCStatus("PickingRockForJanitor");
 
             if (DialogueLua.GetVariable("NPC.NuggetGoo").asInt == 2)
             {

@@ -100,7 +100,7 @@ public class SFXManager : MonoBehaviour
         }
         else
         {
-            musicMixer.audioMixer.SetFloat("MusicVolume", 0);
+            musicMixer.audioMixer.SetFloat("MusicVolume", -80);
         }
     }
 
@@ -114,7 +114,7 @@ public class SFXManager : MonoBehaviour
         }
         else
         {
-            environmentMixer.audioMixer.SetFloat("SFXVolume", 0);
+            environmentMixer.audioMixer.SetFloat("SFXVolume", -80);
         }
     }
 
@@ -128,7 +128,7 @@ public class SFXManager : MonoBehaviour
         }
         else
         {
-            uiMixer.audioMixer.SetFloat("UIVolume", 0);
+            uiMixer.audioMixer.SetFloat("UIVolume", -80);
         }
     }
 

@@ -69,6 +69,7 @@ public class Nurse : NPCBehavior
     }
     public void AddFinishWithEmmy()
     {
+        environmentDataController.AddNextAppleEvent(FinishWithEmmyEvent);
     }
     public void FinishWithEmmyGeneral()
     {

@@ -557,9 +557,9 @@ public class Austin : NPCBehavior
         GetNPC("Janitor").WalkStraightLine(new Vector2(-0.6f, -0.278f));
         yield return new WaitForSeconds(0.5f);
 
-        GetNPC("Janitor").EnterRoomFromAccessPoint(Room.Schoolyard, Room.Hallway);
+        EnterRoomFromAccessPoint(Room.Schoolyard, Room.Hallway);
         SetCameraToSelf();
-        WalkStraightLine(new Vector2(-0.8f, -0.175f));
+        WalkStraightLine(new Vector2(-0.8f, -0.175f), 0, () => environmentDataController.RemoveWait());
     }
 
     public void GetRockWithJanitorInactive()
