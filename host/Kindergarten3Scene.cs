@@ -178,7 +178,7 @@ public static class K3
     static OverlaySO[] Overlays()
     {
         List<OverlaySO> list = new List<OverlaySO>();
-        foreach (string name in new[] { "None", "Bandage", "Crown", "Gash", "Lion", "Scarecrow", "TinMan" })
+        foreach (string name in new[] { "None", "Bandage", "Crown", "Gash", "Lion", "Scarecrow", "TinMan", "TinManHeart" })
         {
             OverlaySO o = ScriptableObject.CreateInstance<OverlaySO>();
             Kit.Set(o, "overlayName", name);

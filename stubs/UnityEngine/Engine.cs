@@ -199,26 +199,33 @@ namespace UnityEngine
             return m;
         }
 
-        // A method taking the argument (or no parameter), for SendMessage.
+        // A method taking the argument, else one converting it from a string, else one with no parameter, for SendMessage.
         internal static MethodInfo FindWithArg(Type type, string name, object arg, out object[] args)
         {
+            MethodInfo converted = null, bare = null;
+            object[] convertedArgs = null;
             for (var t = type; t != null && t != typeof(Object); t = t.BaseType)
                 foreach (var mi in t.GetMethods(Flags))
                 {
                     if (mi.Name != name || mi.IsGenericMethodDefinition) continue;
                     var ps = mi.GetParameters();
-                    if (ps.Length == 0) { args = null; return mi; }
+                    if (ps.Length == 0) { bare = bare ?? mi; continue; }
                     if (ps.Length != 1) continue;
                     var pt = ps[0].ParameterType;
-                    if (arg == null ? !pt.IsValueType || Nullable.GetUnderlyingType(pt) != null : pt.IsInstanceOfType(arg)) { args = new[] { arg }; return mi; }
-                    if (arg is string s && (pt.IsPrimitive || pt.IsEnum))
+                    if (arg == null ? !pt.IsValueType || Nullable.GetUnderlyingType(pt) != null : pt.IsInstanceOfType(arg))
                     {
-                        try { args = new[] { pt.IsEnum ? Enum.Parse(pt, s) : Convert.ChangeType(s, pt, System.Globalization.CultureInfo.InvariantCulture) }; return mi; }
+                        if (arg == null) continue;
+                        args = new[] { arg }; return mi;
+                    }
+                    if (converted == null && arg is string s && (pt.IsPrimitive || pt.IsEnum))
+                    {
+                        try { convertedArgs = new[] { pt.IsEnum ? Enum.Parse(pt, s) : Convert.ChangeType(s, pt, System.Globalization.CultureInfo.InvariantCulture) }; converted = mi; }
                         catch (Exception) { }
                     }
                 }
+            if (converted != null) { args = convertedArgs; return converted; }
             args = null;
-            return null;
+            return bare;
         }
 
         internal static object Invoke(MethodInfo m, object target, object[] args)

@@ -47,17 +47,29 @@ namespace PixelCrushers
             SetFocus(target);
         }
 
+        // The panel plays its hide animation, then deactivates.
         public virtual void Close()
         {
             EventSystem es = eventSystem;
             if (es != null && es.currentSelectedGameObject != null)
                 for (Transform t = es.currentSelectedGameObject.transform; t != null; t = t.parent)
                     if (t == transform) { m_lastSelected = es.currentSelectedGameObject; break; }
-            m_panelState = PanelState.Closed;
+            m_panelState = PanelState.Closing;
             panelStack.Remove(this);
-            if (gameObject.activeSelf) gameObject.SetActive(false);
+            if (gameObject.activeInHierarchy) StartCoroutine(HideAfterAnimation());
+            else m_panelState = PanelState.Closed;
             RefocusTop();
         }
+
+        private System.Collections.IEnumerator HideAfterAnimation()
+        {
+            yield return new WaitForSecondsRealtime(HideDuration);
+            if (m_panelState != PanelState.Closing) yield break;
+            m_panelState = PanelState.Closed;
+            gameObject.SetActive(false);
+        }
+
+        private const float HideDuration = 0.25f;
 
         public void SetFocus(GameObject selectable)
         {

@@ -500,7 +500,7 @@ public class Carla : NPCBehavior
     public override void WalkHomeEndDay(float duration)
     {
         
-        if(PixelCrushers.DialogueSystem.QuestLog.GetQuestState("CarlaStudyHall") != PixelCrushers.DialogueSystem.QuestState.Active && PixelCrushers.DialogueSystem.QuestLog.GetQuestState("CarlaStudyHall") != PixelCrushers.DialogueSystem.QuestState.Abandoned)
+        if(PixelCrushers.DialogueSystem.QuestLog.GetQuestState("CarlaStudyHall") != PixelCrushers.DialogueSystem.QuestState.Unassigned && PixelCrushers.DialogueSystem.QuestLog.GetQuestState("CarlaStudyHall") != PixelCrushers.DialogueSystem.QuestState.Failure)
         {
             WalkToEndDayPoint(duration);
             GetPlayerController().SetEndDay(true);
