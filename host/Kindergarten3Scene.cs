@@ -151,6 +151,9 @@ public static class K3
         foreach (Room vent in new[] { global::Room.Classroom, global::Room.Office, global::Room.NurseOffice, global::Room.Bathroom, global::Room.Hallway })
             Door(rooms[vent], global::Room.None, 0, true);
         Door(rooms[global::Room.Classroom], global::Room.None, 1, true);
+        VentOpener ventOpener = Kit.Add<VentOpener>("VentOpener");
+        Room[] ventRooms = { global::Room.Bathroom, global::Room.Classroom, global::Room.Cafeteria, global::Room.Library, global::Room.NurseOffice, global::Room.Closet };
+        Kit.Set(ventOpener, "vents", Array.ConvertAll(ventRooms, r => Interactable(r + "Vent", rooms[r].transform, "VentOpen")));
         GameObject pathFinding = Kit.Obj("PathFinding", em.transform);
         Grid grid = pathFinding.AddComponent<Grid>();
         grid.gridWorldSize = new Vector2(6f, 3.2f);
@@ -173,6 +176,17 @@ public static class K3
         a.accessID = id;
         a.fromVent = vent;
         a.transform.localPosition = new Vector3(vent ? 0f : -2f + (int)from * 0.2f, -0.5f, 0f);
+    }
+
+    // A prop that the player can use and the code shows, hides or changes (InteractableObjectBehavior), with its alternate sprites.
+    public static InteractableObjectBehavior Interactable(string name, Transform parent, params string[] sprites)
+    {
+        InteractableObjectBehavior o = Add<InteractableObjectBehavior>(name, parent);
+        o.gameObject.AddComponent<SpriteRenderer>();
+        o.gameObject.AddComponent<BoxCollider2D>();
+        o.GetComponent<DialogueSystemTrigger>().conversation = name;
+        Kit.Set(o, "alternateSprites", Array.ConvertAll(sprites, s => new Sprite(s)));
+        return o;
     }
 
     static OverlaySO[] Overlays()

@@ -1,0 +1,111 @@
+using PixelCrushers.DialogueSystem;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class DayLoopTests : GameTest
+{
+    static Transform Player => GameObject.Find("Player").transform;
+    static string Lua(string name) => DialogueLua.GetVariable(name).asString;
+
+    // Title screen, file 1, the Wednesday card and the new file's tutorial.
+    static void StartDay()
+    {
+        Boot.Start();
+        Run("wait 4", "click PlayButton", "click File1", "wait 10");
+    }
+
+    // The period that a conversation moves the day to, as its SendMessage does.
+    static void ChangePeriod(string period, string room)
+    {
+        Run("send EnvironmentManager ChangeTimePeriod " + period + " " + room, "wait 3");
+    }
+
+    [Fact]
+    public void TheDayStartsInTheBedroomAfterTheTutorial()
+    {
+        StartDay();
+        Assert.Equal("Kindergarten3", SceneManager.GetActiveScene().name);
+        Assert.Equal("1", Lua("TimePeriod"));
+        Assert.Equal("Bedroom", Lua("CurrentLocation"));
+        Assert.Equal(PlayerState.Actionable, K3.Edc.GetPlayerState());
+        Assert.False(SaveLoadFile.LoadGame(0).newFile);
+    }
+
+    [Fact]
+    public void TheMoveInputWalksThePlayerUntilReleased()
+    {
+        StartDay();
+        Vector3 start = Player.position;
+        Run("input Move 1 0", "wait 0.5");
+        Assert.InRange(Player.position.x - start.x, 0.4f, 0.6f);
+        Run("input Move 0 0", "wait 0.1");
+        float stopped = Player.position.x;
+        Run("wait 0.5");
+        Assert.Equal(stopped, Player.position.x);
+    }
+
+    [Fact]
+    public void InteractingNextToAnNpcPlaysItsConversation()
+    {
+        StartDay();
+        ChangePeriod("SchoolyardTime", "Schoolyard");
+        Transform nugget = GameObject.Find("Nugget").transform;
+        for (int i = 0; i < 300 && Vector2.Distance(Player.position, nugget.position) > 0.15f; i++)
+        {
+            Vector2 d = (nugget.position - Player.position).normalized;
+            Commands.Run("input Move " + d.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + d.y.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            Engine.Frame();
+        }
+        Run("input Move 0 0", "input Interact", "wait 0.5");
+        Assert.Equal(PlayerState.Dialogue, K3.Edc.GetPlayerState());
+        Run("wait 3", "click Response1", "wait 1");
+        Assert.Equal(PlayerState.Actionable, K3.Edc.GetPlayerState());
+    }
+
+    [Fact]
+    public void EachAppleCountsAndTheLastOneEndsTheDay()
+    {
+        StartDay();
+        ChangePeriod("SchoolyardTime", "Schoolyard");
+        Assert.Equal("Schoolyard", Lua("CurrentLocation"));
+        for (int apple = 1; apple <= 4; apple++)
+        {
+            Run("input Eat", "wait 1");
+            Assert.Equal(apple.ToString(), Lua("Apples"));
+        }
+        Run("input Eat", "wait 30");
+        Assert.Equal(2, SaveLoadFile.LoadGame(0).Day);
+        Assert.Equal("Bedroom", Lua("CurrentLocation"));
+        Assert.Equal("0", Lua("Apples"));
+    }
+
+    [Fact]
+    public void ChangingRoomsMovesThePlayerThereAndRunsItsStartEvents()
+    {
+        StartDay();
+        ChangePeriod("SchoolyardTime", "Schoolyard");
+        bool ran = false;
+        K3.Edc.AddStartEvent(() => ran = true, Room.Hallway);
+        Run("send EnvironmentManager ChangeRoom Hallway", "wait 2");
+        Assert.Equal("Hallway", Lua("CurrentLocation"));
+        Assert.Equal(Vector3.zero, GameObject.Find("EnvironmentManager/Hallway").transform.position);
+        Assert.Equal(GameObject.Find("EnvironmentManager/Hallway/FromSchoolyard").transform.position, Player.position);
+        Assert.True(ran);
+    }
+
+    [Fact]
+    public void RestartingAPeriodLoadsItsCheckpoint()
+    {
+        StartDay();
+        ChangePeriod("SchoolyardTime", "Schoolyard");
+        Run("wait 0.1");
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(dataDir, "save_1.json")));
+        DialogueLua.SetVariable("StudyHall", true);
+        Run("input Eat", "wait 1", "input Eat", "wait 1");
+        Assert.Equal("2", Lua("Apples"));
+        ChangePeriod("SchoolyardTime", "Schoolyard");
+        Assert.Equal("0", Lua("Apples"));
+        Assert.False(DialogueLua.GetVariable("StudyHall").asBool);
+    }
+}
