@@ -5,21 +5,6 @@ using Xunit;
 
 public class DayLoopTests : GameTest
 {
-    static Transform Player => GameObject.Find("Player").transform;
-    static string Lua(string name) => DialogueLua.GetVariable(name).asString;
-
-    // Title screen, file 1, the Wednesday card and the new file's tutorial.
-    static void StartDay()
-    {
-        Boot.Start();
-        Run("wait 4", "click PlayButton", "click File1", "wait 10");
-    }
-
-    // The period that a conversation moves the day to, as its SendMessage does.
-    static void ChangePeriod(string period, string room)
-    {
-        Run("send EnvironmentManager ChangeTimePeriod " + period + " " + room, "wait 3");
-    }
 
     [Fact]
     public void TheDayStartsInTheBedroomAfterTheTutorial()

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using Xunit;
 
@@ -14,6 +15,22 @@ public abstract class GameTest : IDisposable
     {
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
         Engine.Reset();
+    }
+
+    protected static Transform Player => GameObject.Find("Player").transform;
+    protected static string Lua(string name) => DialogueLua.GetVariable(name).asString;
+
+    // Title screen, file 1, the Wednesday card and the new file's tutorial.
+    protected static void StartDay()
+    {
+        Boot.Start();
+        Run("wait 4", "click PlayButton", "click File1", "wait 10");
+    }
+
+    // Moves the day to a period, as a conversation's SendMessage does.
+    protected static void ChangePeriod(string period, string room)
+    {
+        Run("send EnvironmentManager ChangeTimePeriod " + period + " " + room, "wait 3");
     }
 
     protected static void Run(params string[] commands)
