@@ -8,6 +8,7 @@ public static class Boot
     {
         SceneManager.AddBuilder("TitleScreen", TitleScreenScene.Build);
         SceneManager.AddBuilder("Kindergarten3", K3.Build);
+        SceneManager.AddBuilder("CreditsScene", CreditsSceneBuilder.Build);
         new GameObject("BootStrapper").AddComponent<BootStrapper>();
         Engine.Frame();
     }

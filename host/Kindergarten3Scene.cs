@@ -167,6 +167,11 @@ public static class K3
         K3Player.Build();
         K3UI.Build();
         K3Npcs.Build();
+        K3PropsA.Build();
+        K3PropsB.Build();
+        K3PropsC.Build();
+        K3Puzzles.Build();
+        K3Creatures.Build();
     }
 
     static void Door(EnvironmentRoom room, Room from, int id, bool vent)
