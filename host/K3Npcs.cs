@@ -18,10 +18,10 @@ public static class K3Npcs
     static readonly Type Door = typeof(InteractableObjectBehavior);
 
     // Class, name, room at the scene's start, the room of its start point at SchoolyardTime, MorningTime, LunchTime,
-    // RecessTime and EndTime (None or missing: no point, the NPC waits off-screen), and its animation-event class.
+    // RecessTime, EndTime and NuggetTime (None or missing: no point, the NPC waits off-screen), and its animation-event class.
     static readonly (Type type, string name, Room home, Room[] at, Type events)[] Table =
     {
-        (typeof(Nugget), "Nugget", Schoolyard, Kid, typeof(NuggetAnimationEvents)),
+        (typeof(Nugget), "Nugget", Schoolyard, new[] { Schoolyard, Classroom, Cafeteria, Playground, Schoolyard, NuggetCave }, typeof(NuggetAnimationEvents)),
         (typeof(Alice), "Alice", Schoolyard, Kid, null),
         (typeof(Davey), "Davey", Schoolyard, Kid, typeof(DaveyAnimationEvents)),
         (typeof(Austin), "Austin", Schoolyard, Kid, null),
@@ -190,7 +190,7 @@ public static class K3Npcs
         Transform rig = Kit.Add<Animator>(n.name == "Stevie" ? "Stevie_Root" : "PlayerRoot", t).transform;
         Transform body = Kit.Obj("bodyBone", rig).transform;
         Kit.Add<SpriteRenderer>("body", body);
-        SpriteRenderer head = Kit.Add<SpriteRenderer>("head", body);
+        SpriteRenderer head = Kit.Add<SpriteRenderer>("head", Kit.Obj("headBone", rig).transform);
         foreach (string side in new[] { "Right", "Left" }) Kit.Add<SpriteRenderer>("arm" + side, Kit.Obj("arm" + side + "Bone", body).transform);
         if (n.events != null) K3.Wire(rig.gameObject.AddComponent(n.events));
         if (n.events == null || !typeof(AnimationEvents).IsAssignableFrom(n.events)) rig.gameObject.AddComponent<AnimationEvents>();

@@ -281,7 +281,11 @@ public static class K3UI
 
     static void BuildBedroom(Transform bedroom)
     {
-        ItemShelfBehavior shelf = Kit.Add<ItemShelfBehavior>("ItemShelf", bedroom);
+        // The shelf's conversation opens the item select.
+        InteractableObjectBehavior shelfProp = K3.Interactable("ItemShelf", bedroom);
+        shelfProp.transform.localPosition = new Vector3(0.5f, -0.6f, 0f);
+        shelfProp.GetComponent<BoxCollider2D>().size = new Vector2(0.3f, 0.3f);
+        ItemShelfBehavior shelf = shelfProp.gameObject.AddComponent<ItemShelfBehavior>();
         Kit.Set(shelf, "itemSprites", Array.ConvertAll(Items, i => Kit.Add<SpriteRenderer>("Shelf" + i, shelf.transform)));
 
         MonstermonShelvesController shelves = K3.Add<MonstermonShelvesController>("MonstermonShelves", bedroom);

@@ -281,6 +281,8 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
     {
         transform.parent = r.parent.parent.GetComponent<EnvironmentRoom>().GetNPCTransform();
         SetPosition(r.localPosition);
+        myRoom = r.parent.parent.GetComponent<EnvironmentRoom>().GetRoom();
+        UpdateDialogueRoom();
     }
 
     public void SetPortraitIndex(string x) { SetPortraitIndex(int.Parse(x)); }

@@ -42,6 +42,9 @@ public class RCCarBehavior : MonoBehaviour
         DeactivateCar();
         spriteRenderer.enabled = true;
         transform.localPosition = new Vector3(-2.361f, -1.02f);
+        GameObject.Find("CarStartTrigger").GetComponent<BoxCollider2D>().enabled = true;
+        GameObject.Find("RCCarBase").GetComponent<BoxCollider2D>().enabled = true;
+        GameObject.Find("RCCarUsed").GetComponent<InteractableObjectBehavior>().SetInteractableObject(false);
         if (environmentDataController.GetCurrentTime() == TimePeriod.EndTime && QuestLog.GetQuestState("NuggetRecess") != QuestState.Success)
         {
             GameObject.Find("CarStartTrigger").GetComponent<BoxCollider2D>().enabled = false;

@@ -56,7 +56,7 @@ public class Stevie : NPCBehavior
                 GameObject.Find("DoorToLibrary").GetComponent<BoxCollider2D>().enabled = true;
                 if (DialogueLua.GetVariable("NPC.StevieLostCrutchCafeteria").asBool)
                 {
-                    ChangeRoom(Room.Cafeteria, startPoints[TimePeriod.LunchTime].position);
+                    ChangeRoom(Room.Cafeteria, startPoints[TimePeriod.LunchTime].localPosition);
                     SetAnimatorTrigger("Trip");
                     UpdateNPCStatus("Pillow");
                     GameObject.Find("RestrictedSectionTrigger").GetComponent<BoxCollider2D>().enabled = false;

@@ -41,18 +41,21 @@ namespace PixelCrushers.DialogueSystem
         public string conversation;
         public Transform conversationActor;
         public Transform conversationConversant;
+        public UnityEvent onExecute = new UnityEvent();
 
         public void OnUse(Transform actor)
         {
             if (trigger == DialogueSystemTriggerEvent.OnUse && isActiveAndEnabled) Fire(actor);
         }
 
-        // Starts the conversation between the actor (conversationActor, else the interactor) and the conversant (conversationConversant, else this object).
+        // Starts the conversation between the actor (conversationActor, else the interactor) and the conversant (conversationConversant,
+        // else this object), if it has one, then invokes onExecute.
         public void Fire(Transform actor)
         {
-            if (string.IsNullOrEmpty(conversation)) return;
-            DialogueManager.StartConversation(conversation, conversationActor != null ? conversationActor : actor,
-                conversationConversant != null ? conversationConversant : transform);
+            if (!string.IsNullOrEmpty(conversation))
+                DialogueManager.StartConversation(conversation, conversationActor != null ? conversationActor : actor,
+                    conversationConversant != null ? conversationConversant : transform);
+            onExecute.Invoke();
         }
     }
 

@@ -33,12 +33,12 @@ public class RegisAnimationEvents : AnimationEvents
         if(cannonTarget == "Player"){
             float t = .15f;
             Vector3 headPoint = NPCManager.Instance.GetPlayerController().GetHeadTransform().position;
-            Vector3 offset = (headPoint - cannonStartPoint.position.normalized) * .1f;
+            Vector3 offset = (headPoint - cannonStartPoint.position).normalized * .1f;
             Vector3 dest = NPCManager.Instance.GetPlayerController().transform.position + offset - new Vector3(.1f,0);
             if(cannonDeath == "EarlyLab"){
                 t = .1f;
                 dest = new Vector3(.363f,.181f);//Pants
-                offset = (dest - cannonStartPoint.position.normalized) * .1f;
+                offset = (dest - cannonStartPoint.position).normalized * .1f;
             }
             cannonProjectile.DOMove(dest, t).SetEase(Ease.Linear).OnComplete(() => {
                 SFXManager.instance.PlayEnvironmentSFX("CannonExplosion");

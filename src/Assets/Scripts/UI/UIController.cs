@@ -182,6 +182,7 @@ public class UIController : MonoBehaviour
     {
         SFXManager.instance.PlayConfirm();
         SetScreenDarken(0);
+        currentOpenPanel = null;
     }
 
 }

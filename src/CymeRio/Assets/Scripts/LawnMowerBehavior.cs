@@ -83,6 +83,7 @@ public class LawnMowerBehavior : MonoBehaviour
    }
    void RunOverBooboo()
    {
+      killPlayer = false;
       SetAnimatorTrigger("Booboo");
       SetAnimatorTrigger("StartWheels");
       

@@ -74,7 +74,7 @@ public class DeathPanel : UIPanel
                 return (int)MonstermonList.cockatester;
             case "Gator":
                 return (int)MonstermonList.gatonay;
-            case "Rabbit": case "AlcoveBunny":
+            case "Rabbit": case "AlcoveBunny": case "AlcoveRabbit":
                 return (int)MonstermonList.snuffalupagus;
             case "Fire": case "FireLeaveBathroom": case "FireUseApple":
                 return (int)MonstermonList.fox;

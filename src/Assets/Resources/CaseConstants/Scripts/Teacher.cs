@@ -32,6 +32,7 @@ public class Teacher : NPCBehavior
     [SerializeField] private ParticleSystem steam;
     [SerializeField] private BoxCollider2D burnTrigger;
     [SerializeField] private AppleEvent teacherBurn;
+    private Coroutine runningOnFire;
 
     //body part stuff
     [SerializeField] private SpriteRenderer armLeft;
@@ -778,7 +779,7 @@ public class Teacher : NPCBehavior
         WalkToPoint(new Vector3(-0.75f, -0.65f), 2f, false, () =>
         {
             environmentDataController.RemoveWait();
-            StartCoroutine(RunBackAndForth());
+            runningOnFire = StartCoroutine(RunBackAndForth());
         }, false);
     }
 
@@ -839,6 +840,8 @@ public class Teacher : NPCBehavior
         if (GetCurrentNPCStatus() == "OnFire")
         {
             //run to opposite side of room to put out flame
+            StopCoroutine(runningOnFire);
+            burnTrigger.enabled = false;
             transform.DOKill();
             WalkStraightLine(new Vector2(-1.89f, -0.2f), 2f, null, false, false);
 

@@ -227,7 +227,7 @@ public class BoobooBehavior : MonoBehaviour
         FacePlayer();
         environmentDataController.SetPlayerState(PlayerState.Dead, false);
         NPCManager.Instance.SetCameraToTransform(transform);
-        StartCoroutine(WaitHowlKill());
+        StartCoroutine(WaitHowlKill("BoobooHallway"));
     }
     private IEnumerator WaitHowlKill(string dm)
     {

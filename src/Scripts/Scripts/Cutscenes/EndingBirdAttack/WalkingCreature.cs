@@ -16,7 +16,7 @@ public class WalkingCreature : MonoBehaviour
     private void Awake()
     {
         animator = GetComponentInChildren<Animator>();
-        shadow = transform.Find("shadow");
+        shadow = transform.Find("shadow") ?? transform.Find("Shadow");
         myRoom = GetComponentInParent<EnvironmentRoom>().GetRoom();
     }
 

@@ -69,7 +69,7 @@ public class Nugget : NPCBehavior
                     ChangeRoom(Room.Classroom, new Vector2(-0.883f, -0.3f));
                     environmentDataController.AddAppleEvent(4, fullTransform);
                 }
-                else if (QuestLog.GetQuestEntryState("NuggetMorningTime", 1) == QuestState.Failure)
+                else if (QuestLog.GetQuestEntryState("NuggetMorningTime", 1) == QuestState.Success)
                 {
                     if (QuestLog.GetQuestState("NuggetMorningTime") == QuestState.Failure)
                     {
@@ -81,7 +81,7 @@ public class Nugget : NPCBehavior
                     SetDirection(true);
                     SetLockDirection(true);
                 }
-                else if (QuestLog.GetQuestState("FinalMorningTime") == QuestState.Failure)
+                else if (QuestLog.GetQuestState("FinalMorningTime") == QuestState.Success)
                 {
                     environmentDataController.AddStartEvent(() => DelayStartInteract(0.5f, "Bad"), Room.Hallway, 0);
                     guppyGooHeld.enabled = false;
@@ -119,7 +119,7 @@ public class Nugget : NPCBehavior
                 {
                     ChangeRoom(Room.Classroom, new Vector2(0, 20));
                 }
-                else if (QuestLog.GetQuestState("NuggetLunch") == QuestState.Failure)
+                else if (QuestLog.GetQuestState("NuggetLunch") == QuestState.Success)
                 {
                     SetDirection(true);
                     SetLockDirection(true);
@@ -132,7 +132,7 @@ public class Nugget : NPCBehavior
                     ChangeRoom(Room.Library, new Vector2(-0.62f, -0.985f));
                     QuestLog.SetQuestState("NuggetLunch", QuestState.Abandoned);
                 }
-                else if (QuestLog.GetQuestState("FinalMorningTime") == QuestState.Failure)
+                else if (QuestLog.GetQuestState("FinalMorningTime") == QuestState.Success)
                 {
                     ChangeRoom(Room.Lab2, new Vector2(-2.7f, -0.5f));
                     HoldGuppyCured();
@@ -140,7 +140,7 @@ public class Nugget : NPCBehavior
                 break;
 
             case TimePeriod.EndTime:
-                if (QuestLog.GetQuestState("NuggetRecess") == QuestState.Failure)
+                if (QuestLog.GetQuestState("NuggetRecess") == QuestState.Success)
                 {
                     ChangeRoom(Room.Lab, new Vector2(-1.6f, -0.382f));
                     SetDirection(false);
