@@ -71,8 +71,17 @@ public static class K3PropsA
         Kit.Set(Kit.Add<SplinePositioner>("NuggetDivePathFollower", K3.Room(Playground)), "points",
             new[] { new Vector3(-1.1f, -0.4f), new Vector3(-1.2f, 0.1f), new Vector3(-1.3f, -0.6f) });
 
+        // What the NPCs show only once a storyline turns it on: Nugget's cure glow and guppies, the Wolf's axe, Applegate's
+        // phone, the closed first stall, Agnes's floor goo.
+        foreach (string name in new[] { "Nugget/NuggetCureGlow", "GuppyCuredHeld", "GuppyMask", "Nugget/guppyGooHeld", "Applegate_Wolf/axeSprite",
+            "Applegate_Library/phoneSprite", "Stall1" })
+            GameObject.Find(name).GetComponent<SpriteRenderer>().enabled = false;
+        GameObject.Find("Stall1").GetComponent<BoxCollider2D>().enabled = false;
+        GameObject.Find("Agnes/floorGoo").GetComponent<SpriteRenderer>().color = Color.clear;
+
         // At NuggetTime Nugget drops into the cave from above.
         GameObject.Find("Nugget NuggetTime").transform.localPosition = new Vector3(0f, 1.5f, 0f);
+
         Kit.Add<Animation>("FarewellPanel", K3.Canvas);
         K3.Interactable("AliceDiary", K3.Room(Classroom));
 

@@ -3,6 +3,7 @@ using System.Reflection;
 using PixelCrushers.DialogueSystem;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Rendering;
 using Xunit;
 
 // The storylines of NPCBehavior, Nugget, the Teacher, the Applegates, Agnes, the Nurse, the Principal and NuggetCult.
@@ -38,7 +39,7 @@ public class NpcATests : GameTest
         Assert.Equal(new Vector3(0f, 100f, 0f), Npc("Nugget").transform.localPosition);
         Near(GameObject.Find("Felix MorningTime").transform.position, Npc("Felix").transform.position);
         Assert.Equal("Classroom", DialogueLua.GetActorField("Felix", "CurrentRoom").asString);
-        Assert.True(Npc("Felix").HeadTransform().Find("overlay").GetComponent<SpriteRenderer>().enabled);
+        Assert.Equal("Crown", Npc("Felix").HeadTransform().Find("overlay").GetComponent<SpriteRenderer>().sprite.name);
     }
 
     [Fact]
@@ -158,6 +159,7 @@ public class NpcATests : GameTest
         Assert.Equal("InStall", Status("Nugget"));
         Assert.False(GameObject.Find("Stall1Open/Stall1OpenDoor"));
         Assert.True(Prop<SpriteRenderer>("Stall1").enabled);
+        Assert.Equal(-10, Npc("Nugget").GetComponent<SortingGroup>().sortingOrder);
     }
 
     [Fact]
@@ -187,6 +189,17 @@ public class NpcATests : GameTest
         Near(new Vector3(-1.89f, -0.2f, 0f), Npc("Teacher").transform.localPosition);
         Assert.Equal("SweetRelief", Status("Teacher"));
         Assert.False(Npc("Teacher").transform.Find("BurnTrigger").GetComponent<BoxCollider2D>().enabled);
+    }
+
+    [Fact]
+    public void AtTheEndOfTheDayTheTeacherSendsTheKidsHome()
+    {
+        StartDay();
+        ChangePeriod("EndTime", "Schoolyard");
+        Assert.NotNull(GameObject.Find("EndDayMask"));
+        Run("wait 8");
+        Near(new Vector3(0f, 20f, 0f), Npc("Nugget").transform.localPosition);
+        Near(new Vector3(0f, 20f, 0f), Npc("Alice").transform.localPosition);
     }
 
     [Fact]
@@ -303,6 +316,54 @@ public class NpcATests : GameTest
     }
 
     [Fact]
+    public void ARomeoPlanInTheSchoolyardStartsTheMorningWithRomeo()
+    {
+        StartDay();
+        QuestLog.SetQuestEntryState("NuggetSchoolyard", 1, QuestState.Success);
+        ChangePeriod("MorningTime", "Classroom");
+        Assert.Equal("StartRomeo", Status("Teacher"));
+        Assert.Equal(QuestState.Failure, QuestLog.GetQuestEntryState("NuggetSchoolyard", 2));
+        Assert.True(Queued(4, "Teacher", "endMorningTime"));
+    }
+
+    [Fact]
+    public void DaveysMorningEscapeEmptiesTheLunchCounterAndStudyHall()
+    {
+        StartDay();
+        QuestLog.SetQuestState("DaveyMorningTime", QuestState.Success);
+        ChangePeriod("LunchTime", "Cafeteria");
+        Assert.Equal(new Vector3(0f, 100f, 0f), Npc("Applegate_Lunch").transform.localPosition);
+        Assert.False(Queued(4, "Applegate_Lunch", "EndLunch"));
+        Assert.True(Prop<BoxCollider2D>("DoorToHallwayLovelett").enabled);
+        ChangePeriod("RecessTime", "Playground");
+        Assert.Equal("AllowVent", Status("Applegate_Library"));
+        Assert.False(Queued(4, "Applegate_Library", "endStudyHall"));
+    }
+
+    [Fact]
+    public void TheNurseIsGoneAtRecessOnceNuggetKilledHer()
+    {
+        StartDay();
+        DialogueLua.SetVariable("Env.NuggetKilledNurse", true);
+        ChangePeriod("RecessTime", "Playground");
+        Assert.True(DialogueLua.GetVariable("Env.BrokeEmptyClassDoor").asBool);
+        Assert.Equal(Room.Classroom, Npc("Nurse").GetMyRoom());
+        Assert.Equal(new Vector3(0f, 20f, 0f), Npc("Nurse").transform.localPosition);
+    }
+
+    [Fact]
+    public void ThePrincipalHangsInChainsAtLunch()
+    {
+        StartDay();
+        ChangePeriod("LunchTime", "Lab");
+        Near(new Vector3(2.19f, -0.17f, 0f), Npc("Principal").transform.localPosition);
+        Assert.Equal(4, DialogueLua.GetActorField("Principal", "PortraitIndex").asInt);
+        Assert.False(Npc("Principal").GetComponent<BoxCollider2D>().enabled);
+        Run("send Principal HideChains");
+        Assert.False(Field<SpriteRenderer[]>(Npc("Principal"), "chains")[0].enabled);
+    }
+
+    [Fact]
     public void ThePrincipalSucksThePlayerBackToClass()
     {
         StartDay();
@@ -314,7 +375,7 @@ public class NpcATests : GameTest
     }
 
     [Fact]
-    public void NuggetCultRisesFromTheBedroomRug()
+    public void NuggetCultRisesFromTheBedroomRugAndBringsTheApocalypse()
     {
         StartDay();
         Assert.Equal(Room.Bedroom, Npc("NuggetCult").GetMyRoom());
@@ -322,5 +383,11 @@ public class NpcATests : GameTest
         Run("send NuggetCult AscendFromTheRug", "wait 6.5");
         Near(new Vector3(0.42f, -0.5f, 0f), Npc("NuggetCult").transform.localPosition);
         Assert.Equal("Greetings", Status("NuggetCult"));
+        DialogueManager.StopAllConversations();
+        ChangePeriod("TrueEndTime", "Schoolyard");
+        Assert.Equal(Room.Schoolyard, Npc("NuggetCult").GetMyRoom());
+        Assert.False(Prop<SpriteRenderer>("Birb").enabled);
+        Assert.NotNull(GameObject.Find("Apocalypse"));
+        Assert.Equal("Mood", Status("NuggetCult"));
     }
 }

@@ -20,8 +20,6 @@ namespace DG.Tweening
             => Add(new ValueTweener<float>(() => getter(), x => setter(x), endValue, (a, b, t) => a + (b - a) * t, (a, b) => a + b),
                 null, duration);
 
-        public static Sequence Sequence() => Add(new Sequence(), null, 0);
-
         internal static T Add<T>(T t, object target, float duration) where T : Tween
         {
             if (updater == null)
@@ -36,8 +34,6 @@ namespace DG.Tweening
             tweens.Add(t);
             return t;
         }
-
-        internal static void Remove(Tween t) => tweens.Remove(t);
 
         internal static int Kill(object target, bool complete)
         {

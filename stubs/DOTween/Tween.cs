@@ -1,6 +1,5 @@
-// Stand-in for DOTween's Tween, Tweener, Sequence, callbacks and enums (DG.Tweening).
+// Stand-in for DOTween's Tween, Tweener, callbacks and enums (DG.Tweening).
 using System;
-using System.Collections.Generic;
 
 namespace DG.Tweening
 {
@@ -16,26 +15,25 @@ namespace DG.Tweening
     public abstract class Tween
     {
         public TweenCallback onComplete;
-        internal TweenCallback onStart, onUpdate;
         internal TweenCallback<int> onWaypointChange;
         internal object target;
-        internal float delay, duration, elapsed;
+        internal float duration, elapsed;
         internal int loops = 1;
         internal LoopType loopType;
         internal Ease ease = Ease.OutQuad;
-        internal bool isRelative, isIndependentUpdate, started, completed, killed, inSequence;
+        internal bool isRelative, isIndependentUpdate, started, completed, killed;
 
-        internal float FullDuration => loops < 0 ? float.PositiveInfinity : delay + duration * loops;
+        internal float FullDuration => loops < 0 ? float.PositiveInfinity : duration * loops;
 
         protected abstract void Startup();
         protected abstract void Apply(float easedPosition);
 
-        // Moves the tween to time t (seconds since it was created, delay included).
+        // Moves the tween to time t (seconds since it was created).
         internal void Goto(float t)
         {
-            if (killed || (completed && !inSequence) || t < delay) return;
-            if (!started) { started = true; Startup(); onStart?.Invoke(); }
-            float local = t - delay, pos;
+            if (killed || completed) return;
+            if (!started) { started = true; Startup(); }
+            float local = t, pos;
             bool done = loops >= 0 && local >= duration * loops;
             int loop;
             if (done) { pos = 1; loop = loops - 1; }
@@ -43,11 +41,10 @@ namespace DG.Tweening
             else { loop = (int)(local / duration); pos = local / duration - loop; }
             if (loopType == LoopType.Yoyo && loop % 2 == 1) pos = 1 - pos;
             Apply(Evaluate(ease, pos));
-            onUpdate?.Invoke();
             if (done && !completed)
             {
                 completed = true;
-                if (!inSequence) killed = true;
+                killed = true;
                 onComplete?.Invoke();
             }
         }
@@ -122,43 +119,6 @@ namespace DG.Tweening
                 waypoint += waypoint < wp ? 1 : -1;
                 onWaypointChange?.Invoke(waypoint);
             }
-        }
-    }
-
-    public sealed class Sequence : Tween
-    {
-        struct Item { public float at; public Tween tween; public TweenCallback callback; }
-        readonly List<Item> items = new List<Item>();
-        float lastStart, lastTime = -1;
-
-        internal Sequence() { ease = Ease.Linear; }
-
-        internal Sequence Add(float at, Tween t, TweenCallback callback)
-        {
-            if (t != null) { t.inSequence = true; DOTween.Remove(t); }
-            items.Add(new Item { at = at, tween = t, callback = callback });
-            lastStart = at;
-            duration = Math.Max(duration, at + (t != null ? t.FullDuration : 0));
-            return this;
-        }
-
-        internal Sequence Interval(float interval) { lastStart = duration; duration += interval; return this; }
-
-        internal float LastStart => lastStart;
-
-        protected override void Startup() { }
-
-        protected override void Apply(float p)
-        {
-            float time = p * duration;
-            if (time < lastTime && loopType == LoopType.Restart) lastTime = -1;
-            for (int i = 0; i < items.Count; i++)
-            {
-                Item it = items[i];
-                if (it.tween != null) it.tween.Goto(time - it.at);
-                else if (lastTime < it.at && time >= it.at) it.callback?.Invoke();
-            }
-            lastTime = time;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for DOTween's TweenSettingsExtensions (DG.Tweening): chainable settings, callbacks and Sequence building.
+// Stand-in for DOTween's TweenSettingsExtensions (DG.Tweening): chainable settings and callbacks.
 namespace DG.Tweening
 {
     public static class TweenSettingsExtensions
@@ -14,19 +14,8 @@ namespace DG.Tweening
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
         { t.isIndependentUpdate = isIndependentUpdate; return t; }
 
-        public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
-
-        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static T OnWaypointChange<T>(this T t, TweenCallback<int> action) where T : Tween
         { t.onWaypointChange = action; return t; }
-
-        public static Sequence Append(this Sequence s, Tween t) => s.Add(s.duration, t, null);
-        public static Sequence Join(this Sequence s, Tween t) => s.Add(s.LastStart, t, null);
-        public static Sequence Insert(this Sequence s, float atPosition, Tween t) => s.Add(atPosition, t, null);
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback) => s.Add(s.duration, null, callback);
-
-        public static Sequence AppendInterval(this Sequence s, float interval) => s.Interval(interval);
     }
 }

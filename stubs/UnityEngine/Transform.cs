@@ -83,8 +83,6 @@ namespace UnityEngine
             return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
         }
 
-        public int childCount { get { return children.Count; } }
-
         public Transform GetChild(int index) { return children[index]; }
 
         public Transform Find(string n)
