@@ -29,7 +29,7 @@ public static class K3
         { "deathChannel", "callDeath" }, { "runEndDay", "callEndDay" },
     };
 
-    public static readonly string[] Music = { "TitleScreen", "KG1Title", "KG3ThemeNew", "LabTheme", "BedroomTheme", "BeastTheme", "FinalBossTheme", "ShakespeareTheme" };
+    public static readonly string[] Music = { "TitleScreen", "KG1Title", "KG3ThemeNew", "LabTheme", "BedroomTheme", "BeastTheme", "FinalBossTheme", "ShakespeareTheme", "EndWorld" };
 
     public static EnvironmentDataController Edc
     {
@@ -233,7 +233,7 @@ public static class K3
         cont.textAnimatorPlayer = subtitle.subtitleText.GetComponent<TypewriterCore>();
         subtitle.continueButton = cont.GetComponent<Button>();
 
-        PortraitController portrait = Add<PortraitController>("Portrait", panelImage.transform);
+        PortraitController portrait = Add<PortraitController>("Portrait", ui.transform);
         Kit.Set(portrait, "portrait", portrait.gameObject.AddComponent<Image>());
         Kit.Set(portrait, "overlayImage", Kit.Add<Image>("Overlay", portrait.transform));
         Kit.Set(portrait, "mText", subtitle.subtitleText.GetComponent<TextAnimator_TMP>());

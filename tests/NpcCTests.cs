@@ -154,6 +154,19 @@ public class NpcCTests : GameTest
     }
 
     [Fact]
+    public void CindyWalksToTheDollHouseInTheMorningAndQueuesHerFail()
+    {
+        StartDay();
+        Quest("AliceSchoolyard");
+        ChangePeriod("MorningTime", "Classroom");
+        EndConversation();
+        Run("wait 4");
+        Assert.Equal("StartHouse", Status("Cindy"));
+        Assert.True(Queued(0, "Cindy", "failHouse1"));
+        Assert.False(K3.Edc.GetWaiting());
+    }
+
+    [Fact]
     public void CindyKicksEmmysGardenAndSpitsOnIt()
     {
         StartDay();
