@@ -69,7 +69,7 @@ public static class K3Npcs
         ("FireAxeProp", Classroom, typeof(SpriteRenderer)), ("FireAxeHeld", Classroom, typeof(HeldObjectBehavior)),
         ("FireAxeDragTrail", Classroom, typeof(TrailRenderer)), ("ApplegateClassroomBloodTrail", Classroom, typeof(SpriteRenderer)),
         ("DoorToHallwayFromCafeteria", Cafeteria, typeof(BoxCollider2D)), ("DoorToHallwayLovelett", Cafeteria, typeof(BoxCollider2D)),
-        ("LovelettCafeteriaTrigger", Cafeteria, typeof(BoxCollider2D)), ("FireAxeTrailSprite", Cafeteria, typeof(SpriteRenderer)),
+        ("LovelettCafeteriaTrigger", Cafeteria, typeof(BoxCollider2D)), ("FireAxeTrailSprite", Classroom, typeof(SpriteRenderer)),
         ("ApplegateHallwayBloodTrail", Hallway, typeof(SpriteRenderer)), ("StevieHallwayBlockerFinal", Hallway, typeof(BoxCollider2D)),
         ("DoorToLibrary", Hallway, typeof(BoxCollider2D)), ("FelixBloodHallway1", Hallway, typeof(SpriteRenderer)),
         ("FelixBloodHallway2", Hallway, typeof(SpriteRenderer)), ("ApplegateOfficeBloodTrail", Office, typeof(SpriteRenderer)),

@@ -1957,9 +1957,9 @@ public class PlayerController : SerializedMonoBehaviour
         }
         else 
         {
-            if (QuestLog.GetQuestState("FelixStudyHall") == QuestState.Success)
+            if (QuestLog.GetQuestState("FelixStudyHall") == QuestState.Failure)
             {
-                if (QuestLog.GetQuestEntryState("FelixStudyHall", 3) == QuestState.Success)
+                if (QuestLog.GetQuestEntryState("FelixStudyHall", 3) == QuestState.Failure)
                 {
                     WalkToPoint(new Vector3(-1.348f, -0.9f), 3, () =>
                     {

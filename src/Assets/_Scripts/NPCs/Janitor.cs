@@ -42,6 +42,7 @@ public class Janitor : NPCBehavior
         GameObject.Find("Main Camera").GetComponent<Camera>().orthographicSize = 1.2f;
 
         draggable = false;
+        witnessedDrop = false;
         SetAnimatorBool("Attack", false);
         ResetFromBag();
         switch (environmentDataController.GetCurrentTime())
@@ -438,6 +439,7 @@ public class Janitor : NPCBehavior
         SetCameraToSelf();
         WalkToPoint(new Vector2(0.066f, -0.562f), 1, false, delegate ()
         {
+            witnessedDrop = true;
             DelayStartInteract(0.5f, "FinishedDrag");
             GameObject.Find("GarbageBagTrapDoor").GetComponent<SpriteRenderer>().enabled = true;
             SetAnimatorBool("HoldingBag", false);
