@@ -254,7 +254,7 @@ public static class K3Npcs
     }
 
     // The body parts a component's empty serialized fields name: a placeholder sprite, or a child renderer or particle system.
-    static void Parts(MonoBehaviour c)
+    internal static void Parts(MonoBehaviour c)
     {
         for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

@@ -86,7 +86,7 @@ public static class K3Puzzles
         Kit.Set(follower, "target", player.transform);
         Kit.Set(lawnMower, "maskFollower", follower);
         Kit.Set(lawnMower, "mowerMasks", new[] { Kit.Add<SpriteMask>("MowerMask1", follower.transform), Kit.Add<SpriteMask>("MowerMask2", follower.transform) });
-        Parts(lawnMower);
+        K3Npcs.Parts(lawnMower);
         Kit.Add<SpriteRenderer>("BoobooLawnMowerBlood", K3.Room(Playground)).color = new Color(1f, 1f, 1f, 0f);
 
         // Schoolyard: Emmy's plant monsters; the green one moves Cindy (onlyOne).
@@ -102,7 +102,7 @@ public static class K3Puzzles
             Kit.Set(plant, "grabbyTentacle", Kit.Obj("GrabbyTentacle", go.transform).transform);
             Kit.Set(plant, "bodyPart", Hidden("bodyPart", go.transform));
             Kit.Set(plant, "thrownBodyPart", Hidden("thrownBodyPart", go.transform));
-            Parts(plant);
+            K3Npcs.Parts(plant);
             Kit.Set(emmy, color.ToLower() + "Monster", plant);
         }
         Hidden("BackWallSpatterSchoolyard", K3.Room(Schoolyard));
@@ -115,12 +115,12 @@ public static class K3Puzzles
         Kit.Set(beanstalk, "shake", shake);
         Kit.Set(beanstalk, "beanStalkSprite", Hidden("BeanstalkSprite", beanstalk.transform));
         Kit.Set(beanstalk, "beanStalkMask", Kit.Add<SpriteMask>("BeanstalkMask", beanstalk.transform).transform);
-        Parts(beanstalk);
+        K3Npcs.Parts(beanstalk);
         DollHouseDropBehavior dollHouse = Kit.Add<DollHouseDropBehavior>("DollHouse", K3.Room(Classroom));
         dollHouse.transform.localPosition = new Vector3(-0.475f, 2.2f);
         Kit.Set(dollHouse, "torsoSprites", new[] { Hidden("TorsoLeft", dollHouse.transform), Hidden("TorsoRight", dollHouse.transform) });
         Kit.Set(dollHouse, "bloodsplatter", Hidden("bloodsplatter", dollHouse.transform));
-        Parts(dollHouse);
+        K3Npcs.Parts(dollHouse);
 
         // Office: the pit under the trap door.
         OfficePitBehavior pit = K3.Add<OfficePitBehavior>("OfficePit", K3.Room(Office));
@@ -137,13 +137,13 @@ public static class K3Puzzles
         Kit.Set(anvil, "bloodPuddle", Hidden("bloodPuddle", anvil.transform));
         Kit.Set(anvil, "sfxName", "Bang");
         Kit.Set(anvil, "deathVarName", "Anvil");
-        Parts(anvil);
+        K3Npcs.Parts(anvil);
         TrapDoorBehavior trapDoor = K3.Add<TrapDoorBehavior>("TrapDoor");
         trapDoor.transform.position = new Vector3(0f, 20f);
         Kit.Set(trapDoor, "player", player);
         Kit.Set(trapDoor, "animator", trapDoor.gameObject.AddComponent<Animator>());
         Kit.Set(trapDoor, "camShake", shake);
-        Parts(trapDoor);
+        K3Npcs.Parts(trapDoor);
     }
 
     // The lab: the code floor (nine shape tiles, clear, submit) and its screen, Alice's code sheets, the RC car, and what the codes work.
@@ -253,7 +253,7 @@ public static class K3Puzzles
         antiGoo2.gameObject.AddComponent<SortingGroup>();
         Kit.Set(lasers, "antiGoo2Particles", antiGoo2);
         foreach (string hidden in new[] { "shatter1", "shatter2", "gooCrack1", "gooCrack2" }) Kit.Set(lasers, hidden, Hidden(hidden, lasers.transform));
-        Parts(lasers);
+        K3Npcs.Parts(lasers);
     }
 
     static void Launcher(string name, Transform room)
@@ -298,18 +298,5 @@ public static class K3Puzzles
     static NPCBehavior Npc(string name)
     {
         return GameObject.Find(name).GetComponent<NPCBehavior>();
-    }
-
-    // The parts that a component's empty serialized fields name: a placeholder sprite, or a child renderer or particle system.
-    static void Parts(MonoBehaviour c)
-    {
-        for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (f.GetValue(c) as Object != null || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
-                if (f.FieldType == typeof(Sprite)) f.SetValue(c, new Sprite(f.Name));
-                else if (f.FieldType == typeof(SpriteRenderer)) f.SetValue(c, Kit.Add<SpriteRenderer>(f.Name, c.transform));
-                else if (f.FieldType == typeof(ParticleSystem)) f.SetValue(c, Kit.Add<ParticleSystem>(f.Name, c.transform));
-            }
     }
 }
