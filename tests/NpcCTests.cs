@@ -299,6 +299,19 @@ public class NpcCTests : GameTest
     }
 
     [Fact]
+    public void LilyStopsShortOfThePlayerAndKeepsHerFacingOnTheLunchExit()
+    {
+        StartDay();
+        ChangePeriod("LunchTime", "Cafeteria");
+        EndConversation();
+        Run("send Lily WalkToPlayerNuggetDead", "wait 4");
+        Assert.True(Vector3.Distance(Player.position, Npc("Lily").transform.position) > 0.05f);
+        EndConversation();
+        Run("send Lily SetLeft", "send Lily LeaveLunch", "wait 0.5");
+        Assert.Equal(-1f, Npc("Lily").transform.localScale.x);
+    }
+
+    [Fact]
     public void LilysReturnToTheCafeteriaDependsOnHowNuggetsLunchWent()
     {
         StartDay();

@@ -157,7 +157,7 @@ public class Lily : NPCBehavior
         {
             DelayStartInteract(0.5f, "Glad");
             environmentDataController.RemoveWait();
-        });
+        }, true);
     }
 
     void LeaveFail()
@@ -192,6 +192,7 @@ public class Lily : NPCBehavior
 
     void LeaveLunch()
     {
+        SetLockDirection(true);
         WalkStraightLine(new Vector2(2.41f, -0.531f), duration: 1.5f, callback: () =>
         {
             ChangeRoom(Room.Alcove, Vector2.zero);
@@ -376,9 +377,9 @@ public class Lily : NPCBehavior
 
     void ApproachDad()
     {
+        SetLockDirection(true);
         WalkStraightLine(new Vector2(2f, -0.373f));
         GetNPC("Nugget").WalkStraightLine(new Vector2(1.838f, -0.546f));
-        SetLockDirection(true);
     }
 
     void GoToFinalDoor()
