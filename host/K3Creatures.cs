@@ -7,6 +7,7 @@ using Dreamteck.Splines;
 using Com.LuisPedroFonseca.ProCamera2D;
 using UnityEngine;
 using UnityEngine.Rendering;
+using static Kit;
 using static Room;
 using Object = UnityEngine.Object;
 
@@ -297,11 +298,6 @@ public static class K3Creatures
         SpriteRenderer s = Kit.Add<SpriteRenderer>(name, parent);
         s.enabled = false;
         return s;
-    }
-
-    static void Set(object target, params object[] pairs)
-    {
-        for (int i = 0; i < pairs.Length; i += 2) Kit.Set(target, (string)pairs[i], pairs[i + 1]);
     }
 
     // The parts that the creature's components' empty serialized fields name: a placeholder sprite or material, a hidden

@@ -8,6 +8,7 @@ using Dreamteck.Splines;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.Rendering;
+using static Kit;
 using static Room;
 using Object = UnityEngine.Object;
 
@@ -246,11 +247,6 @@ public static class K3Npcs
         GameObject go = Kit.Obj(name, K3.Room(Schoolyard));
         go.AddComponent<Animation>();
         return go.transform;
-    }
-
-    static void Set(object target, params object[] pairs)
-    {
-        for (int i = 0; i < pairs.Length; i += 2) Kit.Set(target, (string)pairs[i], pairs[i + 1]);
     }
 
     // The body parts a component's empty serialized fields name: a placeholder sprite, or a child renderer or particle system.

@@ -20,9 +20,10 @@ public static class Kit
         return Obj(name, parent).AddComponent<T>();
     }
 
-    public static void Set(object target, string field, object value)
+    // Sets serialized fields by name: Set(target, "field", value, "field", value...).
+    public static void Set(object target, params object[] pairs)
     {
-        SerializedFields.Set(target, field, value);
+        for (int i = 0; i < pairs.Length; i += 2) SerializedFields.Set(target, (string)pairs[i], pairs[i + 1]);
     }
 
     public static Button Button(string name, Transform parent, UnityAction onClick)

@@ -7,16 +7,6 @@ using Xunit;
 public class EndingTests : GameTest
 {
     static Transform Find(string name) => GameObject.Find(name).transform;
-    static string DeathMessage => GameObject.Find("DeathPanel/DeathMessage")?.GetComponent<TMP_Text>().text;
-    static string Status(string actor) => DialogueLua.GetActorField(actor, "Status").asString;
-    static void Quest(string quest) => QuestLog.SetQuestState(quest, QuestState.Success);
-    static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, expected + " != " + actual);
-
-    // Walks the player through the doors, room by room.
-    static void Go(params string[] rooms)
-    {
-        foreach (string room in rooms) Run("send EnvironmentManager ChangeRoom " + room, "wait 1.5");
-    }
 
     [Fact]
     public void BoobooWalksUpAndHisBiteKillsWithTheKeyHeWasGiven()

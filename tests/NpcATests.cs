@@ -1,7 +1,5 @@
 using System.Collections;
-using System.Reflection;
 using PixelCrushers.DialogueSystem;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Xunit;
@@ -10,12 +8,7 @@ using Xunit;
 public class NpcATests : GameTest
 {
     static NPCBehavior Npc(string name) => NPCManager.Instance.GetNPC(name);
-    static string Status(string name) => DialogueLua.GetActorField(name, "Status").asString;
     static T Prop<T>(string name) where T : Component => GameObject.Find(name).GetComponent<T>();
-    static string DeathMessage => Prop<TMP_Text>("DeathPanel/DeathMessage").text;
-
-    static T Field<T>(object o, string name) =>
-        (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
 
     // Whether the NPC's AppleEvent field is queued on apple i.
     static bool Queued(int i, string npc, string field)
@@ -23,11 +16,6 @@ public class NpcATests : GameTest
         object apple = Field<System.Array>(K3.Edc, "apples").GetValue(i);
         return Field<IList>(apple, "events").Contains(Field<AppleEvent>(Npc(npc), field));
     }
-
-    static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, expected + " != " + actual);
-
-    // The NPC's conversation shows its line, then the player picks the reply that ends it.
-    static void EndConversation() => Run("wait 3", "click Response1", "wait 1");
 
     [Fact]
     public void APeriodPlacesEachNpcAtItsStartPointAndParksTheDead()

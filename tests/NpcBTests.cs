@@ -1,27 +1,14 @@
 using PixelCrushers.DialogueSystem;
-using TMPro;
 using UnityEngine;
 using Xunit;
 
 // The storylines of the Janitor, Davey, Felix, Austin, Monty, Carla, Billy and Beep Boop in the started game.
 public class NpcBTests : GameTest
 {
-    static string Status(string actor) => DialogueLua.GetActorField(actor, "Status").asString;
     static string RoomOf(string actor) => DialogueLua.GetActorField(actor, "CurrentRoom").asString;
     static bool Shown(string name) => GameObject.Find(name).GetComponent<SpriteRenderer>().enabled;
     static string Sprite(string name) => GameObject.Find(name).GetComponent<SpriteRenderer>().sprite.name;
     static bool On(string name) => GameObject.Find(name).GetComponent<Collider2D>().enabled;
-    static string DeathMessage => GameObject.Find("DeathPanel/DeathMessage")?.GetComponent<TMP_Text>().text;
-    static void Quest(string quest, QuestState state) => QuestLog.SetQuestState(quest, state);
-
-    // Walks the player through the doors, room by room.
-    static void Go(params string[] rooms)
-    {
-        foreach (string room in rooms) Run("send EnvironmentManager ChangeRoom " + room, "wait 1.5");
-    }
-
-    // Ends the conversation on screen by picking its first response.
-    static void Answer() => Run("wait 1", "click Response1", "wait 1");
 
     [Fact]
     public void TheJanitorDropsHisBagOnTheOfficeTrapDoorAndGolfsTheArmoryKeyOutOfThePit()
@@ -29,12 +16,12 @@ public class NpcBTests : GameTest
         StartDay();
         Quest("JanitorMorningTime", QuestState.Active);
         ChangePeriod("MorningTime", "Classroom");
-        Answer();
+        EndConversation();
         Go("Hallway", "Office");
         Run("send Janitor DropBag", "wait 2");
         Assert.Equal("FinishedDrag", Status("Janitor"));
         Assert.True(Shown("GarbageBagTrapDoor"));
-        Answer();
+        EndConversation();
         Run("send Janitor OpenTrapDoor", "wait 6");
         Assert.False(Shown("GarbageBagTrapDoor"));
         Assert.Equal("WaitingForKey", Status("Janitor"));
@@ -50,12 +37,12 @@ public class NpcBTests : GameTest
         StartDay();
         Quest("JanitorMorningTime", QuestState.Active);
         ChangePeriod("MorningTime", "Classroom");
-        Answer();
+        EndConversation();
         Go("Hallway", "Office");
         Run("send Janitor DropBag", "wait 2", "send Janitor DropBagFullMissedDrop");
         Assert.Equal("FinishedDrag", Status("Janitor"));
         ChangePeriod("MorningTime", "Classroom");
-        Answer();
+        EndConversation();
         Assert.Equal("bagArm", Sprite("Janitor/arm"));
         Run("send Janitor DropBagInactive", "send Janitor DropBagFullMissedDrop");
         Assert.Equal("defaultArm", Sprite("Janitor/arm"));
@@ -84,8 +71,8 @@ public class NpcBTests : GameTest
         ChangePeriod("LunchTime", "Cafeteria");
         Assert.Equal("HeyKid", Status("Davey"));
         Assert.True(Shown("FireAxeTrailSprite"));
-        Answer();
-        Answer();
+        EndConversation();
+        EndConversation();
         Run("send Davey LeaveCafeteria", "wait 4");
         Assert.Equal("NurseOffice", RoomOf("Davey"));
         Assert.Equal("StartDavey", Status("Nurse"));
@@ -118,7 +105,7 @@ public class NpcBTests : GameTest
         Run("send Felix ClimbLadder", "wait 6");
         Assert.Equal("RoofLeft", RoomOf("Felix"));
         Assert.Equal("IsIt", Status("Felix"));
-        Answer();
+        EndConversation();
         Run("send Felix LightFlare", "wait 0.5");
         Assert.Equal("armRight", GameObject.Find("Flare_Held").transform.parent.name);
         Run("wait 7");
@@ -137,10 +124,10 @@ public class NpcBTests : GameTest
         Run("send Austin WalkToEmmyRockPoint", "wait 2");
         Assert.Equal("WalkToRock", Status("Austin"));
         Assert.Equal("armRight", GameObject.Find("SchoolyardStone").transform.parent.name);
-        Answer();
+        EndConversation();
         Run("send Austin ThrowRockAtEmmy", "wait 2");
         Assert.Equal("6", DialogueLua.GetActorField("Emmy", "PortraitIndex").asString);
-        Answer();
+        EndConversation();
         Run("send Austin ThrowRockAtWindow", "wait 1");
         Assert.True(Shown("SmashedWindow"));
         Assert.True(On("SmashedWindow"));
@@ -175,7 +162,7 @@ public class NpcBTests : GameTest
         Run("wait 10");
         Assert.True(Shown("SchoolyardCrater"));
         Assert.Equal("ForYou", Status("Monty"));
-        Answer();
+        EndConversation();
         Run("send Monty FinishDaySerum", "wait 12");
         Assert.True(SaveLoadFile.LoadGame(0).unlocks[5]);
     }
@@ -187,10 +174,10 @@ public class NpcBTests : GameTest
         Quest("CarlaSchoolyard", QuestState.Active);
         ChangePeriod("MorningTime", "Classroom");
         Assert.Equal("StartCarlaVent", Status("Carla"));
-        Answer();
+        EndConversation();
         Run("send Carla AppearInVent", "wait 2");
         Assert.True(GameObject.Find("ClassroomVentMask").GetComponent<SpriteMask>().enabled);
-        Answer();
+        EndConversation();
         Run("send Carla DropScrewdriver", "wait 1", "send Carla OpenClassroomVent");
         Assert.Equal("Screwdriver", DialogueLua.GetVariable("Inventory").asString);
         Assert.Equal("OpenedVent", Status("Carla"));
@@ -226,7 +213,7 @@ public class NpcBTests : GameTest
     {
         StartDay();
         ChangePeriod("MorningTime", "Classroom");
-        Answer();
+        EndConversation();
         Run("send BeepBoopClassroom CrashIntoStage", "send BeepBoopClassroom/BeepBoop_Root FireProjectile", "wait 3");
         Assert.False(Shown("FireAxeGlass"));
         Assert.False(Shown("AxeChain1"));

@@ -1,7 +1,5 @@
 using System.Collections;
-using System.Reflection;
 using PixelCrushers.DialogueSystem;
-using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -9,21 +7,7 @@ using Xunit;
 public class NpcCTests : GameTest
 {
     static NPCBehavior Npc(string name) => NPCManager.Instance.GetNPC(name);
-    static string Status(string name) => DialogueLua.GetActorField(name, "Status").asString;
     static T Prop<T>(string name) where T : Component => GameObject.Find(name).GetComponent<T>();
-    static string DeathMessage => Prop<TMP_Text>("DeathPanel/DeathMessage").text;
-    static void Quest(string quest, QuestState state = QuestState.Success) => QuestLog.SetQuestState(quest, state);
-    static void Go(string room) => Run("send EnvironmentManager ChangeRoom " + room, "wait 2");
-
-    static T Field<T>(object o, string name)
-    {
-        for (System.Type t = o.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(o);
-        }
-        return default;
-    }
 
     // Whether the object's AppleEvent field is queued on apple i.
     static bool Queued(int i, string owner, string field)
@@ -33,11 +17,6 @@ public class NpcCTests : GameTest
             if (Field<AppleEvent>(m, field) is AppleEvent e) return events.Contains(e);
         return false;
     }
-
-    static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, expected + " != " + actual);
-
-    // The NPC's conversation shows its line, then the player picks the reply that ends it.
-    static void EndConversation() => Run("wait 1", "click Response1", "wait 1");
 
     [Fact]
     public void RegisLeavesHisOfficeMeetingToChaseLilyIntoTheAlcove()

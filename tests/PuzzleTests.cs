@@ -30,12 +30,8 @@ public class PuzzleTests : GameTest
         Run("input Interact", "wait 0.5");
     }
 
-    static void GoTo(string room) { Run("send EnvironmentManager ChangeRoom " + room, "wait 2"); }
-
     // The line the running conversation shows ("" when none runs).
     static string Line => DialogueManager.isConversationActive ? DialogueManager.currentConversationState.subtitle.formattedText.text : "";
-    static string Status(string actor) => DialogueLua.GetActorField(actor, "Status").asString;
-    static string DeathMessage => GameObject.Find("DeathMessage")?.GetComponent<TMP_Text>().text;
     static bool Shown(string name) => GameObject.Find(name).GetComponent<SpriteRenderer>().enabled;
     static string Clip(string name) => GameObject.Find(name).GetComponentInChildren<Animator>().GetCurrentAnimatorClipInfo(0)[0].clip.name;
     static Transform Find(string name) => GameObject.Find(name).transform;
@@ -65,7 +61,7 @@ public class PuzzleTests : GameTest
     {
         StartDay();
         ChangePeriod(period, "Schoolyard");
-        if (room != "Schoolyard") GoTo(room);
+        if (room != "Schoolyard") Go(room);
     }
 
     [Fact]
@@ -87,8 +83,8 @@ public class PuzzleTests : GameTest
     {
         StartIn("SchoolyardTime", "Cafeteria");
         foreach (string duck in new[] { "YellowDuck", "BlueDuck", "BlueDuck", "RedDuck", "BlueDuck" }) Run("send DuckPuzzle " + duck);
-        GoTo("Hallway");
-        GoTo("Cafeteria");
+        Go("Hallway");
+        Go("Cafeteria");
         foreach (string duck in new[] { "YellowDuck", "BlueDuck", "BlueDuck", "RedDuck", "BlueDuck", "RedDuck" }) Run("send DuckPuzzle " + duck);
         Run("send Player ShakeMachineDuck", "wait 1");
         Assert.Equal("2", Lua("Code.VendingSuccess"));
@@ -122,11 +118,11 @@ public class PuzzleTests : GameTest
         string[] right = { "MoveRed", "MoveBlue", "MoveYellow", "MoveBlue", "MoveYellow", "MoveRed" };
         foreach (string move in new[] { "MoveBlue" }.Concat(right)) Run("send CarPuzzle " + move, "wait 0.6");
         Assert.Equal("false", Lua("CarPuzzle.RightCode"));
-        GoTo("Hallway");
+        Go("Hallway");
         Assert.Equal(-0.4f, Find("BlueCar").localPosition.x, 3);
         foreach (string move in right) Run("send CarPuzzle " + move, "wait 0.6");
         Assert.Equal("true", Lua("CarPuzzle.RightCode"));
-        GoTo("EmptyClassroom");
+        Go("EmptyClassroom");
         Assert.Equal("false", Lua("CarPuzzle.RightCode"));
         Assert.Equal(-0.4f, Find("RedCar").localPosition.x, 3);
     }
@@ -193,12 +189,12 @@ public class PuzzleTests : GameTest
         Run("wait 3");
         Assert.Equal(-0.139f, Find("GatorLab").localPosition.y, 3);
 
-        GoTo("RoofRight");
+        Go("RoofRight");
         Use("RoofCodeSheet");
         Assert.True(K3.Canvas.Find("RoofCodePanel").gameObject.activeSelf);
         int[] monstermon = SheetCode("RoofCodePanel", "SlideCode");
         Run("click RoofCodePanelCloseButton");
-        GoTo("Lab");
+        Go("Lab");
         foreach (int shape in monstermon) Use(Tile(shape));
         Assert.Equal("true", Lua("Env.MMCode"));
         Use("SubmitTile");
@@ -252,7 +248,7 @@ public class PuzzleTests : GameTest
         Assert.True(Shown("RCCarUsed"));
 
         ChangePeriod("SchoolyardTime", "Schoolyard");
-        GoTo("Lab");
+        Go("Lab");
         Assert.False(Shown("RCCarUsed"));
         Use("RCCarBase");
         Assert.True(pc.IsControllingCar());
@@ -428,7 +424,7 @@ public class PuzzleTests : GameTest
         Assert.Equal(2.7f, Find("BeanstalkMask").position.y, 3);
         Assert.Equal("BeanstalkPotBroken", Find("BeanstalkPot").GetComponent<SpriteRenderer>().sprite.name);
         Assert.False(K3.Edc.GetWaiting());
-        GoTo("Bathroom");
+        Go("Bathroom");
         Run("send Player EnterBathroomVent Classroom", "wait 3");
         Assert.Equal("OnBeanstalk", Status("PlayerCharacter"));
         Assert.Null(DeathMessage);

@@ -4,14 +4,10 @@ namespace Febucci.UI.Core.Parsing
     public class ActionMarker
     {
         public string[] parameters;
-
-        public ActionMarker(params string[] parameters) { this.parameters = parameters ?? new string[0]; }
     }
 
     public class EventMarker
     {
         public string name;
-
-        public EventMarker(string name) { this.name = name; }
     }
 }

@@ -9,7 +9,6 @@ namespace HeathenEngineering.SteamworksIntegration.API
         public static class Client
         {
             private static readonly HashSet<string> unlocked = new HashSet<string>();
-            private static readonly HashSet<string> stored = new HashSet<string>();
 
             public static void SetAchievement(string achievementApiName)
             {
@@ -17,8 +16,8 @@ namespace HeathenEngineering.SteamworksIntegration.API
                 Console.WriteLine("Achievement: " + achievementApiName);
             }
 
-            // Commits the achievements set so far (Steam uploads them here).
-            public static void StoreStats() { stored.UnionWith(unlocked); }
+            // Steam uploads the achievements set so far here; there is no Steam.
+            public static void StoreStats() { }
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Animator, AnimatorClipInfo, AnimationClip and legacy Animation (UnityEngine).
-// No curves are sampled: the Animator remembers its parameters, layer weights and the state last played or triggered,
+// No curves are sampled: the Animator remembers its parameters and the state last played or triggered,
 // and reports that state as its current clip.
 using System.Collections.Generic;
 
@@ -20,20 +20,18 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-        private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
         private readonly Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
         private string state = "Entry";
-        private float stateTime;
 
         public float speed = 1f;
 
-        public void SetTrigger(string name) { parameters[name] = true; EnterState(name, 0f); }
+        public void SetTrigger(string name) { parameters[name] = true; EnterState(name); }
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && v is bool && (bool)v; }
 
-        public void SetLayerWeight(int layerIndex, float weight) { layerWeights[layerIndex] = Mathf.Clamp01(weight); }
+        public void SetLayerWeight(int layerIndex, float weight) { }
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { EnterState(stateName, normalizedTime); }
+        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { EnterState(stateName); }
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
@@ -53,28 +51,18 @@ namespace UnityEngine
             }
         }
 
-        private void EnterState(string name, float normalizedTime)
-        {
-            state = name;
-            stateTime = float.IsInfinity(normalizedTime) || float.IsNaN(normalizedTime) ? 0f : normalizedTime;
-        }
-
-        private void Update() { stateTime += Time.deltaTime * speed; }
+        private void EnterState(string name) { state = name; }
     }
 
     public class Animation : Behaviour
     {
-        private string playing;
-
         public AnimationClip clip;
 
         public bool Play()
         {
-            if (clip == null) return false;
-            playing = clip.name;
-            return true;
+            return clip != null;
         }
 
-        public bool Play(string animation) { playing = animation; return true; }
+        public bool Play(string animation) { return true; }
     }
 }

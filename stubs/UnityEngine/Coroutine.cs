@@ -21,18 +21,6 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public sealed class WaitUntil
-    {
-        internal readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-    }
-
-    public sealed class WaitWhile
-    {
-        internal readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         static readonly List<Coroutine> running = new List<Coroutine>();
@@ -114,8 +102,6 @@ namespace UnityEngine
                 case null: return true;
                 case WaitForSeconds _: return Time.timeAsDouble >= resumeAt - 1e-6;
                 case WaitForSecondsRealtime _: return Time.unscaledTimeAsDouble >= resumeAt - 1e-6;
-                case WaitUntil u: return u.predicate();
-                case WaitWhile w: return !w.predicate();
                 case Coroutine c: return c.done;
                 default: return true;
             }

@@ -27,7 +27,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return trans; } }
-        public GameObject gameObject { get { return this; } }
         public int layer { get; set; }
         public bool activeSelf { get { return active; } }
 
@@ -112,7 +111,6 @@ namespace UnityEngine
             foreach (var child in go.trans.children) Collect(child.gameObject, includeInactive, into);
         }
 
-        public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
 
         public T GetComponentInParent<T>(bool includeInactive)
         {

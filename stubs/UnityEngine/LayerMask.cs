@@ -5,9 +5,6 @@ namespace UnityEngine
     {
         int mask;
 
-        public int value { get { return mask; } set { mask = value; } }
-
         public static implicit operator int(LayerMask m) { return m.mask; }
-        public static implicit operator LayerMask(int intVal) { return new LayerMask { mask = intVal }; }
     }
 }

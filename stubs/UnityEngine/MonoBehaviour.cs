@@ -19,18 +19,6 @@ namespace UnityEngine
             return Coroutine.Start(this, routine);
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = MessageMethods.FindWithArg(GetType(), methodName, null, out var args);
-            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            var routine = (IEnumerator)m.Invoke(this, BindingFlags.DoNotWrapExceptions, null, args, null);
-            return StartCoroutine(routine);
-        }
-
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
         public void StopAllCoroutines() { Coroutine.StopAll(this); }
     }

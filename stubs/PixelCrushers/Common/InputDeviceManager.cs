@@ -3,15 +3,11 @@ using UnityEngine;
 
 namespace PixelCrushers
 {
-    public delegate bool GetInputButtonDownDelegate(string buttonName);
-
     public class InputDeviceManager : MonoBehaviour
     {
         public static InputDeviceManager instance { get; private set; }
 
         public string submitButton = "Submit";
-        // Asked by IsButtonDown; the input layer (host) sets it. Without it no button counts as pressed.
-        public GetInputButtonDownDelegate GetButtonDown;
 
         private void Awake()
         {
@@ -23,9 +19,10 @@ namespace PixelCrushers
             if (instance == this) instance = null;
         }
 
+        // There is no keyboard or gamepad here: the player's input reaches the game through PlayerInput.
         public static bool IsButtonDown(string buttonName)
         {
-            return instance != null && instance.GetButtonDown != null && instance.GetButtonDown(buttonName);
+            return false;
         }
     }
 }

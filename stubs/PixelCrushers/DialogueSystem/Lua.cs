@@ -296,9 +296,7 @@ namespace PixelCrushers.DialogueSystem
         Failure = 8,
         Abandoned = 16,
         Grantable = 32,
-        ReturnToNPC = 64,
-        Assigned = Active,
-        Failed = Failure
+        ReturnToNPC = 64
     }
 
     // Quest states live in Lua as Quest[name].State and Quest[name].Entry_N_State strings.

@@ -8,16 +8,9 @@ namespace UnityEngine.EventSystems
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
 
-    public class BaseEventData
-    {
-        private readonly EventSystem system;
-        public BaseEventData(EventSystem eventSystem) { system = eventSystem; }
-    }
+    public class BaseEventData { }
 
-    public class PointerEventData : BaseEventData
-    {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-    }
+    public class PointerEventData : BaseEventData { }
 
     public class EventSystem : MonoBehaviour
     {
@@ -51,7 +44,7 @@ namespace UnityEngine.EventSystems
             try
             {
                 GameObject old = this.selected;
-                BaseEventData data = new BaseEventData(this);
+                BaseEventData data = new BaseEventData();
                 if (old != null)
                 {
                     foreach (Component c in old.GetComponents<Component>())

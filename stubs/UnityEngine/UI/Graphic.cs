@@ -1,4 +1,4 @@
-// Stand-in for Unity UI's Graphic, Image and Text (UnityEngine.UI): they hold what the code sets; nothing is drawn.
+// Stand-in for Unity UI's Graphic and Image (UnityEngine.UI): they hold what the code sets; nothing is drawn.
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
@@ -11,10 +11,5 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite;
-    }
-
-    public class Text : Graphic
-    {
-        public string text = "";
     }
 }

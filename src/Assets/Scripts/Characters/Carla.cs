@@ -33,7 +33,7 @@ public class Carla : NPCBehavior
 
             case TimePeriod.LunchTime:
                 LunchQuestInitializer(PixelCrushers.DialogueSystem.QuestLog.GetQuestState("CarlaMorningTime"));
-                if(PixelCrushers.DialogueSystem.QuestLog.GetQuestState("FinalMorningTime") == PixelCrushers.DialogueSystem.QuestState.Assigned)
+                if(PixelCrushers.DialogueSystem.QuestLog.GetQuestState("FinalMorningTime") == PixelCrushers.DialogueSystem.QuestState.Active)
                 {
                     SetPosition(new Vector2(5f, -0.58f));
                 }
@@ -57,7 +57,7 @@ public class Carla : NPCBehavior
                 }
                 else
                 {
-                    if (PixelCrushers.DialogueSystem.QuestLog.GetQuestState("DaveyMorningTime") == PixelCrushers.DialogueSystem.QuestState.Assigned)
+                    if (PixelCrushers.DialogueSystem.QuestLog.GetQuestState("DaveyMorningTime") == PixelCrushers.DialogueSystem.QuestState.Active)
                     {
                         ChangeRoom(Room.Playground, new Vector2(-1.2f, -0.65f));
                         SetPortraitIndex(2);
@@ -139,7 +139,7 @@ public class Carla : NPCBehavior
     {
         switch (qs)
         {
-            case PixelCrushers.DialogueSystem.QuestState.Assigned:
+            case PixelCrushers.DialogueSystem.QuestState.Active:
                 OverrideSortingGroup(-2);
                 SetMaskInteractionInsideMask();
                 SetPosition(new Vector2(-0.764f, 0.754f));
@@ -147,8 +147,8 @@ public class Carla : NPCBehavior
                 environmentDataController.AddStartEvent(AppearInVent, Room.Classroom, 9);
                 break;
 
-            case PixelCrushers.DialogueSystem.QuestState.Failed:
-                if (PixelCrushers.DialogueSystem.QuestLog.GetQuestEntryState("CarlaSchoolyard", 1) == PixelCrushers.DialogueSystem.QuestState.Failed)
+            case PixelCrushers.DialogueSystem.QuestState.Failure:
+                if (PixelCrushers.DialogueSystem.QuestLog.GetQuestEntryState("CarlaSchoolyard", 1) == PixelCrushers.DialogueSystem.QuestState.Failure)
                 {
                     UpdateNPCStatus("RuinedPlans");
                 }
@@ -232,12 +232,12 @@ public class Carla : NPCBehavior
     {
         switch (qs)
         {
-            case PixelCrushers.DialogueSystem.QuestState.Failed:
+            case PixelCrushers.DialogueSystem.QuestState.Failure:
                 SetPosition(new Vector2(0f, 100f));
                 environmentDataController.AddStartEvent(EnterLunchFailedMorningTime, Room.Cafeteria);
                 break;
 
-            case PixelCrushers.DialogueSystem.QuestState.Assigned:
+            case PixelCrushers.DialogueSystem.QuestState.Active:
                 UpdateNPCStatus("StartCarlaLunch");
                 break;
         }
@@ -284,7 +284,7 @@ public class Carla : NPCBehavior
         GetNPC("Applegate_Lunch").UpdateNPCStatus("None");
         GetNPC("Applegate_Lunch").SetLockDirection(false);
         SetLockDirection(false);
-        if (PixelCrushers.DialogueSystem.QuestLog.GetQuestState("CarlaLunch") == PixelCrushers.DialogueSystem.QuestState.Failed)
+        if (PixelCrushers.DialogueSystem.QuestLog.GetQuestState("CarlaLunch") == PixelCrushers.DialogueSystem.QuestState.Failure)
         {
             if(PixelCrushers.DialogueSystem.DialogueLua.GetVariable("Env.BehindCounter").asBool)
             {
@@ -316,7 +316,7 @@ public class Carla : NPCBehavior
         GetNPC("Applegate_Lunch").UpdateNPCStatus("None");
         GetNPC("Applegate_Lunch").SetLockDirection(false);
 
-        if (PixelCrushers.DialogueSystem.QuestLog.GetQuestState("CarlaLunch") == PixelCrushers.DialogueSystem.QuestState.Failed)
+        if (PixelCrushers.DialogueSystem.QuestLog.GetQuestState("CarlaLunch") == PixelCrushers.DialogueSystem.QuestState.Failure)
         {
             environmentDataController.AddStartEvent(delegate { StartCoroutine(DelayCounterCheck()); }, Room.Cafeteria);
         }

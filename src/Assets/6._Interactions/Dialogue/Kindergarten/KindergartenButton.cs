@@ -18,10 +18,4 @@ public class KindergartenContinueButton : TextAnimatorContinueButtonFastForward
         }
 
     }
-
-    // Skips the typewriter and continues, whatever the player's state.
-    public void OnFastForwardSkip()
-    {
-        base.OnFastForward();
-    }
 }
