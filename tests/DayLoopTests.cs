@@ -49,20 +49,48 @@ public class DayLoopTests : GameTest
     }
 
     [Fact]
-    public void EachAppleCountsAndTheLastOneEndsTheDay()
+    public void EachAppleCountsAndTheLastOneEndsTheDayInTheSchoolyardThroughEndTime()
     {
         StartDay();
-        ChangePeriod("SchoolyardTime", "Schoolyard");
-        Assert.Equal("Schoolyard", Lua("CurrentLocation"));
+        ChangePeriod("LunchTime", "Cafeteria");
+        EndConversation();
         for (int apple = 1; apple <= 4; apple++)
         {
             Run("input Eat", "wait 1");
             Assert.Equal(apple.ToString(), Lua("Apples"));
         }
-        Run("input Eat", "wait 30");
+        Run("input Eat", "wait 3");
+        Assert.Equal(((int)TimePeriod.EndTime).ToString(), Lua("TimePeriod"));
+        Assert.Equal("Schoolyard", Lua("CurrentLocation"));
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(dataDir, "save_5.json")));
+        Run("wait 30");
         Assert.Equal(2, SaveLoadFile.LoadGame(0).Day);
         Assert.Equal("Bedroom", Lua("CurrentLocation"));
         Assert.Equal("0", Lua("Apples"));
+    }
+
+    [Fact]
+    public void AnAnswerWithAnAppleEatsOne()
+    {
+        StartDay();
+        ChangePeriod("LunchTime", "Cafeteria");
+        Run("wait 1", "click Response2", "wait 1");
+        Assert.Equal("1", Lua("Apples"));
+        Assert.Equal(PlayerState.Actionable, K3.Edc.GetPlayerState());
+    }
+
+    [Fact]
+    public void AfterTheMorningTalkTheKidsWalkFelixTalksAndControlReturns()
+    {
+        StartDay();
+        ChangePeriod("MorningTime", "Classroom");
+        Run("wait 3");
+        Assert.Equal("PickedUp", Status("Felix"));
+        Assert.Equal(PlayerState.Dialogue, K3.Edc.GetPlayerState());
+        EndConversation();
+        Assert.Equal(new Vector3(-1f, -0.6f), NPCManager.Instance.GetNPC("Davey").transform.localPosition);
+        Run("input Eat", "wait 1");
+        Assert.Equal("1", Lua("Apples"));
     }
 
     [Fact]

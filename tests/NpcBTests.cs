@@ -162,9 +162,20 @@ public class NpcBTests : GameTest
         Run("wait 10");
         Assert.True(Shown("SchoolyardCrater"));
         Assert.Equal("ForYou", Status("Monty"));
-        EndConversation();
-        Run("send Monty FinishDaySerum", "wait 12");
+        Run("wait 20");
         Assert.True(SaveLoadFile.LoadGame(0).unlocks[5]);
+        Assert.Equal(2, SaveLoadFile.LoadGame(0).Day);
+    }
+
+    [Fact]
+    public void DaveyTakesLindaHomeAndTheJanitorGivesTheMopAtTheEndOfTheDay()
+    {
+        StartDay();
+        Quest("JanitorRecess");
+        ChangePeriod("EndTime", "Schoolyard");
+        Run("wait 2", "click ContinueButton", "wait 30");
+        Assert.True(SaveLoadFile.LoadGame(0).unlocks[2]);
+        Assert.Equal(2, SaveLoadFile.LoadGame(0).Day);
     }
 
     [Fact]
