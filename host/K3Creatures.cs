@@ -293,13 +293,6 @@ public static class K3Creatures
         return c;
     }
 
-    static SpriteRenderer Hidden(string name, Transform parent)
-    {
-        SpriteRenderer s = Kit.Add<SpriteRenderer>(name, parent);
-        s.enabled = false;
-        return s;
-    }
-
     // The parts that the creature's components' empty serialized fields name: a placeholder sprite or material, a hidden
     // child renderer, a child particle system or mask.
     static void Parts(GameObject go)

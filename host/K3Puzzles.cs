@@ -73,7 +73,7 @@ public static class K3Puzzles
         }
         MissileCharacterExplosions explosions = K3.Add<MissileCharacterExplosions>(blast);
         Kit.Set(explosions, "startPoints", starts);
-        Kit.Set(explosions, "crater", Hidden("Crater", blast.transform));
+        Kit.Set(explosions, "crater", Kit.Hidden("Crater", blast.transform));
 
         // Playground: the lawn mower; its masks follow the player it runs over.
         GameObject mower = Kit.Obj("LawnMower", K3.Room(Playground));
@@ -100,12 +100,12 @@ public static class K3Puzzles
             Kit.Set(plant, "onlyOne", onlyOne);
             Kit.Set(plant, "cindy", cindy);
             Kit.Set(plant, "grabbyTentacle", Kit.Obj("GrabbyTentacle", go.transform).transform);
-            Kit.Set(plant, "bodyPart", Hidden("bodyPart", go.transform));
-            Kit.Set(plant, "thrownBodyPart", Hidden("thrownBodyPart", go.transform));
+            Kit.Set(plant, "bodyPart", Kit.Hidden("bodyPart", go.transform));
+            Kit.Set(plant, "thrownBodyPart", Kit.Hidden("thrownBodyPart", go.transform));
             K3Npcs.Parts(plant);
             Kit.Set(emmy, color.ToLower() + "Monster", plant);
         }
-        Hidden("BackWallSpatterSchoolyard", K3.Room(Schoolyard));
+        Kit.Hidden("BackWallSpatterSchoolyard", K3.Room(Schoolyard));
 
         // Classroom: the pot that the beanstalk grows from, up to the vent; the doll house above the stage.
         InteractableObjectBehavior pot = K3.Interactable("BeanstalkPot", K3.Room(Classroom), "BeanstalkPot", "BeanstalkPotBroken");
@@ -113,13 +113,13 @@ public static class K3Puzzles
         pot.GetComponent<BoxCollider2D>().size = new Vector2(0.3f, 0.3f);
         BeanStalkBehavior beanstalk = K3.Add<BeanStalkBehavior>("Beanstalk", pot.transform);
         Kit.Set(beanstalk, "shake", shake);
-        Kit.Set(beanstalk, "beanStalkSprite", Hidden("BeanstalkSprite", beanstalk.transform));
+        Kit.Set(beanstalk, "beanStalkSprite", Kit.Hidden("BeanstalkSprite", beanstalk.transform));
         Kit.Set(beanstalk, "beanStalkMask", Kit.Add<SpriteMask>("BeanstalkMask", beanstalk.transform).transform);
         K3Npcs.Parts(beanstalk);
         DollHouseDropBehavior dollHouse = Kit.Add<DollHouseDropBehavior>("DollHouse", K3.Room(Classroom));
         dollHouse.transform.localPosition = new Vector3(-0.475f, 2.2f);
-        Kit.Set(dollHouse, "torsoSprites", new[] { Hidden("TorsoLeft", dollHouse.transform), Hidden("TorsoRight", dollHouse.transform) });
-        Kit.Set(dollHouse, "bloodsplatter", Hidden("bloodsplatter", dollHouse.transform));
+        Kit.Set(dollHouse, "torsoSprites", new[] { Kit.Hidden("TorsoLeft", dollHouse.transform), Kit.Hidden("TorsoRight", dollHouse.transform) });
+        Kit.Set(dollHouse, "bloodsplatter", Kit.Hidden("bloodsplatter", dollHouse.transform));
         K3Npcs.Parts(dollHouse);
 
         // Office: the pit under the trap door.
@@ -134,7 +134,7 @@ public static class K3Puzzles
         FallingObjectBehavior anvil = Kit.Add<FallingObjectBehavior>("DroppedAnvil");
         anvil.transform.position = new Vector3(0f, 20f);
         anvil.gameObject.AddComponent<SpriteRenderer>();
-        Kit.Set(anvil, "bloodPuddle", Hidden("bloodPuddle", anvil.transform));
+        Kit.Set(anvil, "bloodPuddle", Kit.Hidden("bloodPuddle", anvil.transform));
         Kit.Set(anvil, "sfxName", "Bang");
         Kit.Set(anvil, "deathVarName", "Anvil");
         K3Npcs.Parts(anvil);
@@ -163,7 +163,7 @@ public static class K3Puzzles
         Kit.Set(module, "clearButton", Spot("ClearTile", lab, new Vector2(1.72f, -0.45f), null, module.ClearCode).GetComponent<SpriteRenderer>());
         Kit.Set(module, "confirmButton", Spot("SubmitTile", lab, new Vector2(1.72f, -0.07f), "CodeSubmit").GetComponent<SpriteRenderer>());
         SpriteRenderer[] screen = new SpriteRenderer[3];
-        for (int i = 0; i < screen.Length; i++) screen[i] = Hidden("CodeScreen" + (i + 1), module.transform);
+        for (int i = 0; i < screen.Length; i++) screen[i] = Kit.Hidden("CodeScreen" + (i + 1), module.transform);
         Kit.Set(module, "computerSprites", screen);
         Kit.Set(module, "shapes", shapes);
         Kit.Set(module, "colors", Colors);
@@ -252,7 +252,7 @@ public static class K3Puzzles
         ParticleSystem antiGoo2 = Kit.Add<ParticleSystem>("antiGoo2Particles", lasers.transform);
         antiGoo2.gameObject.AddComponent<SortingGroup>();
         Kit.Set(lasers, "antiGoo2Particles", antiGoo2);
-        foreach (string hidden in new[] { "shatter1", "shatter2", "gooCrack1", "gooCrack2" }) Kit.Set(lasers, hidden, Hidden(hidden, lasers.transform));
+        foreach (string hidden in new[] { "shatter1", "shatter2", "gooCrack1", "gooCrack2" }) Kit.Set(lasers, hidden, Kit.Hidden(hidden, lasers.transform));
         K3Npcs.Parts(lasers);
     }
 
@@ -265,7 +265,7 @@ public static class K3Puzzles
         ParticleSystem[] particles = new ParticleSystem[3];
         for (int i = 0; i < 3; i++)
         {
-            flares[i] = Hidden("MissileFlare" + (i + 1), launcher.transform);
+            flares[i] = Kit.Hidden("MissileFlare" + (i + 1), launcher.transform);
             particles[i] = Kit.Add<ParticleSystem>("MissileParticles" + (i + 1), launcher.transform);
         }
         Kit.Set(launcher, "missileFlares", flares);
@@ -286,13 +286,6 @@ public static class K3Puzzles
         trigger.conversation = conversation;
         if (action != null) trigger.onExecute.AddListener(action);
         return trigger;
-    }
-
-    static SpriteRenderer Hidden(string name, Transform parent)
-    {
-        SpriteRenderer s = Kit.Add<SpriteRenderer>(name, parent);
-        s.enabled = false;
-        return s;
     }
 
     static NPCBehavior Npc(string name)

@@ -26,6 +26,14 @@ public static class Kit
         for (int i = 0; i < pairs.Length; i += 2) SerializedFields.Set(target, (string)pairs[i], pairs[i + 1]);
     }
 
+    // A child sprite that the scene holds switched off until the code shows it.
+    public static SpriteRenderer Hidden(string name, Transform parent)
+    {
+        SpriteRenderer s = Add<SpriteRenderer>(name, parent);
+        s.enabled = false;
+        return s;
+    }
+
     public static Button Button(string name, Transform parent, UnityAction onClick)
     {
         Button b = Add<Button>(name, parent);
