@@ -28,6 +28,19 @@ public class DayLoopTests : GameTest
         float stopped = Player.position.x;
         Run("wait 0.5");
         Assert.Equal(stopped, Player.position.x);
+
+        // A sequence's forced move reads its numbers the same whatever the machine's culture.
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            Run("send Player ForceMoveX 0.25 0.5", "wait 1");
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal(stopped + 0.25f, Player.position.x, 3);
     }
 
     [Fact]
@@ -46,6 +59,19 @@ public class DayLoopTests : GameTest
         Assert.Equal(PlayerState.Dialogue, K3.Edc.GetPlayerState());
         Run("wait 3", "click Response1", "wait 1");
         Assert.Equal(PlayerState.Actionable, K3.Edc.GetPlayerState());
+    }
+
+    [Fact]
+    public void AConversationTurnsAnObjectsColliderOffAndOn()
+    {
+        StartDay();
+        ChangePeriod("SchoolyardTime", "Schoolyard");
+        Go("Hallway", "Classroom");
+        BoxCollider2D box = GameObject.Find("WateringCanClassroom").GetComponent<BoxCollider2D>();
+        Run("send WateringCanClassroom SetCollider false");
+        Assert.False(box.enabled);
+        Run("send WateringCanClassroom SetCollider true");
+        Assert.True(box.enabled);
     }
 
     [Fact]
@@ -99,12 +125,19 @@ public class DayLoopTests : GameTest
         StartDay();
         ChangePeriod("SchoolyardTime", "Schoolyard");
         bool ran = false;
+        int waitsEnded = 0;
         K3.Edc.AddStartEvent(() => ran = true, Room.Hallway);
+        K3.Channel("waitEnded").OnEventRaised += () => waitsEnded++;
         Run("send EnvironmentManager ChangeRoom Hallway", "wait 2");
         Assert.Equal("Hallway", Lua("CurrentLocation"));
         Assert.Equal(Vector3.zero, GameObject.Find("EnvironmentManager/Hallway").transform.position);
         Assert.Equal(GameObject.Find("EnvironmentManager/Hallway/FromSchoolyard").transform.position, Player.position);
         Assert.True(ran);
+        Assert.True(waitsEnded > 0);
+
+        Run("send EnvironmentManager ChangeRoomFromRoom Hallway Cafeteria", "wait 2");
+        Assert.Equal("Cafeteria", Lua("CurrentLocation"));
+        Assert.Equal(GameObject.Find("EnvironmentManager/Cafeteria/FromHallway").transform.position, Player.position);
     }
 
     [Fact]

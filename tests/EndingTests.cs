@@ -105,6 +105,19 @@ public class EndingTests : GameTest
     }
 
     [Fact]
+    public void TheBunnyHopsDownFromTheTreeWhileTheGameWaitsOnIt()
+    {
+        StartDay();
+        ChangePeriod("SchoolyardTime", "Schoolyard");
+        Go("Hallway", "Playground");
+        Run("send Bunny LeaveTree", "wait 0.5");
+        Assert.True(K3.Edc.GetWaiting());
+        Run("wait 1");
+        Near(new Vector3(2.141f, -0.381f), Find("Bunny").position);
+        Assert.False(K3.Edc.GetWaiting());
+    }
+
+    [Fact]
     public void TheTrapCatchesTheBunnyForTheRestOfTheDay()
     {
         StartDay();
@@ -220,6 +233,30 @@ public class EndingTests : GameTest
         Assert.Equal("Failed", Status("Davey"));
         Run("send Player CallDeathLinda", "wait 1");
         Assert.Equal("Linda Died", GameObject.Find("DeathPanel/YouDiedText").GetComponent<TMP_Text>().text);
+    }
+
+    [Fact]
+    public void RegisShowsTheMoleHeadOnlyInTheLoopWhereTheMoleWasHit()
+    {
+        StartDay();
+        Quest("FinalMorningTime");
+        ChangePeriod("EndTime", "Lab3");
+        SpriteRenderer head = Field<SpriteRenderer>(GameObject.Find("RegisMonster").GetComponent<RegisMonsterBehavior>(), "headSprite");
+        Run("send RegisMonster HitByLaserMole", "wait 1", "send RegisMonster RegisGoo2", "wait 1.5");
+        Assert.Equal("head3Mole", head.sprite.name);
+        ChangePeriod("EndTime", "Lab3");
+        Assert.Equal("head1", head.sprite.name);
+        Run("send RegisMonster RegisGoo2", "wait 1.5");
+        Assert.Equal("head3", head.sprite.name);
+    }
+
+    [Fact]
+    public void TheLabBunnyWaitsInItsCornerFacingTheRoom()
+    {
+        StartDay();
+        ChangePeriod("SchoolyardTime", "Schoolyard");
+        Near(new Vector3(-1.902f, -0.213f), Find("FinalBunnyLab").localPosition);
+        Assert.Equal(new Vector3(-1f, 1f, 1f), Find("FinalBunnyLab").localScale);
     }
 
     [Fact]

@@ -169,6 +169,22 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void LearsPropsAreTakenFromTheInventoryWithoutAnyGoo()
+    {
+        StartDay();
+        DialogueLua.SetVariable("Inventory", "BouquetBlue,Crown");
+        ChangePeriod("SchoolyardTime", "Schoolyard");
+        DialogueLua.SetItemField("BouquetBlue", "Count", 1);
+        DialogueLua.SetItemField("Crown", "Count", 1);
+        // As the conversation's SendMessage calls it, but a fault is thrown here rather than logged.
+        typeof(InventoryBehavior).GetMethod("TakeLearProps", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(GameObject.Find("Inventory").GetComponent<InventoryBehavior>(), null);
+        Assert.Equal(0, DialogueLua.GetItemField("BouquetBlue", "Count").asInt);
+        Assert.Equal(0, DialogueLua.GetItemField("Crown", "Count").asInt);
+        Assert.True(DialogueLua.GetVariable("NPC.CindyBlueFlowers").asBool);
+        Assert.Equal("", Lua("Inventory"));
+    }
+
+    [Fact]
     public void TheItemShelfLetsThePlayerChooseItemsToBring()
     {
         StartDayWithUnlocks(0, 2);

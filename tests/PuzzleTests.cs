@@ -95,6 +95,10 @@ public class PuzzleTests : GameTest
         Assert.Equal("2", Lua("Code.VendingSuccess"));
         Assert.Equal("You died: VendingMachineDuck.", DeathMessage);
         Assert.True(Shown("VendingMachineBlood"));
+
+        // The failed check cleared the wrong ducks, so the right six are read alone.
+        foreach (string duck in new[] { "YellowDuck", "BlueDuck", "BlueDuck", "RedDuck", "BlueDuck", "RedDuck" }) Run("send DuckPuzzle " + duck);
+        Assert.True(UnityEngine.Object.FindAnyObjectByType<DuckPuzzleController>().CheckCode());
     }
 
     [Fact]
@@ -326,6 +330,17 @@ public class PuzzleTests : GameTest
         Assert.True(Find("gooOrbParticles").GetComponent<ParticleSystem>().isPlaying);
         Assert.Equal("Fools", Status("Davey"));
         Assert.Null(DeathMessage);
+    }
+
+    [Fact]
+    public void AllTurretsWithAClearShotKillThePlayerAndLetTheGameGoOn()
+    {
+        StartIn("SchoolyardTime", "Lab3");
+        Run("send LaserArray ActivateAll", "wait 2", "click Response1");
+        MoveTo(Player, new Vector3(-0.5f, -1f));
+        Run("send LaserArray FireAllLasers", "wait 4");
+        Assert.Equal("You died: HideLaser.", DeathMessage);
+        Assert.False(K3.Edc.GetWaiting());
     }
 
     [Fact]

@@ -76,6 +76,7 @@ public class BunnyBehavior : MonoBehaviour
 
     IEnumerator LeaveTreeCoroutine()
     {
+        environmentDataController.AddWait();
         SFXManager.instance.PlayEnvironmentSFX("RabbitDeath");
 
         animator.SetBool("IsMoving", true);

@@ -304,9 +304,9 @@ public class CodeModuleBehavior : MonoBehaviour
         int i = 0, j = 0, k = 0;
         while(x == 483 || x == 678 || x == 516 || x == monstermonCode || x == 384)
         {
-            i = Random.Range(0, 8);
-            j = Random.Range(0, 8);
-            k = Random.Range(0, 8);
+            i = Random.Range(0, 9);
+            j = Random.Range(0, 9);
+            k = Random.Range(0, 9);
             x = i * 100 + j * 10 + k;
         }
         slideCode = x;
@@ -314,9 +314,9 @@ public class CodeModuleBehavior : MonoBehaviour
         int g = 0, h = 0, l = 0;
         while (x == 483 || x == 678 || x == 516 || x == slideCode || x == monstermonCode || x == 384)
         {
-            g = Random.Range(0, 8);
-            h = Random.Range(0, 8);
-            l = Random.Range(0, 8);
+            g = Random.Range(0, 9);
+            h = Random.Range(0, 9);
+            l = Random.Range(0, 9);
             if (g != i && h != j && l != k)
             {
                 x = g * 100 + h * 10 + l;
@@ -337,9 +337,9 @@ public class CodeModuleBehavior : MonoBehaviour
         int j = 0, k = 0;
         while (x == 483 || x == 678 || x == 516 || x == slideCode || x == gunCode || x == lindaCode || x == 384)
         {
-            int i = Random.Range(0, 8);
-            j = Random.Range(0, 8);
-            k = Random.Range(0, 8);
+            int i = Random.Range(0, 9);
+            j = Random.Range(0, 9);
+            k = Random.Range(0, 9);
             x = i * 100 + j * 10 + k;
         }
 
@@ -352,9 +352,9 @@ public class CodeModuleBehavior : MonoBehaviour
         int i = 0, j = 0, k = 0;
         while (x == 483 || x == 678 || x == 516 || x == slideCode || x == gunCode || x == lindaCode)
         {
-            i = Random.Range(0, 8);
-            j = Random.Range(0, 8);
-            k = Random.Range(0, 8);
+            i = Random.Range(0, 9);
+            j = Random.Range(0, 9);
+            k = Random.Range(0, 9);
             x = i * 100 + j * 10 + k;
         }
         lindaCode = x;

@@ -62,6 +62,7 @@ public class CreatureBehavior : MonoBehaviour
         {
             duration = Vector3.Distance(destination, transform.position);
         }
+        latestDuration = duration;
         animator.SetBool("IsMoving", true);
         transform.DOMove(destination, duration).SetEase(Ease.Linear).OnComplete(() => {
             animator.SetBool("IsMoving", false);

@@ -37,6 +37,7 @@ public class DuckPuzzleController : MonoBehaviour
             {
                 if (duckCode[i] != kg2Code[i])
                 {
+                    ResetCode();
                     return false;
                 }
             }

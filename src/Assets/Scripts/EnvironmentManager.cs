@@ -333,7 +333,7 @@ public class EnvironmentManager : MonoBehaviour
         Room fromRoom = (Room)Enum.Parse(typeof(Room), s[0]);
         Room r = (Room)Enum.Parse(typeof(Room), s[1]);
 
-        ChangeRoom(fromRoom, r);
+        ChangeRoom(r, fromRoom);
     }
     
     public void ChangeRoom(Room toRoom, Room fromRoom, UnityAction a = null) {

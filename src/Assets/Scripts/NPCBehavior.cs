@@ -558,7 +558,7 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         if(walkDelay > 0)
         {
             
-            StartCoroutine(DelayWalkStraightLine(destination, duration, callback, setPlayerStatus));
+            StartCoroutine(DelayWalkStraightLine(destination, duration, callback, setPlayerStatus, isLocal));
             return;
         }
 
@@ -608,12 +608,12 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         }
     }
 
-    IEnumerator DelayWalkStraightLine(Vector3 destination, float duration, TweenCallback callback = null, bool setPlayerStatus = false)
+    IEnumerator DelayWalkStraightLine(Vector3 destination, float duration, TweenCallback callback = null, bool setPlayerStatus = false, bool isLocal = false)
     {
         yield return new WaitForSeconds(walkDelay);
 
         SetWalkDelay(0);
-        WalkStraightLine(destination, duration, callback, setPlayerStatus);
+        WalkStraightLine(destination, duration, callback, setPlayerStatus, isLocal);
     }
 
     public void WalkToPoint(Vector3 destination, float duration, bool setPlayerState = false)
@@ -789,7 +789,7 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
 
     public void DelayStartInteract(string x)
     {
-        DelayStartInteract(float.Parse(x));
+        DelayStartInteract(float.Parse(x, System.Globalization.CultureInfo.InvariantCulture));
     }
 
     public void DelayStartInteract(float duration)

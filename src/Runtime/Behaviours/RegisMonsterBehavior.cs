@@ -58,6 +58,7 @@ public class RegisMonsterBehavior : WalkingCreature
             headSprite.sprite = head1;
             animator.speed = 1;
             mole.SetActive(false);
+            hitMole = false;
             if (!quickReset)
             {
                 SetSortingOrder(-20);

@@ -83,6 +83,11 @@ public class InteractableObjectBehavior : MonoBehaviour, IInteractable
 
     private void SetCollider(string x)
     {
+        if (myColliders == null)
+        {
+            GetObjectComponents();
+        }
+
         foreach (Collider2D c in myColliders)
         {
             c.enabled = (x == "true");

@@ -806,8 +806,8 @@ public class PlayerController : SerializedMonoBehaviour
 
     public void ForceMoveX(string s)
     {
-        float x = float.Parse(s.Split(' ')[0]);
-        float y = float.Parse(s.Split(' ')[1]);
+        float x = float.Parse(s.Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture);
+        float y = float.Parse(s.Split(' ')[1], System.Globalization.CultureInfo.InvariantCulture);
         ForceMove(new Vector2(x, 0f), y, PlayerState.None, null);
     }
 
@@ -2158,6 +2158,7 @@ public class PlayerController : SerializedMonoBehaviour
         SetAnimatorBool("OverrideWalk", true);
         SetAnimatorTrigger("Jump");
         WalkStraightLine(new Vector2(-0.45f, 0.21f), 0.2f);
+        yield return new WaitForSeconds(0.2f);
         GameObject.Find("HidingPotCover").GetComponent<SpriteRenderer>().enabled = false;
         SetSortingGroup(0);
         WalkStraightLine(new Vector2(-0.45f, -0.169f), 0.3f);

@@ -237,7 +237,7 @@ public class LaserArrayBehavior : MonoBehaviour
             activatedTurret = x;
            
             StartCoroutine(FireProjectile());
-            
+            environmentDataController.RemoveWait();
             return;
          }
       }

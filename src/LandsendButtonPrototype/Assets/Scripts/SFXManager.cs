@@ -316,7 +316,7 @@ public class SFXManager : MonoBehaviour
         {
             if(trackName != musicAudioSource.clip.name)
             {
-                FadeOutMusic(fadeDuration, trackName);
+                FadeOutMusic(fadeDuration, trackName, volume);
             }
             return;
         }
@@ -329,6 +329,10 @@ public class SFXManager : MonoBehaviour
                 if (fadeDuration > 0)
                 {
                     FadeInMusic(fadeDuration, volume);
+                }
+                else
+                {
+                    musicAudioSource.volume = volume;
                 }
                 return;
             }
@@ -355,9 +359,9 @@ public class SFXManager : MonoBehaviour
         return musicAudioSource.clip.name;
     }
 
-    public void FadeOutMusic(float x = 1f, string fadeInTrack = "None")
+    public void FadeOutMusic(float x = 1f, string fadeInTrack = "None", float volume = 1f)
     {
-        StartCoroutine(FadeOutMusicCoroutine(x, fadeInTrack));
+        StartCoroutine(FadeOutMusicCoroutine(x, fadeInTrack, volume));
     }
 
     public void FadeInMusic(float x, float volume = 1f)
@@ -383,7 +387,7 @@ public class SFXManager : MonoBehaviour
 
 
 
-    IEnumerator FadeOutMusicCoroutine(float x, string fadeInTrack = "None")
+    IEnumerator FadeOutMusicCoroutine(float x, string fadeInTrack = "None", float volume = 1f)
     {
         if(musicAudioSource.volume == 0)
         {
@@ -398,7 +402,7 @@ public class SFXManager : MonoBehaviour
         musicAudioSource.volume = 0f;
         if (fadeInTrack != "None")
         {
-            PlayMusicTrack(fadeInTrack, x, 1f);
+            PlayMusicTrack(fadeInTrack, x, volume);
         }
     }
 
@@ -432,6 +436,7 @@ public class SFXManager : MonoBehaviour
             yield return null;
             i -= Time.deltaTime;
         }
+        looping.volume = 0;
     }
 
     public void StartFadeOutLoops(float t)

@@ -124,7 +124,7 @@ public class Kevin : NPCBehavior
 
         if (!CheckPath(NPCManager.Instance.GetPlayerPosition() + offset))
         {
-            if (!faceLeft)
+            if (faceLeft)
             {
                 offset = new Vector3(-0.3f, 0.025f, 0f);
             }

@@ -39,7 +39,7 @@ public class KindergartenMenuPanel : StandardUIMenuPanel
                 kindergartenResponseButton.SetPops(true);
                 kindergartenResponseButton.SetApple(Field.LookupBool(response.destinationEntry.fields, "UsesApple"));
                 string item = Field.LookupValue(response.destinationEntry.fields, "ItemToUse");
-                if(item.Contains("Soda")) 
+                if(item != null && item.Contains("Soda")) 
                 {
                     item = FindAnyObjectByType<InventoryBehavior>().Soda;
                 }

@@ -134,7 +134,7 @@ public class BoobooBehavior : MonoBehaviour
             SetDirection(transform.position.x < destination.x);
         }
 
-        if (duration == 0)
+        if (duration <= 0)
         {
             duration = Vector3.Distance(destination, transform.position);
         }

@@ -8,7 +8,7 @@ public class ItemBehavior : MonoBehaviour
 
     [SerializeField] private Animator animator;
 
-    private string myItem;
+    private string myItem = "None";
     public void SetItem(string i, Sprite s)
     {
         myItem = i;

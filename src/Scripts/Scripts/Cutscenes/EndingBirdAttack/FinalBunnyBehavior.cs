@@ -31,7 +31,7 @@ public class FinalBunnyBehavior : WalkingCreature
         
         if (myRoom == Room.Lab)
         {
-            transform.localScale = new Vector3(-1f, 0, 1f);
+            transform.localScale = new Vector3(-1f, 1f, 1f);
             SetPosition(new Vector3(-1.902f, -0.213f));
         }
         else if (myRoom == Room.Lab2 && environmentDataController.GetCurrentTime() == TimePeriod.RecessTime)

@@ -89,6 +89,7 @@ public class Monty : NPCBehavior
 
             percentage -= Time.deltaTime;
         }
+        animator.SetLayerWeight(1, 0);
     }
 
     void WalkToHouse()

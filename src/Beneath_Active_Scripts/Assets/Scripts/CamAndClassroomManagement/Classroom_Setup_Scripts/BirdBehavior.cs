@@ -313,7 +313,7 @@ public class BirdBehavior : MonoBehaviour
             {
                 NPCManager.Instance.GetPlayerController().SetDirection(false);
             }
-            yield return new WaitForSeconds(Time.deltaTime);
+            yield return null;
         }
 
         if (addWaits) {
@@ -474,7 +474,7 @@ public class BirdBehavior : MonoBehaviour
                 environmentDataController.RemoveWait();
             }
 
-            yield return new WaitForSeconds(Time.deltaTime);
+            yield return null;
         }
     }
 

@@ -86,6 +86,8 @@ public class RoomEvent
     public RoomEvent(Room r, UnityAction are, bool os = true)
     {
         activeRoom = r;
+        eventAction = new UnityEvent();
+        eventAction.AddListener(are);
     }
     public void InvokeEvent()
     {

@@ -270,6 +270,7 @@ public class EnvironmentDataController : ScriptableObject
                 CheckEventQueue();
             }
             playerStateUpdated.RaiseEvent();
+            waitEnded.RaiseEvent();
         }
     }
 
