@@ -18,7 +18,6 @@ namespace Com.LuisPedroFonseca.ProCamera2D
         }
 
         public float DurationEnter = 0.5f;
-        public float DurationExit = 0.5f;
 
         // How much of the screen the transition covers: 1 hidden, 0 clear.
         private float cover;
@@ -26,7 +25,7 @@ namespace Com.LuisPedroFonseca.ProCamera2D
 
         public void TransitionEnter() { Run(1f, 0f, DurationEnter); }
 
-        public void TransitionExit() { Run(cover, 1f, DurationExit); }
+        public void TransitionExit() { Run(cover, 1f, DurationEnter); }
 
         private void Run(float from, float to, float duration)
         {

@@ -344,7 +344,6 @@ namespace PixelCrushers.DialogueSystem
             ConversationState state = currentState;
             if (state.hasNPCResponse) { GotoEntry(state.npcResponses[0].destinationEntry); return; }
             if (!state.hasPCResponses) { Stop(); return; }
-            if (state.pcResponses.Length == 1 && !dm.alwaysForceResponseMenu) { GotoEntry(state.pcResponses[0].destinationEntry); return; }
             int v = version;
             waitingForResponse = true;
             SendToAll("OnConversationResponseMenu", state.pcResponses);

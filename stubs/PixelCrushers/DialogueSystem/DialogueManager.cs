@@ -8,8 +8,6 @@ namespace PixelCrushers.DialogueSystem
     {
         public DialogueDatabase initialDatabase;
         public AbstractDialogueUI dialogueUI;
-        // A response menu also for a single player response (the Dialogue System's default); off: only for 2+ responses.
-        public bool alwaysForceResponseMenu = true;
         public bool dontDestroyOnLoad = true;
         public bool allowOnlyOneInstance = true;
 

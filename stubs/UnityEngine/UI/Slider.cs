@@ -1,4 +1,4 @@
-// Stand-in for Unity UI's Slider (UnityEngine.UI): value kept within its range; a change raises onValueChanged.
+// Stand-in for Unity UI's Slider (UnityEngine.UI): value kept within 0..1; a change raises onValueChanged.
 using System;
 using UnityEngine.Events;
 
@@ -11,8 +11,6 @@ namespace UnityEngine.UI
 
         private float v;
 
-        public float minValue = 0f;
-        public float maxValue = 1f;
         public SliderEvent onValueChanged = new SliderEvent();
 
         public float value
@@ -20,7 +18,7 @@ namespace UnityEngine.UI
             get { return v; }
             set
             {
-                float next = Mathf.Clamp(value, minValue, maxValue);
+                float next = Mathf.Clamp01(value);
                 if (next == v) return;
                 v = next;
                 onValueChanged.Invoke(v);
