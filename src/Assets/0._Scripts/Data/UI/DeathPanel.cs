@@ -111,7 +111,7 @@ public class DeathPanel : UIPanel
         yield return null;
         if (resetToPrevious)
         {
-            EnvironmentManager.Instance.ChangeTimePeriod((TimePeriod)(int)environmentDataController.GetCurrentTime() - 1);
+            EnvironmentManager.Instance.ChangeTimePeriod(environmentDataController.GetCurrentTime() - 1);
             resetToPrevious = false;
         }
         else

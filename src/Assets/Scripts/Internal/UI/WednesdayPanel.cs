@@ -22,9 +22,7 @@ public class WednesdayPanel : MonoBehaviour
 
     public void RunWednesday()
     {
-        int nextDay = EnvironmentManager.Instance.GetSaveData().Day;
-        
-        StartCoroutine(RunWednesdayCoroutine(nextDay));
+        StartCoroutine(RunWednesdayCoroutine(EnvironmentManager.Instance.GetSaveData().Day));
     }
     public void ResetWednesday()
     {

@@ -83,8 +83,7 @@ public class VideoOptionsUIPanel : PixelCrushers.UIPanel
         PlayerPrefs.SetInt("ScreenWidth", filteredList[mCurrentRes].width);
         PlayerPrefs.SetInt("ScreenHeight", filteredList[mCurrentRes].height);
 
-        int fullScreen = mFullScreen ? 1 : 0;
-        PlayerPrefs.SetInt("FullScreen", fullScreen);
+        PlayerPrefs.SetInt("FullScreen", mFullScreen ? 1 : 0);
 
         Screen.SetResolution(filteredList[mCurrentRes].width, filteredList[mCurrentRes].height, mFullScreen);
         Screen.fullScreen = mFullScreen;
