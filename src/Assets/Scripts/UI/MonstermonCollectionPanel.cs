@@ -51,7 +51,7 @@ public class MonstermonCollectionPanel : UIPanel
         }
         else
         {
-            if (saveData.unlocks[8]) 
+            if (saveData.unlocks[(int)UnlockablesManager.UNLOCKS.LINDA]) 
             {
                 infoText.text = monstermonLocations.GetFieldText(IntToFieldName(x)) + "";
             }
