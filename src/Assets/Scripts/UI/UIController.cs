@@ -22,20 +22,20 @@ public class UIController : MonoBehaviour
 
     private UIPanel currentOpenPanel;
 
-    public void SetScreenDarken(float a)
+    public void SetScreenDarken(float alpha)
     {
         blackPanel.DOKill();
-        blackPanel.DOFade(a, 0.5f).SetUpdate(true);
+        blackPanel.DOFade(alpha, 0.5f).SetUpdate(true);
     }
-    public void SetScreenDarken(float a, float t)
+    public void SetScreenDarken(float alpha, float duration)
     {
         blackPanel.DOKill();
-        blackPanel.DOFade(a, t).SetUpdate(true);
+        blackPanel.DOFade(alpha, duration).SetUpdate(true);
     }
-    public void SetScreenDarkenRed(float a)
+    public void SetScreenDarkenRed(float alpha)
     {
         redPanel.DOKill();
-        redPanel.DOFade(a, 0.5f);
+        redPanel.DOFade(alpha, 0.5f);
     }
 
     [SerializeField] private CanvasGroup thanksForPlaying;

@@ -30,7 +30,7 @@ public class WednesdayPanel : MonoBehaviour
         againText.alpha = 0;
         canvasGroup.alpha = 1;
     }
-    private IEnumerator RunWednesdayCoroutine(int x) // x = day
+    private IEnumerator RunWednesdayCoroutine(int day)
     {
         SFXManager.instance.PlayMusicTrack("BedroomTheme", 0.1f, 1);
 
@@ -41,17 +41,17 @@ public class WednesdayPanel : MonoBehaviour
         wednesdayText.DOFade(1, 1);
         yield return new WaitForSeconds(1f);
 
-        if (x > 1)
+        if (day > 1)
         {
             yield return new WaitForSeconds(0.5f);
 
-            if (x == 2)
+            if (day == 2)
             {
                 againText.text = uiTable.GetFieldText("Again");
             }
             else
             {
-                againText.text = string.Format(uiTable.GetFieldText("AgainX"), x - 1);
+                againText.text = string.Format(uiTable.GetFieldText("AgainX"), day - 1);
             }
 
             againText.DOFade(1, 0.5f);

@@ -117,9 +117,9 @@ public class ItemSelectPanel : UIPanel
         }
     }
 
-    private void SetItemColor(int x, bool y)
+    private void SetItemColor(int x, bool lighten)
     {
-        if(y)
+        if(lighten)
         {
             itemSprites[x].color = Color.white;
             shelf.LightenItem(x);

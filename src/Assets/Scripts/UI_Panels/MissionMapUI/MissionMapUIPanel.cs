@@ -81,7 +81,7 @@ public class MissionMapUIPanel : UIPanel
             {
                 if (entries[data.Requirements[i]].IsAvailable)
                 {
-                    requirementTitles[i] = entryData.GetFieldText(IntToNPCIndex(data.Requirements[i]) + "Title");
+                    requirementTitles[i] = entryData.GetFieldText(IntToNPCName(data.Requirements[i]) + "Title");
                 }
                 else
                 {
@@ -95,7 +95,7 @@ public class MissionMapUIPanel : UIPanel
 
     }
 
-    private string IntToNPCIndex(int x)
+    private string IntToNPCName(int x)
     {
         switch (x)
         {
