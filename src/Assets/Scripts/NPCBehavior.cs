@@ -195,8 +195,8 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
 
     protected IEnumerator SlowAnimatorCoroutine(float endValue = 0)
     {
-        float currentSpeed = endValue * 100;
-        for (int i = 100; i > currentSpeed; i--)
+        float endPercent = endValue * 100;
+        for (int i = 100; i > endPercent; i--)
         {
             animator.speed = i * 0.01f;
             yield return null;
@@ -364,7 +364,7 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
     public virtual void HoldObject(Transform t, Vector2 offset = default, Vector3 rot = default, bool leftHand = false)
     {
         t.SetParent(null);
-        Vector3 x = t.localScale;
+        Vector3 scale = t.localScale;
         if (!leftHand)
         {
             t.SetParent(transform.Find("PlayerRoot/bodyBone/armRightBone/armRight"));
@@ -378,7 +378,7 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         
         if(transform.localScale.x < 0)
         {
-            t.localScale = new Vector3(-Mathf.Abs(x.x), x.y, 1);
+            t.localScale = new Vector3(-Mathf.Abs(scale.x), scale.y, 1);
         }
 
         if(!leftHand)

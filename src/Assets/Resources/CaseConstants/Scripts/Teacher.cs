@@ -543,13 +543,13 @@ public class Teacher : NPCBehavior
         environmentDataController.RemoveWait();
     }
 
-    private IEnumerator BeginBow(NPCBehavior n)
+    private IEnumerator BeginBow(NPCBehavior npc)
     {
-        n.SetDirection(true);
-        n.SetAnimatorTrigger("Bow");
+        npc.SetDirection(true);
+        npc.SetAnimatorTrigger("Bow");
         yield return new WaitForSeconds(1.5f);
-        n.SetDirection(false);
-        n.SetAnimatorTrigger("Bow");
+        npc.SetDirection(false);
+        npc.SetAnimatorTrigger("Bow");
     }
 
     #endregion MorningTime
@@ -786,18 +786,18 @@ public class Teacher : NPCBehavior
     private IEnumerator RunBackAndForth()
     {
         UpdateNPCStatus("OnFire");
-        float teacherSpeed = 1.25f;
+        float runDuration = 1.25f;
 
-        int x = environmentDataController.GetCurrentApple();
+        int startApple = environmentDataController.GetCurrentApple();
         burnTrigger.enabled = true;
-        while (x == environmentDataController.GetCurrentApple() && environmentDataController.GetPlayerState() != PlayerState.Dead && GetCurrentNPCStatus() == "OnFire")
+        while (startApple == environmentDataController.GetCurrentApple() && environmentDataController.GetPlayerState() != PlayerState.Dead && GetCurrentNPCStatus() == "OnFire")
         {
-            WalkStraightLine(new Vector3(-2.15f, -0.65f), teacherSpeed, null, false, false);
-            yield return new WaitForSeconds(teacherSpeed);
-            if (x == environmentDataController.GetCurrentApple() && GetCurrentNPCStatus() == "OnFire")
+            WalkStraightLine(new Vector3(-2.15f, -0.65f), runDuration, null, false, false);
+            yield return new WaitForSeconds(runDuration);
+            if (startApple == environmentDataController.GetCurrentApple() && GetCurrentNPCStatus() == "OnFire")
             {
-                WalkStraightLine(new Vector3(-0.75f, -0.65f), teacherSpeed, null, false, false);
-                yield return new WaitForSeconds(teacherSpeed);
+                WalkStraightLine(new Vector3(-0.75f, -0.65f), runDuration, null, false, false);
+                yield return new WaitForSeconds(runDuration);
             }
         }
         burnTrigger.enabled = false;
@@ -1255,11 +1255,11 @@ public class Teacher : NPCBehavior
         });
     }
 
-    private void SetSkippingAnimator(string x, bool y)
+    private void SetSkippingAnimator(string npcName, bool skipping)
     {
-        NPCBehavior n = NPCManager.Instance.GetNPC(x);
-        n.SetAnimatorBool("OverrideWalk", y);
-        n.SetAnimatorBool("Skipping", y);
+        NPCBehavior npc = NPCManager.Instance.GetNPC(npcName);
+        npc.SetAnimatorBool("OverrideWalk", skipping);
+        npc.SetAnimatorBool("Skipping", skipping);
     }
 
     private void EnterBathroomOz()

@@ -1314,15 +1314,15 @@ public class Nugget : NPCBehavior
         }, false);
     }
 
-    void DiveIntoCave(string n)
+    void DiveIntoCave(string npcName)
     {
-        StartCoroutine(CaveDiveCoroutine(n));
+        StartCoroutine(CaveDiveCoroutine(npcName));
     }
 
-    IEnumerator CaveDiveCoroutine(string n)
+    IEnumerator CaveDiveCoroutine(string npcName)
     {
         environmentDataController.AddWait();
-        if (n == "Lily")
+        if (npcName == "Lily")
         {
             GetNPC("Lily").WalkStraightLine(new Vector2(-1.096f, -0.394f), 0.25f, () =>
             {
@@ -1333,28 +1333,28 @@ public class Nugget : NPCBehavior
 
         Dreamteck.Splines.SplinePositioner sp = GameObject.Find("NuggetDivePathFollower").GetComponent<Dreamteck.Splines.SplinePositioner>();
         sp.SetPercent(0);
-        GetNPC(n).transform.parent = sp.transform;
+        GetNPC(npcName).transform.parent = sp.transform;
         float duration = 0.5f;
-        float i = 0;
+        float elapsed = 0;
 
-        GetNPC(n).SetShadow(false);
-        GetNPC(n).SetAnimatorTrigger("Dive");
+        GetNPC(npcName).SetShadow(false);
+        GetNPC(npcName).SetAnimatorTrigger("Dive");
         SFXManager.instance.PlayEnvironmentSFX("Boing");
-        GetNPC(n).SetMaskInteraction(true);
+        GetNPC(npcName).SetMaskInteraction(true);
 
-        while (i < duration)
+        while (elapsed < duration)
         {
-            i += Time.deltaTime;
-            sp.SetPercent(i / duration);
+            elapsed += Time.deltaTime;
+            sp.SetPercent(elapsed / duration);
             yield return new WaitForSeconds(Time.deltaTime);
         }
-        GetNPC(n).ChangeRoom(Room.Lab, new Vector2(0, 0));
-        if (n == "Nugget")
+        GetNPC(npcName).ChangeRoom(Room.Lab, new Vector2(0, 0));
+        if (npcName == "Nugget")
         {
             GetNPC("Lily").DelayStartInteract(0.5f, "MoveIt");
             environmentDataController.RemoveWait();
         }
-        else if (n == "Lily")
+        else if (npcName == "Lily")
         {
             EnvironmentManager.Instance.ChangeRoomFromID(Room.RoofRight, 1, () =>
             {
