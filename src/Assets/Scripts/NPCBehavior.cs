@@ -902,8 +902,7 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
 
     public virtual void WalkHomeEndDay(float duration)
     {
-        bool deadBool = DialogueLua.GetActorField(transform.name, "Dead").asBool;
-        if(!deadBool)
+        if(!DialogueLua.GetActorField(transform.name, "Dead").asBool)
         {
             WalkStraightLine(new Vector3(Random.Range(-1.1f,-0.6f), -1.75f), duration, () => {
                 SetPosition(new Vector2(0, 20f));

@@ -47,14 +47,14 @@ public class Agnes : NPCBehavior
     }
 
     private void OzFlames(){//OZ FIRE
-        GameObject.Find("OzFire1").GetComponent<ParticleSystem>().GetComponent<ParticleSystem>().Play();
-        GameObject.Find("OzFire2").GetComponent<ParticleSystem>().GetComponent<ParticleSystem>().Play();
+        GameObject.Find("OzFire1").GetComponent<ParticleSystem>().Play();
+        GameObject.Find("OzFire2").GetComponent<ParticleSystem>().Play();
         SFXManager.instance.PlayEnvironmentSFX("Fire");
     }
 
     private void ToiletFlames(){
-        GameObject.Find("ToiletFire1").GetComponent<ParticleSystem>().GetComponent<ParticleSystem>().Play();
-        GameObject.Find("ToiletFire2").GetComponent<ParticleSystem>().GetComponent<ParticleSystem>().Play();
+        GameObject.Find("ToiletFire1").GetComponent<ParticleSystem>().Play();
+        GameObject.Find("ToiletFire2").GetComponent<ParticleSystem>().Play();
         SFXManager.instance.PlayEnvironmentSFX("Fire");
         camShake.Shake(0);
     }
