@@ -792,7 +792,7 @@ public class PlayerController : SerializedMonoBehaviour
             SetDirection(false);
         }
 
-       ((Tween)transform.DOMove(movement, duration).SetEase(Ease.Linear).SetRelative(true).OnComplete(() =>
+       transform.DOMove(movement, duration).SetEase(Ease.Linear).SetRelative(true).OnComplete(() =>
        {
            environmentDataController.RemoveWait();
            animator.SetBool("IsMoving", false);
@@ -801,7 +801,7 @@ public class PlayerController : SerializedMonoBehaviour
                environmentDataController.SetPlayerState(ps);
            }
            myRigidbody2D.simulated = true;
-       })).onComplete += del;
+       }).onComplete += del;
     }
 
     public void ForceMoveX(string s)
@@ -866,7 +866,7 @@ public class PlayerController : SerializedMonoBehaviour
         inputDirection = Vector2.zero;
         environmentDataController.AddWait();
         animator.SetBool("IsMoving", true);
-        ((Tween)transform.DOPath(wayPoints, duration).SetEase(Ease.Linear).OnWaypointChange(
+        transform.DOPath(wayPoints, duration).SetEase(Ease.Linear).OnWaypointChange(
                 (i) =>
                 {
                     if (i < wayPoints.Length)
@@ -878,7 +878,7 @@ public class PlayerController : SerializedMonoBehaviour
             {
                 SetAnimatorBool("IsMoving", false);
                 myRigidbody2D.simulated = true;
-            })).onComplete += del + t;
+            }).onComplete += del + t;
     }
     
     public void WalkStraightLine(Vector2 destination, float duration = 0, TweenCallback del = null)
@@ -899,13 +899,13 @@ public class PlayerController : SerializedMonoBehaviour
         inputDirection = Vector2.zero;
         environmentDataController.AddWait();
         animator.SetBool("IsMoving", true);
-        ((Tween)transform.DOMove(destination, duration).SetEase(Ease.Linear)
+        transform.DOMove(destination, duration).SetEase(Ease.Linear)
             .OnComplete(() =>
             {
                 environmentDataController.RemoveWait();
                 animator.SetBool("IsMoving", false);
                 myRigidbody2D.simulated = true;
-            })).onComplete += del;
+            }).onComplete += del;
     }
 
     public void WalkToAccessPoint(Room r, float duration, TweenCallback t = null)
