@@ -910,9 +910,7 @@ public class PlayerController : SerializedMonoBehaviour
 
     public void WalkToAccessPoint(Room r, float duration, TweenCallback t = null)
     {
-        Room curr = EnvironmentManager.Instance.GetCurrentRoom();
-        Vector3 pos = EnvironmentManager.Instance.GetRoom(curr).GetPlayerStartPoint(r).position;
-        WalkToPoint(pos, duration, t);
+        WalkToPoint(EnvironmentManager.Instance.GetRoom(EnvironmentManager.Instance.GetCurrentRoom()).GetPlayerStartPoint(r).position, duration, t);
     }    
 
     private void PlayerWalkToNurse()
@@ -1134,8 +1132,7 @@ public class PlayerController : SerializedMonoBehaviour
         Transform rock = GameObject.Find("PlaygroundRock").transform; 
         rock.localPosition = new Vector2(-1.577f, -0.19f);
         rock.GetComponent<SpriteRenderer>().enabled = true;
-        Vector2 dest = new Vector2(-1.959f, 0.123f);
-        rock.DOLocalMove(dest, .25f).SetEase(Ease.Linear);
+        rock.DOLocalMove(new Vector2(-1.959f, 0.123f), .25f).SetEase(Ease.Linear);
         FindObjectOfType<InventoryBehavior>().UseItem("Rock");
 
         yield return new WaitForSeconds(0.25f);
