@@ -559,7 +559,7 @@ public class PlayerController : SerializedMonoBehaviour
         usePhysics = false;
         myRigidbody2D.gravityScale = 0;
         environmentDataController.AddAppleEvent(4, defaultEnd, 100);
-        SetSortingGroup(0);
+        SetSortingGroup(SortingGroupID.Player);
         SetMaskInteraction(environmentDataController.GetCurrentTime() == TimePeriod.EndTime);
         SetPlayerSpritesEnabled(true);
         SetOverlay(DialogueLua.GetActorField("PlayerCharacter", "Overlay").asString);
@@ -619,7 +619,7 @@ public class PlayerController : SerializedMonoBehaviour
                     {
                         SetPosition(new Vector3(-1.9f, -0.936f));
                         SetPlayerSpritesEnabled(true);
-                        SetSortingGroup(0);
+                        SetSortingGroup(SortingGroupID.Player);
                         SetAnimatorTrigger("Idle");
                         SFXManager.instance.StopMusic();
                     }
@@ -2157,7 +2157,7 @@ public class PlayerController : SerializedMonoBehaviour
         WalkStraightLine(new Vector2(-0.45f, 0.21f), 0.2f);
         yield return new WaitForSeconds(0.2f);
         GameObject.Find("HidingPotCover").GetComponent<SpriteRenderer>().enabled = false;
-        SetSortingGroup(0);
+        SetSortingGroup(SortingGroupID.Player);
         WalkStraightLine(new Vector2(-0.45f, -0.169f), 0.3f);
         yield return new WaitForSeconds(0.3f);
         SetAnimatorTrigger("Idle");
