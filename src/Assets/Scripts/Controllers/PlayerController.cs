@@ -807,8 +807,8 @@ public class PlayerController : SerializedMonoBehaviour
     public void ForceMoveX(string s)
     {
         float x = float.Parse(s.Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture);
-        float y = float.Parse(s.Split(' ')[1], System.Globalization.CultureInfo.InvariantCulture);
-        ForceMove(new Vector2(x, 0f), y, PlayerState.None, null);
+        float duration = float.Parse(s.Split(' ')[1], System.Globalization.CultureInfo.InvariantCulture);
+        ForceMove(new Vector2(x, 0f), duration, PlayerState.None, null);
     }
 
     public void ForceMoveY()
@@ -2205,9 +2205,9 @@ public class PlayerController : SerializedMonoBehaviour
         gooCoreBlood.Play();
         gibbets.Play();
         SetPlayerSpritesEnabled(false);
-        GameObject x = GameObject.Find("PlayerHeadCoreExplosion");
-        Rigidbody2D r = x.GetComponent<Rigidbody2D>();
-        x.transform.position = headSprite.transform.position;
+        GameObject head = GameObject.Find("PlayerHeadCoreExplosion");
+        Rigidbody2D r = head.GetComponent<Rigidbody2D>();
+        head.transform.position = headSprite.transform.position;
         r.simulated = true;
         r.velocity = new Vector2(-.1f, 5f);
         r.AddTorque(1f);
