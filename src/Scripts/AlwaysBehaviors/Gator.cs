@@ -164,8 +164,7 @@ public class Gator : MonoBehaviour
         PlayerController player = FindAnyObjectByType<PlayerController>();
         player.SetAnimatorBool("OverrideWalk", true);
         player.SetAnimatorTrigger("Jump");
-        Vector2 endpoint = new Vector2(-1.935f, -0.2f);
-        player.WalkStraightLine(endpoint, 0.5f, () =>
+        player.WalkStraightLine(new Vector2(-1.935f, -0.2f), 0.5f, () =>
         {
             player.SetAnimatorTrigger("Idle");
             player.SetAnimatorBool("OverrideWalk", false);
@@ -219,8 +218,7 @@ public class Gator : MonoBehaviour
         
         transform.localPosition = new Vector3(1.633f, -1.239f);
         environmentDataController.AddWait();
-        var lm = GameObject.Find("LakeMask").GetComponent<SpriteRenderer>();
-        lm.enabled = true;
+        GameObject.Find("LakeMask").GetComponent<SpriteRenderer>().enabled = true;
         yield return new WaitForSeconds(1f);
         transform.DOLocalMoveY(-0.77f, 1.5f);
         yield return new WaitForSeconds(1.5f);

@@ -83,8 +83,7 @@ public class Lily : NPCBehavior
 
     void LeaveAlcove()
     {
-        Vector3 walkPoint = new Vector3(-0.013f, -1.457f);
-        WalkStraightLine(walkPoint, callback: () =>
+        WalkStraightLine(new Vector3(-0.013f, -1.457f), callback: () =>
         {
             ChangeRoom(Room.Playground, new Vector2(-1.846f, -0.336f));
             environmentDataController.AddStartEvent(() =>
@@ -174,8 +173,7 @@ public class Lily : NPCBehavior
         }
         else if (GetMyRoom() == Room.Schoolyard)
         {
-            Vector3 walkPoint = new Vector3(0.113f, -1.5f);
-            WalkToPoint(walkPoint, 0, false, () =>
+            WalkToPoint(new Vector3(0.113f, -1.5f), 0, false, () =>
             {
                 environmentDataController.RemoveWait();
             });
@@ -213,8 +211,7 @@ public class Lily : NPCBehavior
     void KissNugget()
     {
         environmentDataController.AddWait();
-        Vector3 adjust = new Vector2(1.42f, -0.06f);
-        WalkStraightLine(adjust, 2f, () =>
+        WalkStraightLine(new Vector2(1.42f, -0.06f), 2f, () =>
         {
             GetNPC("Nugget").DelayStartInteract(2f, "GotAKiss");
             SetAnimatorTrigger("Kiss"); 
@@ -227,8 +224,7 @@ public class Lily : NPCBehavior
         environmentDataController.AddWait();
         SetLockDirection(false);
 
-        Vector3 adjust = new Vector2(1.68f, -0.12f);
-        WalkStraightLine(adjust, 2f, () =>
+        WalkStraightLine(new Vector2(1.68f, -0.12f), 2f, () =>
         {
             SetDirection(false);
             SetAnimatorTrigger("Stab"); 
