@@ -116,9 +116,9 @@ public class Alice : NPCBehavior
         headExplosion.Play();
         headStream.Play();
         SetPortraitIndex(4);
-        Transform h = GameObject.Find("HouseGoo").transform;
-        h.position = new Vector3(-2.043f, -0.816f);
-        h.DOMove(new Vector3(-1.922f, -0.714f), 0.25f).SetEase(Ease.Linear).OnComplete(()=>
+        Transform houseGoo = GameObject.Find("HouseGoo").transform;
+        houseGoo.position = new Vector3(-2.043f, -0.816f);
+        houseGoo.DOMove(new Vector3(-1.922f, -0.714f), 0.25f).SetEase(Ease.Linear).OnComplete(()=>
         { SFXManager.instance.PlayEnvironmentSFX("GoreSplat4", 4);
         });
     }
@@ -455,9 +455,9 @@ public class Alice : NPCBehavior
         environmentDataController.AddWait();
         SFXManager.instance.PlayEnvironmentSFX("Electrocution");
         SetAnimatorTrigger("Electrocute");
-        Transform s = GameObject.Find("ElectrocutedChild").transform;
-        s.GetComponentInChildren<Animator>().SetTrigger("Electrocute");
-        s.localPosition = transform.localPosition;
+        Transform electrocutedChild = GameObject.Find("ElectrocutedChild").transform;
+        electrocutedChild.GetComponentInChildren<Animator>().SetTrigger("Electrocute");
+        electrocutedChild.localPosition = transform.localPosition;
         for(int i = 0; i < 16; i++)
         {
             yield return new WaitForSeconds(0.15f);
@@ -468,7 +468,7 @@ public class Alice : NPCBehavior
         }
         environmentDataController.RemoveWait();
         SetSpriteColor(new Color(0, 0, 0, 0));
-        s.transform.position = new Vector3(0.0f, 20.0f, 0.0f);
+        electrocutedChild.transform.position = new Vector3(0.0f, 20.0f, 0.0f);
         GameObject.FindObjectOfType<CreatureBehavior>().SpawnInTube();
         DelayStartInteract(2.0f, "DearGod");
     }

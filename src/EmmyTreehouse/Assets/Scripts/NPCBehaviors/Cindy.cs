@@ -734,15 +734,15 @@ public class Cindy : NPCBehavior
         SFXManager.instance.PlayEnvironmentSFX("BasicHit", 4);
 
         transform.DORotate(new Vector3(0, 0, 0), duration);
-        bool setsquirm = false;
+        bool setFallDown = false;
         for (float f = 0; f < duration; f += Time.deltaTime)
         {
             sp2.SetPercent(f / duration * 0.33f + 0.66f);
-            if(f > 0.16f && !setsquirm)
+            if(f > 0.16f && !setFallDown)
             {
                 print("falldown");
                 SetAnimatorTrigger("FallDown");
-                setsquirm = true;
+                setFallDown = true;
             }
             yield return null;
         }
