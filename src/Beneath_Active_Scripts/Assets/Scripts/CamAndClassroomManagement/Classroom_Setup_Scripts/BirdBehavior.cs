@@ -50,7 +50,7 @@ public class BirdBehavior : MonoBehaviour
         StopAllCoroutines();
         birdFlying.GetComponent<UnityEngine.Rendering.SortingGroup>().sortingOrder = 15;
         birdFlying.localPosition = new Vector3(-0.822f, 20);
-        birdStationary.localPosition = new Vector3(-0.822f, 0.329f);
+        birdStationary.localPosition = birdStationaryStartPoint;
         if (QuestLog.GetQuestState("NuggetSchoolyard") == QuestState.Success)
         {
             environmentDataController.AddStartEvent(PickUpPlayerFromStart, Room.Playground, 0);
@@ -111,7 +111,7 @@ public class BirdBehavior : MonoBehaviour
     }
 
     public void RePerch() {
-        birdStationary.localPosition = new Vector3(-0.822f, 0.329f);
+        birdStationary.localPosition = birdStationaryStartPoint;
         birdFlying.localPosition = new Vector3(0, 20);
         perched = true;
     }
