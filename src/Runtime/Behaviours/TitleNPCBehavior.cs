@@ -21,7 +21,7 @@ public class TitleNPCBehavior : MonoBehaviour
         if (startPoints[x] != null)
             transform.position = startPoints[x].position;
         else
-            transform.position = (Vector2)new Vector2(0, 10);
+            transform.position = new Vector2(0, 10);
 
         if (overrideAnims != null)
             animator.SetTrigger(overrideAnims[x]);
