@@ -59,11 +59,11 @@ public class RCCarBehavior : MonoBehaviour
         else
             myRigidbody2D.velocity = Vector2.zero;
     }
-    public void SetInputDirection(Vector2 id)
+    public void SetInputDirection(Vector2 direction)
     {
-        inputDirection = id;
-        if (id.x != 0)
-            SetDirection(id.x < 0);
+        inputDirection = direction;
+        if (direction.x != 0)
+            SetDirection(direction.x < 0);
     }
     private void SetDirection(bool x)
     {

@@ -75,7 +75,7 @@ public class RegisMonsterBehavior : WalkingCreature
         else
             quickReset = false;
     }
-    private void ChangeHead(Sprite r)
+    private void ChangeHead(Sprite head)
     {
         foreach (SpriteRenderer s in allSprites)
         {
@@ -83,7 +83,7 @@ public class RegisMonsterBehavior : WalkingCreature
         }
 
 
-        StartCoroutine(DelayHeadChange(r));
+        StartCoroutine(DelayHeadChange(head));
     }
     private IEnumerator DelayHeadChange(Sprite head)
     {

@@ -58,14 +58,14 @@ public class TrapDoorBehavior : MonoBehaviour
         animator.SetTrigger("Open");
         SFXManager.instance.PlayEnvironmentSFX("TrapDoorOpen");
         FindObjectOfType<ExclamationController>().DetachExclamation();
-        PlayerController p = NPCManager.Instance.GetPlayerController();
+        PlayerController playerController = NPCManager.Instance.GetPlayerController();
         yield return new WaitForSeconds(0.5f);
 
-        p.SetMaskInteraction(true);
-        p.SetAnimatorTrigger("Flail");
-        p.OverrideWalk(true);
+        playerController.SetMaskInteraction(true);
+        playerController.SetAnimatorTrigger("Flail");
+        playerController.OverrideWalk(true);
         Vector3 sinkHole = transform.position - new Vector3(0, .5f, 0);
-       p.WalkStraightLine(sinkHole, 0.5f, delegate { p.SetPlayerSpritesEnabled(false); });
+       playerController.WalkStraightLine(sinkHole, 0.5f, delegate { playerController.SetPlayerSpritesEnabled(false); });
 
         StartCoroutine(FallInCoroutine(true));
         
@@ -82,56 +82,56 @@ public class TrapDoorBehavior : MonoBehaviour
         transform.position = new Vector3(0f, -.4f);
         yield return new WaitForSeconds(0.5f);
         animator.SetTrigger("Open");
-        PlayerController p = NPCManager.Instance.GetPlayerController();
+        PlayerController playerController = NPCManager.Instance.GetPlayerController();
         SFXManager.instance.PlayEnvironmentSFX("TrapDoorOpen");
-        p.SetMaskInteraction(true);
-        p.SetAnimatorTrigger("Flail");
-        p.OverrideWalk(true);
-        p.SetShadowEnabled(false);
+        playerController.SetMaskInteraction(true);
+        playerController.SetAnimatorTrigger("Flail");
+        playerController.OverrideWalk(true);
+        playerController.SetShadowEnabled(false);
         yield return new WaitForSeconds(1.5f);
 
-        p.WalkStraightLine(new Vector2(0, 0f), 0.5f, delegate {
+        playerController.WalkStraightLine(new Vector2(0, 0f), 0.5f, delegate {
             animator.SetTrigger("Close");
         });
         yield return new WaitForSeconds(0.5f);
-        p.WalkStraightLine(new Vector2(0,-.3f), 0.25f, delegate
+        playerController.WalkStraightLine(new Vector2(0,-.3f), 0.25f, delegate
         {
             SFXManager.instance.PlayEnvironmentSFX("SubtleHit");
-            p.SetMaskInteraction(false);
-            p.SetAnimatorTrigger("Idle");
-            p.SetShadowEnabled(true);
-            p.OverrideWalk(false);
+            playerController.SetMaskInteraction(false);
+            playerController.SetAnimatorTrigger("Idle");
+            playerController.SetShadowEnabled(true);
+            playerController.OverrideWalk(false);
             NPCManager.Instance.GetNPC("Teacher").DelayStartInteract(0.5f, "Saying");
             environmentDataController.RemoveWait();
         });
         
     }
 
-    public void DropNPC(string n)
+    public void DropNPC(string npcName)
     {
-        StartCoroutine(DropNPCCoroutine(NPCManager.Instance.GetNPC(n)));
+        StartCoroutine(DropNPCCoroutine(NPCManager.Instance.GetNPC(npcName)));
     }
-    private IEnumerator DropNPCCoroutine(NPCBehavior n)
+    private IEnumerator DropNPCCoroutine(NPCBehavior npc)
     {
         environmentDataController.AddWait();
         yield return new WaitForSeconds(1f);
-        transform.position = n.transform.position - new Vector3(0, .07f, 0);
+        transform.position = npc.transform.position - new Vector3(0, .07f, 0);
         animator.SetTrigger("Open");
         SFXManager.instance.PlayEnvironmentSFX("TrapDoorOpen");
         yield return new WaitForSeconds(0.5f);
 
-        n.SetMaskInteraction(true);
-        n.SetAnimatorTrigger("Flail");
-        n.SetOverrideWalkAnim(true);
+        npc.SetMaskInteraction(true);
+        npc.SetAnimatorTrigger("Flail");
+        npc.SetOverrideWalkAnim(true);
         Vector3 sinkHole = transform.position - new Vector3(0, .5f, 0);
-        n.WalkStraightLine(sinkHole, 0.5f);
+        npc.WalkStraightLine(sinkHole, 0.5f);
 
         StartCoroutine(FallInCoroutine(false));
         yield return new WaitForSeconds(0.5f);
 
-        n.SetColliders(false);
-        n.SetDead(true);
-        if (n.transform.name=="Nugget")
+        npc.SetColliders(false);
+        npc.SetDead(true);
+        if (npc.transform.name=="Nugget")
         {
             NPCManager.Instance.GetNPC("Lily").DelayStartInteract(4f,"NuggetNo");
         }

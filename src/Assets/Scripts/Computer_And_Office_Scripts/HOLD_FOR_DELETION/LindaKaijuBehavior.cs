@@ -234,19 +234,19 @@ public class LindaKaijuBehavior : WalkingCreature
         GameObject.Find("GreenGlowLab3").transform.DOMoveY(2, 4);
 
         //animate player last interact
-        PlayerController piPi = NPCManager.Instance.GetPlayerController();
+        PlayerController player = NPCManager.Instance.GetPlayerController();
         Time.timeScale = 0.5f;
-        piPi.SetPlayerAsCameraTarget();
-        piPi.SetSortingGroup(10);
-        piPi.SetShadowEnabled(false);
-        piPi.OverrideWalk(true);
-        piPi.SetAnimatorTrigger("FallDown");
+        player.SetPlayerAsCameraTarget();
+        player.SetSortingGroup(10);
+        player.SetShadowEnabled(false);
+        player.OverrideWalk(true);
+        player.SetAnimatorTrigger("FallDown");
         SetAnimatorTrigger("Stumble");
         SFXManager.instance.FadeOutMusic(2,"None");
         transform.DOLocalMoveY(-0.25f, 2).SetRelative();
-        piPi.WalkStraightLine(new Vector2(0, -0.583f),1);
+        player.WalkStraightLine(new Vector2(0, -0.583f),1);
         yield return new WaitForSeconds(1);
-        piPi.SetPlayerSpritesEnabled(false);
+        player.SetPlayerSpritesEnabled(false);
         yield return new WaitForSeconds(1);
         Time.timeScale = 1f;
         FindAnyObjectByType<UIController>().SetScreenDarken(1,2);

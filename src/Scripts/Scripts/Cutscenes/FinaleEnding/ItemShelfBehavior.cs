@@ -4,11 +4,11 @@ public class ItemShelfBehavior : MonoBehaviour
 {
     [SerializeField] private SpriteRenderer[] itemSprites;
 
-    public void InitializeItems(SaveData mData)
+    public void InitializeItems(SaveData saveData)
     {
         for (int i = 0; i < itemSprites.Length; i++)
         {
-             if (mData.unlocks[i]) { itemSprites[i].color = Color.white; }
+             if (saveData.unlocks[i]) { itemSprites[i].color = Color.white; }
                 else { itemSprites[i].color = Color.black; }
         }
     }

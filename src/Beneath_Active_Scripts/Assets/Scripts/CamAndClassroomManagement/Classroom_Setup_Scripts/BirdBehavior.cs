@@ -481,19 +481,19 @@ public class BirdBehavior : MonoBehaviour
 
     public void DropPlayer() {
         environmentDataController.AddWait();
-        PlayerController p = NPCManager.Instance.GetPlayerController();
-        float xPos = p.transform.position.x;
-        p.transform.SetParent(null);
-        p.SetAnimatorBool("OverrideWalk", true);
-        p.SetAnimatorTrigger("Flail");
-        p.WalkStraightLine(new Vector2(xPos, 0.65f - 1.3f), 0.35f, () => 
+        PlayerController playerController = NPCManager.Instance.GetPlayerController();
+        float xPos = playerController.transform.position.x;
+        playerController.transform.SetParent(null);
+        playerController.SetAnimatorBool("OverrideWalk", true);
+        playerController.SetAnimatorTrigger("Flail");
+        playerController.WalkStraightLine(new Vector2(xPos, 0.65f - 1.3f), 0.35f, () => 
         {
             environmentDataController.RemoveWait();
-            p.SetAnimatorBool("OverrideWalk", false);
-            p.SetAnimatorTrigger("Idle");
-            p.SetShadowEnabled(true);
-            p.SetCollider2D(true);
-            p.SetSortingGroup(0);
+            playerController.SetAnimatorBool("OverrideWalk", false);
+            playerController.SetAnimatorTrigger("Idle");
+            playerController.SetShadowEnabled(true);
+            playerController.SetCollider2D(true);
+            playerController.SetSortingGroup(0);
             SFXManager.instance.PlayEnvironmentSFX("BasicHit");
         });
     }
