@@ -25,12 +25,12 @@ public class BunnyBehavior : MonoBehaviour
 
     private void OnEnable()
     {
-        environmentDataController.timePeriodUpdated.OnEventRaised += ResetSortingGroup;
+        environmentDataController.timePeriodUpdated.OnEventRaised += ResetBunny;
     }
 
     private void OnDisable()
     {
-        environmentDataController.timePeriodUpdated.OnEventRaised -= ResetSortingGroup;
+        environmentDataController.timePeriodUpdated.OnEventRaised -= ResetBunny;
     }
 
     private void Start()
@@ -41,7 +41,7 @@ public class BunnyBehavior : MonoBehaviour
         }
     }
 
-    private void ResetSortingGroup()
+    private void ResetBunny()
     {
         animator.SetBool("IsMoving", false);
 
