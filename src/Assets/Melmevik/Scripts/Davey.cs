@@ -165,7 +165,7 @@ public class Davey : NPCBehavior
         if(QuestLog.GetQuestEntryState("DaveySchoolyard", 3) == QuestState.Success)
         {
             environmentDataController.AddWait();
-            WalkToPoint((Vector2)new Vector2(-1.308f, -.028f), 0f, false, () =>
+            WalkToPoint(new Vector2(-1.308f, -.028f), 0f, false, () =>
             {
                 environmentDataController.RemoveWait();
                 UpdateNPCStatus("AtAxe");
@@ -174,7 +174,7 @@ public class Davey : NPCBehavior
         else
         {
             environmentDataController.AddWait();
-            WalkToPoint((Vector2)new Vector2(-1f, -.6f), 0, false, () =>
+            WalkToPoint(new Vector2(-1f, -.6f), 0, false, () =>
             {
                 environmentDataController.RemoveWait();
                 SetOverlay("Crown");
@@ -237,7 +237,7 @@ public class Davey : NPCBehavior
         if(QuestLog.GetQuestState("FinalMorningTime") != QuestState.Active)
         {
             SFXManager.instance.PlayEnvironmentSFX("AxeDrag");
-            WalkToPoint((Vector2)new Vector2(.95f, -.342f), 4f, true, () =>
+            WalkToPoint(new Vector2(.95f, -.342f), 4f, true, () =>
             {
                 SetDirection(false);
                 axeTrail.emitting = false;

@@ -224,8 +224,7 @@ public class Janitor : NPCBehavior
         UpdateNPCStatus(x);
         SetAnimatorTrigger("SingleAttack");
 
-        Vector3 start = NPCManager.Instance.GetPlayerController().transform.position - new Vector3(0.2f, 0);
-        Vector3 check = start;
+        Vector3 check = NPCManager.Instance.GetPlayerController().transform.position - new Vector3(0.2f, 0);
 
         if(NPCManager.Instance.GetPlayerController().transform.position.x < transform.position.x)
         {
@@ -369,7 +368,7 @@ public class Janitor : NPCBehavior
         WalkToAccessPoint(Room.Hallway, 2.25f, false, delegate ()
         {
             SetLockDirection(false);
-            ChangeRoom(Room.Office, (Vector2)startPos);
+            ChangeRoom(Room.Office, startPos);
             PickUpBag();
             UpdateNPCStatus("None");
             GameObject.Find("JanitorCSPathBlocker").GetComponent<BoxCollider2D>().enabled = false;

@@ -178,8 +178,7 @@ public class BoobooBehavior : MonoBehaviour
     }
     public void EnterRoomFromAccessPoint(Room toRoom, Room fromRoom)
     {
-        Vector2 entrryPoint = EnvironmentManager.Instance.GetRoom(toRoom).GetPlayerStartPoint(fromRoom).position;
-        EnvironmentManager.Instance.MoveNPCToRoom(transform, toRoom, entrryPoint);
+        EnvironmentManager.Instance.MoveNPCToRoom(transform, toRoom, EnvironmentManager.Instance.GetRoom(toRoom).GetPlayerStartPoint(fromRoom).position);
     }
     private Room GetEnterRoom()
     {

@@ -554,8 +554,7 @@ public class Felix : NPCBehavior
         ResetHeldObject();
         SFXManager.instance.PlayLoopingSFX("HelicopterLoop", 1.0f);
         SFXManager.instance.FadeInLoop(2);
-        Transform heli = GameObject.Find("Helicopter").transform;
-        NPCManager.Instance.SetCameraToTransform(heli);
+        NPCManager.Instance.SetCameraToTransform(GameObject.Find("Helicopter").transform);
         NPCManager.Instance.SetLockCamera(true);
         FindAnyObjectByType<HelicopterBehavior>().GoToHoverPosition();
 
