@@ -231,8 +231,8 @@ public class Davey : NPCBehavior
         axeTrail.enabled = true;
         axeTrail.emitting = true;
         axeTrail.maskInteraction = SpriteMaskInteraction.None;
-        var ap = GameObject.Find("AxeSparks").GetComponent<ParticleSystem>();
-        ap.Play();
+        var axeSparks = GameObject.Find("AxeSparks").GetComponent<ParticleSystem>();
+        axeSparks.Play();
 
         if(QuestLog.GetQuestState("FinalMorningTime") != QuestState.Active)
         {
@@ -258,7 +258,7 @@ public class Davey : NPCBehavior
                 environmentDataController.RemoveWait();
                 SetPortraitIndex(6);
                 axeTrail.emitting = false;
-                ap.Stop();
+                axeSparks.Stop();
                 GetNPC("Emmy").OverrideSortingGroup(0);
             }, false);
         }

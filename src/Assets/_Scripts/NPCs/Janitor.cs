@@ -206,32 +206,32 @@ public class Janitor : NPCBehavior
     {
         beatingPlayer = true;
 
-        string killMover = "BeatingPlayer";
+        string beatingStatus = "BeatingPlayer";
 
         animEvents.SetMopTarget("Player");
 
         if(x == "LindaMessage")
         {
-            killMover = "LindaMessage2";
+            beatingStatus = "LindaMessage2";
         }
 
         if (x.Contains("Death"))
         {
-            killMover = x;
+            beatingStatus = x;
         }
         SetLockDirection(true);
 
         UpdateNPCStatus(x);
         SetAnimatorTrigger("SingleAttack");
 
-        Vector3 check = NPCManager.Instance.GetPlayerController().transform.position - new Vector3(0.2f, 0);
+        Vector3 dest = NPCManager.Instance.GetPlayerController().transform.position - new Vector3(0.2f, 0);
 
         if(NPCManager.Instance.GetPlayerController().transform.position.x < transform.position.x)
         {
-            check = (NPCManager.Instance.GetPlayerController().transform.position + new Vector3(0.2f, 0));
+            dest = (NPCManager.Instance.GetPlayerController().transform.position + new Vector3(0.2f, 0));
         }
 
-        StartCoroutine(WaitStartBeating(check, killMover)); //dest
+        StartCoroutine(WaitStartBeating(dest, beatingStatus)); //dest
     }
 
     private void GoInside()
@@ -648,20 +648,20 @@ public class Janitor : NPCBehavior
 
         SetMaskInteraction(false);
 
-        Rigidbody2D rr = GameObject.Find("ArmoryKeyHolder").GetComponent<Rigidbody2D>();
-        rr.transform.position = new Vector2(-1.591f, -0.943f);
-        rr.simulated = true;
-        rr.velocity = new Vector2(-0.5f, 6);
-        rr.angularVelocity = 20;
-        rr.GetComponentInChildren<SpriteRenderer>().enabled = true;
+        Rigidbody2D keyRigidbody = GameObject.Find("ArmoryKeyHolder").GetComponent<Rigidbody2D>();
+        keyRigidbody.transform.position = new Vector2(-1.591f, -0.943f);
+        keyRigidbody.simulated = true;
+        keyRigidbody.velocity = new Vector2(-0.5f, 6);
+        keyRigidbody.angularVelocity = 20;
+        keyRigidbody.GetComponentInChildren<SpriteRenderer>().enabled = true;
         SFXManager.instance.PlayEnvironmentSFX("PlantPop");
 
         yield return new WaitForSeconds(2f);
 
         WalkStraightLine(new Vector2(-2.07f, -0.82f), 1, delegate ()
         {
-            rr.simulated = false;
-            rr.GetComponentInChildren<SpriteRenderer>().enabled = false;
+            keyRigidbody.simulated = false;
+            keyRigidbody.GetComponentInChildren<SpriteRenderer>().enabled = false;
         });
 
         yield return new WaitForSeconds(1.5f);
@@ -1118,11 +1118,11 @@ public class Janitor : NPCBehavior
             NPCManager.Instance.GetPlayerController().SetPlayerSpritesEnabled(false);
             GameObject.Find("PlayerHeadCatcher").GetComponent<BoxCollider2D>().enabled = true;
             GameObject headTrap = GameObject.Find("PlayerHeadTrap");
-            Rigidbody2D rr = headTrap.GetComponent<Rigidbody2D>();
+            Rigidbody2D headTrapRigidbody = headTrap.GetComponent<Rigidbody2D>();
             headTrap.transform.position = new Vector3(2.146f, -0.417f);
-            rr.simulated = true;
-            rr.velocity = new Vector2(-0.1f, 3);
-            rr.AddTorque(1);
+            headTrapRigidbody.simulated = true;
+            headTrapRigidbody.velocity = new Vector2(-0.1f, 3);
+            headTrapRigidbody.AddTorque(1);
             SFXManager.instance.PlayEnvironmentSFX("TrapClose");
             GameObject.Find("BearTrapClosed").GetComponent<SpriteRenderer>().enabled = true;
             NPCManager.Instance.GetPlayerController().DelayCallDeath(2f, "BearTrap");

@@ -329,17 +329,17 @@ public class BoobooBehavior : MonoBehaviour
 
     private void SetMaskInteraction(bool x)
     {
-        foreach (SpriteRenderer a in gameObject.GetComponentsInChildren<SpriteRenderer>())
+        foreach (SpriteRenderer spriteRenderer in gameObject.GetComponentsInChildren<SpriteRenderer>())
         {
-            if (a.transform.name != "ExclamationSprite")
+            if (spriteRenderer.transform.name != "ExclamationSprite")
             {
                 if (x)
                 {
-                    a.maskInteraction = SpriteMaskInteraction.VisibleInsideMask;
+                    spriteRenderer.maskInteraction = SpriteMaskInteraction.VisibleInsideMask;
                 }
                 else
                 {
-                    a.maskInteraction = SpriteMaskInteraction.None;
+                    spriteRenderer.maskInteraction = SpriteMaskInteraction.None;
                 }
             }
         }

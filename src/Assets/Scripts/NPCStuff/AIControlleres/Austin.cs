@@ -439,17 +439,17 @@ public class Austin : NPCBehavior
         environmentDataController.AddWait();
         stone.SetActive(false);
         SetAnimatorTrigger("Punch");
-        Dreamteck.Splines.SplinePositioner tp = GameObject.Find("PlaygroundRockSpline").GetComponent<Dreamteck.Splines.SplinePositioner>();
+        Dreamteck.Splines.SplinePositioner rockPositioner = GameObject.Find("PlaygroundRockSpline").GetComponent<Dreamteck.Splines.SplinePositioner>();
 
         yield return new WaitForSeconds(0.25f);
         SetDirection(false);
-        tp.GetComponent<SpriteRenderer>().enabled = true;
+        rockPositioner.GetComponent<SpriteRenderer>().enabled = true;
         for (float i = 0; i < 0.5f; i += Time.deltaTime)
         {
-            tp.SetPercent(i / 0.5f);
+            rockPositioner.SetPercent(i / 0.5f);
             yield return null;
         }
-        tp.GetComponent<SpriteRenderer>().enabled = false;
+        rockPositioner.GetComponent<SpriteRenderer>().enabled = false;
         GameObject.Find("PlaygroundWindowBroken").GetComponent<SpriteRenderer>().enabled = true;
         SFXManager.instance.PlayEnvironmentSFX("Shatter", 3);
         yield return new WaitForSeconds(0.5f);
