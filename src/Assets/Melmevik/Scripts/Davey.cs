@@ -1031,7 +1031,7 @@ public class Davey : NPCBehavior
         });
         yield return new WaitForSeconds(1.5f);
         GetPlayerController().SetAnimatorTrigger("Jump");
-        GetPlayerController().SetSortingGroup(0);
+        GetPlayerController().SetSortingGroup(SortingGroupID.Player);
         SFXManager.instance.PlayEnvironmentSFX("PlantPop");
         GameObject.Find("NuggetLandingParticles3").GetComponent<ParticleSystem>().Play();
         
