@@ -1,4 +1,4 @@
-// Stand-in for the Pixel Crushers Dialogue System's Tools and UnityDialogueSystemTools (PixelCrushers.DialogueSystem).
+// Stand-in for the Pixel Crushers Dialogue System's Tools (PixelCrushers.DialogueSystem).
 using System.Globalization;
 using UnityEngine;
 
@@ -15,9 +15,5 @@ namespace PixelCrushers.DialogueSystem
             if (s.Length == 6) v = (v << 8) | 0xff;
             return new Color(((v >> 24) & 0xff) / 255f, ((v >> 16) & 0xff) / 255f, ((v >> 8) & 0xff) / 255f, (v & 0xff) / 255f);
         }
-    }
-
-    public class UnityDialogueSystemTools
-    {
     }
 }

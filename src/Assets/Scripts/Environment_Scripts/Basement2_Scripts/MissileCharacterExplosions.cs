@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using static PixelCrushers.DialogueSystem.UnityDialogueSystemTools;
+using static PixelCrushers.DialogueSystem.Tools;
 
 public class MissileCharacterExplosions : SerializedMonoBehaviour
 {
