@@ -8,8 +8,6 @@ namespace PixelCrushers.Wrappers
 
 namespace PixelCrushers.DialogueSystem.Wrappers
 {
-    public class DialogueSystemController : PixelCrushers.DialogueSystem.DialogueSystemController { }
-    public class StandardDialogueUI : PixelCrushers.DialogueSystem.StandardDialogueUI { }
-    public class StandardUISubtitlePanel : PixelCrushers.DialogueSystem.StandardUISubtitlePanel { }
-    public class DialogueSystemTrigger : PixelCrushers.DialogueSystem.DialogueSystemTrigger { }
+    // Only lets src's `using PixelCrushers.DialogueSystem.Wrappers;` resolve; nothing from the namespace is used.
+    internal static class NamespacePlaceholder { }
 }
