@@ -1,6 +1,5 @@
 // Stand-in for Heathen Steamworks' stats and achievements API (HeathenEngineering.SteamworksIntegration.API); no Steam.
 using System;
-using System.Collections.Generic;
 
 namespace HeathenEngineering.SteamworksIntegration.API
 {
@@ -8,11 +7,8 @@ namespace HeathenEngineering.SteamworksIntegration.API
     {
         public static class Client
         {
-            private static readonly HashSet<string> unlocked = new HashSet<string>();
-
             public static void SetAchievement(string achievementApiName)
             {
-                unlocked.Add(achievementApiName);
                 Console.WriteLine("Achievement: " + achievementApiName);
             }
 

@@ -15,8 +15,6 @@ namespace UnityEngine
         bool active = true;
         Transform trans;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -51,8 +49,7 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && GetComponent(req) is null) AddComponent(req);
+                if (rc.m_Type0 != null && GetComponent(rc.m_Type0) is null) AddComponent(rc.m_Type0);
             if (typeof(Transform).IsAssignableFrom(componentType))
                 return componentType == trans.GetType() ? null : ReplaceTransform(componentType);
             var c = (Component)Activator.CreateInstance(componentType, true);

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FindObjectsInactive { Exclude, Include }
+    public enum FindObjectsInactive { Include }
 
     public class Object
     {

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace PixelCrushers
 {
-    public enum PanelState { Uninitialized, Opening, Open, Closing, Closed }
+    public enum PanelState { Uninitialized, Open, Closing, Closed }
 
     public class UIPanel : MonoBehaviour
     {

@@ -87,7 +87,7 @@ namespace PixelCrushers.DialogueSystem
 
     public class Link
     {
-        public int originConversationID, originDialogueID, destinationConversationID, destinationDialogueID;
+        public int destinationConversationID, destinationDialogueID;
     }
 
     public class DialogueEntry
@@ -264,7 +264,7 @@ namespace PixelCrushers.DialogueSystem
                 {
                     foreach (JsonElement l in Array(p.Value, "links"))
                     {
-                        Link link = new Link { originConversationID = p.Key.conversationID, originDialogueID = p.Key.id, destinationConversationID = p.Key.conversationID };
+                        Link link = new Link { destinationConversationID = p.Key.conversationID };
                         if (l.ValueKind == JsonValueKind.Number) link.destinationDialogueID = l.GetInt32();
                         else
                         {

@@ -5,7 +5,7 @@ using UnityEngine.Events;
 
 namespace PixelCrushers.DialogueSystem
 {
-    public enum DialogueSystemTriggerEvent { None, OnUse }
+    public enum DialogueSystemTriggerEvent { OnUse }
 
     // Marks a GameObject as the scene object of a database actor (by name).
     public class DialogueActor : MonoBehaviour

@@ -8,7 +8,6 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Vector2 point;
-        public float distance;
         public Collider2D collider;
         public Transform transform { get { return collider != null ? collider.transform : null; } }
         public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
@@ -44,7 +43,6 @@ namespace UnityEngine
                 bestT = t;
                 Vector2 at = o + d * t;
                 best.collider = c;
-                best.distance = t;
                 best.point = r > 0f ? c.ClosestPoint(at) : at;
             }
             return best;

@@ -7,13 +7,11 @@ namespace UnityEngine.UI
 {
     public class Selectable : MonoBehaviour, IPointerExitHandler
     {
-        private bool pointerInside;
-
         public bool interactable = true;
 
         public virtual bool IsInteractable() { return interactable; }
 
-        public virtual void OnPointerExit(PointerEventData eventData) { pointerInside = false; }
+        public virtual void OnPointerExit(PointerEventData eventData) { }
     }
 
     public class Button : Selectable
