@@ -11,17 +11,17 @@ namespace DG.Tweening
     {
         // ---- Transform ----
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
-            => V3(target, () => target.position, v => target.position = v, endValue, duration, snapping);
+            => TweenVector3(target, () => target.position, v => target.position = v, endValue, duration, snapping);
         public static Tweener DOMoveX(this Transform target, float endValue, float duration, bool snapping = false)
-            => F(target, () => target.position.x, x => { Vector3 p = target.position; target.position = new Vector3(x, p.y, p.z); }, endValue, duration, snapping);
+            => TweenFloat(target, () => target.position.x, x => { Vector3 p = target.position; target.position = new Vector3(x, p.y, p.z); }, endValue, duration, snapping);
         public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false)
-            => F(target, () => target.position.y, y => { Vector3 p = target.position; target.position = new Vector3(p.x, y, p.z); }, endValue, duration, snapping);
+            => TweenFloat(target, () => target.position.y, y => { Vector3 p = target.position; target.position = new Vector3(p.x, y, p.z); }, endValue, duration, snapping);
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
-            => V3(target, () => target.localPosition, v => target.localPosition = v, endValue, duration, snapping);
+            => TweenVector3(target, () => target.localPosition, v => target.localPosition = v, endValue, duration, snapping);
         public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
-            => F(target, () => target.localPosition.x, x => { Vector3 p = target.localPosition; target.localPosition = new Vector3(x, p.y, p.z); }, endValue, duration, snapping);
+            => TweenFloat(target, () => target.localPosition.x, x => { Vector3 p = target.localPosition; target.localPosition = new Vector3(x, p.y, p.z); }, endValue, duration, snapping);
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false)
-            => F(target, () => target.localPosition.y, y => { Vector3 p = target.localPosition; target.localPosition = new Vector3(p.x, y, p.z); }, endValue, duration, snapping);
+            => TweenFloat(target, () => target.localPosition.y, y => { Vector3 p = target.localPosition; target.localPosition = new Vector3(p.x, y, p.z); }, endValue, duration, snapping);
 
         // Rotations take the shortest way to the end angles, as DOTween's default RotateMode.Fast does.
         public static Tweener DORotate(this Transform target, Vector3 endValue, float duration)
@@ -30,11 +30,11 @@ namespace DG.Tweening
             => DOTween.Add(new ValueTweener<Vector3>(() => target.localEulerAngles, v => target.localEulerAngles = v, endValue, Lerp, Plus, Shortest), target, duration);
 
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
-            => V3(target, () => target.localScale, v => target.localScale = v, endValue, duration, false);
+            => TweenVector3(target, () => target.localScale, v => target.localScale = v, endValue, duration, false);
         public static Tweener DOScale(this Transform target, float endValue, float duration)
             => DOScale(target, new Vector3(endValue, endValue, endValue), duration);
         public static Tweener DOScaleY(this Transform target, float endValue, float duration)
-            => F(target, () => target.localScale.y, y => { Vector3 s = target.localScale; target.localScale = new Vector3(s.x, y, s.z); }, endValue, duration, false);
+            => TweenFloat(target, () => target.localScale.y, y => { Vector3 s = target.localScale; target.localScale = new Vector3(s.x, y, s.z); }, endValue, duration, false);
 
         // Linear path through the waypoints at constant speed (world position). resolution only shapes curved paths.
         public static Tweener DOPath(this Transform target, Vector3[] path, float duration, PathType pathType = PathType.Linear,
@@ -78,46 +78,46 @@ namespace DG.Tweening
 
         // ---- RectTransform, Camera, CanvasGroup ----
         public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false)
-            => F(target, () => target.anchoredPosition.y, y => target.anchoredPosition = new Vector2(target.anchoredPosition.x, y), endValue, duration, snapping);
+            => TweenFloat(target, () => target.anchoredPosition.y, y => target.anchoredPosition = new Vector2(target.anchoredPosition.x, y), endValue, duration, snapping);
 
         public static Tweener DOOrthoSize(this Camera target, float endValue, float duration)
-            => F(target, () => target.orthographicSize, v => target.orthographicSize = v, endValue, duration, false);
+            => TweenFloat(target, () => target.orthographicSize, v => target.orthographicSize = v, endValue, duration, false);
 
         public static Tweener DOFade(this CanvasGroup target, float endValue, float duration)
-            => F(target, () => target.alpha, v => target.alpha = v, endValue, duration, false);
+            => TweenFloat(target, () => target.alpha, v => target.alpha = v, endValue, duration, false);
 
         // ---- Colors: DOColor tweens the whole color, DOFade only the alpha of the current color ----
         public static Tweener DOColor(this SpriteRenderer target, Color endValue, float duration)
-            => C(target, () => target.color, c => target.color = c, endValue, duration);
+            => TweenColor(target, () => target.color, c => target.color = c, endValue, duration);
         public static Tweener DOFade(this SpriteRenderer target, float endValue, float duration)
-            => A(target, () => target.color, c => target.color = c, endValue, duration);
+            => TweenAlpha(target, () => target.color, c => target.color = c, endValue, duration);
         public static Tweener DOColor(this Image target, Color endValue, float duration)
-            => C(target, () => target.color, c => target.color = c, endValue, duration);
+            => TweenColor(target, () => target.color, c => target.color = c, endValue, duration);
         public static Tweener DOFade(this Image target, float endValue, float duration)
-            => A(target, () => target.color, c => target.color = c, endValue, duration);
+            => TweenAlpha(target, () => target.color, c => target.color = c, endValue, duration);
         public static Tweener DOColor(this TMP_Text target, Color endValue, float duration)
-            => C(target, () => target.color, c => target.color = c, endValue, duration);
+            => TweenColor(target, () => target.color, c => target.color = c, endValue, duration);
         public static Tweener DOFade(this TMP_Text target, float endValue, float duration)
-            => A(target, () => target.color, c => target.color = c, endValue, duration);
+            => TweenAlpha(target, () => target.color, c => target.color = c, endValue, duration);
 
         // ---- helpers ----
-        static Tweener F(object target, Func<float> get, Action<float> set, float end, float duration, bool snapping)
+        static Tweener TweenFloat(object target, Func<float> get, Action<float> set, float end, float duration, bool snapping)
             => DOTween.Add(new ValueTweener<float>(get, set, end,
                 (a, b, t) => snapping ? (float)Math.Round(a + (b - a) * t) : a + (b - a) * t, (a, b) => a + b), target, duration);
 
-        static Tweener V3(object target, Func<Vector3> get, Action<Vector3> set, Vector3 end, float duration, bool snapping)
+        static Tweener TweenVector3(object target, Func<Vector3> get, Action<Vector3> set, Vector3 end, float duration, bool snapping)
             => DOTween.Add(new ValueTweener<Vector3>(get, set, end, (a, b, t) =>
             {
                 Vector3 v = Lerp(a, b, t);
                 return snapping ? new Vector3((float)Math.Round(v.x), (float)Math.Round(v.y), (float)Math.Round(v.z)) : v;
             }, Plus), target, duration);
 
-        static Tweener C(object target, Func<Color> get, Action<Color> set, Color end, float duration)
+        static Tweener TweenColor(object target, Func<Color> get, Action<Color> set, Color end, float duration)
             => DOTween.Add(new ValueTweener<Color>(get, set, end, (a, b, t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t,
                 a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t), (a, b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a)), target, duration);
 
-        static Tweener A(object target, Func<Color> get, Action<Color> set, float end, float duration)
-            => F(target, () => get().a, a => { Color c = get(); set(new Color(c.r, c.g, c.b, a)); }, end, duration, false);
+        static Tweener TweenAlpha(object target, Func<Color> get, Action<Color> set, float end, float duration)
+            => TweenFloat(target, () => get().a, a => { Color c = get(); set(new Color(c.r, c.g, c.b, a)); }, end, duration, false);
 
         static Vector3 Lerp(Vector3 a, Vector3 b, float t) => new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         static Vector3 Plus(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
