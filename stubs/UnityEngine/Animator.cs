@@ -12,9 +12,9 @@ namespace UnityEngine
 
     public struct AnimatorClipInfo
     {
-        private readonly AnimationClip c;
-        public AnimatorClipInfo(AnimationClip clip) { c = clip; }
-        public AnimationClip clip { get { return c; } }
+        private readonly AnimationClip animationClip;
+        public AnimatorClipInfo(AnimationClip clip) { animationClip = clip; }
+        public AnimationClip clip { get { return animationClip; } }
     }
 
     public class Animator : Behaviour

@@ -6,8 +6,8 @@ namespace UnityEngine
 
     public class CanvasGroup : Behaviour
     {
-        private float a = 1f;
-        public float alpha { get { return a; } set { a = Mathf.Clamp01(value); } }
+        private float alphaValue = 1f;
+        public float alpha { get { return alphaValue; } set { alphaValue = Mathf.Clamp01(value); } }
         public bool blocksRaycasts = true;
     }
 }

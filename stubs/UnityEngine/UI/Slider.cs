@@ -9,19 +9,19 @@ namespace UnityEngine.UI
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
-        private float v;
+        private float sliderValue;
 
         public SliderEvent onValueChanged = new SliderEvent();
 
         public float value
         {
-            get { return v; }
+            get { return sliderValue; }
             set
             {
                 float next = Mathf.Clamp01(value);
-                if (next == v) return;
-                v = next;
-                onValueChanged.Invoke(v);
+                if (next == sliderValue) return;
+                sliderValue = next;
+                onValueChanged.Invoke(sliderValue);
             }
         }
     }
