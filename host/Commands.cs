@@ -11,32 +11,32 @@ public static class Commands
     // Runs one command; false when the program should end.
     public static bool Run(string line)
     {
-        string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        if (w.Length == 0 || w[0].StartsWith("#")) return true;
-        switch (w[0])
+        string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0 || words[0].StartsWith("#")) return true;
+        switch (words[0])
         {
             case "wait":
-                Engine.Run(float.Parse(w[1], CultureInfo.InvariantCulture));
+                Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
                 return true;
             case "click":
-                Click(w[1]);
+                Click(words[1]);
                 return true;
             case "input":
-                Vector2 v = w.Length > 3 ? new Vector2(float.Parse(w[2], CultureInfo.InvariantCulture), float.Parse(w[3], CultureInfo.InvariantCulture)) : Vector2.zero;
-                UnityEngine.Object.FindObjectOfType<PlayerInput>().SendAction(w[1], v);
+                Vector2 v = words.Length > 3 ? new Vector2(float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)) : Vector2.zero;
+                UnityEngine.Object.FindObjectOfType<PlayerInput>().SendAction(words[1], v);
                 return true;
             case "send":
-                GameObject target = GameObject.Find(w[1]);
-                if (target == null) Console.Error.WriteLine("No active object named " + w[1]);
-                else target.SendMessage(w[2], w.Length > 3 ? string.Join(" ", w, 3, w.Length - 3) : null);
+                GameObject target = GameObject.Find(words[1]);
+                if (target == null) Console.Error.WriteLine("No active object named " + words[1]);
+                else target.SendMessage(words[2], words.Length > 3 ? string.Join(" ", words, 3, words.Length - 3) : null);
                 return true;
             case "lua":
-                Console.WriteLine(w[1] + " = " + DialogueLua.GetVariable(w[1]).asString);
+                Console.WriteLine(words[1] + " = " + DialogueLua.GetVariable(words[1]).asString);
                 return true;
             case "quit":
                 return false;
             default:
-                Console.Error.WriteLine("Unknown command: " + w[0]);
+                Console.Error.WriteLine("Unknown command: " + words[0]);
                 return true;
         }
     }
