@@ -16,7 +16,7 @@ public static class K3Npcs
 {
     static readonly Room[] Kid = { Schoolyard, Classroom, Cafeteria, Playground, Schoolyard };
     static readonly Room[] Nowhere = { };
-    static readonly Type Door = typeof(InteractableObjectBehavior);
+    static readonly Type Interactable = typeof(InteractableObjectBehavior);
 
     // Class, name, room at the scene's start, the room of its start point at SchoolyardTime, MorningTime, LunchTime,
     // RecessTime, EndTime and NuggetTime (None or missing: no point, the NPC waits off-screen), and its animation-event class.
@@ -75,14 +75,14 @@ public static class K3Npcs
         ("DoorToLibrary", Hallway, typeof(BoxCollider2D)), ("FelixBloodHallway1", Hallway, typeof(SpriteRenderer)),
         ("FelixBloodHallway2", Hallway, typeof(SpriteRenderer)), ("ApplegateOfficeBloodTrail", Office, typeof(SpriteRenderer)),
         ("RegisOfficeBlock", Office, typeof(BoxCollider2D)), ("DogCageDoor", Office, null), ("RestrictedSectionTrigger", Library, typeof(BoxCollider2D)),
-        ("PlaygroundGate", Playground, Door), ("RegisTreeTriggerBlockTree", Playground, typeof(BoxCollider2D)),
-        ("BallistaBolt", Playground, null), ("FelixBloodRecess", Playground, typeof(SpriteRenderer)), ("FelixBody", Playground, Door),
-        ("BrokenWindowEmptyClassToRecess", Playground, Door), ("PlaygroundWindowBroken", Playground, typeof(SpriteRenderer)),
-        ("FlowerBedFlowersRed", Playground, Door), ("RedBouquet", Playground, typeof(HeldObjectBehavior)),
+        ("PlaygroundGate", Playground, Interactable), ("RegisTreeTriggerBlockTree", Playground, typeof(BoxCollider2D)),
+        ("BallistaBolt", Playground, null), ("FelixBloodRecess", Playground, typeof(SpriteRenderer)), ("FelixBody", Playground, Interactable),
+        ("BrokenWindowEmptyClassToRecess", Playground, Interactable), ("PlaygroundWindowBroken", Playground, typeof(SpriteRenderer)),
+        ("FlowerBedFlowersRed", Playground, Interactable), ("RedBouquet", Playground, typeof(HeldObjectBehavior)),
         ("GatorX", Schoolyard, typeof(BoxCollider2D)), ("GatorXMark", Schoolyard, typeof(SpriteRenderer)), ("GardenBlock", Schoolyard, typeof(BoxCollider2D)),
         ("BlueBouquet", Schoolyard, typeof(HeldObjectBehavior)), ("BlueBouquet2", Schoolyard, typeof(HeldObjectBehavior)),
         ("BlueBouquet3", Schoolyard, typeof(HeldObjectBehavior)), ("Birb", Schoolyard, typeof(SpriteRenderer)),
-        ("Stall1", Bathroom, Door), ("NuggetRampageSprites", EmptyClassroom, null), ("DeadNurse", NurseOffice, null),
+        ("Stall1", Bathroom, Interactable), ("NuggetRampageSprites", EmptyClassroom, null), ("DeadNurse", NurseOffice, null),
     };
 
     static readonly Dictionary<string, NPCBehavior> npcs = new Dictionary<string, NPCBehavior>();
@@ -114,9 +114,9 @@ public static class K3Npcs
         Set(npcs["Teacher"], "teacherSprites", new[] { npcs["Teacher"].HeadTransform().GetComponent<SpriteRenderer>(), Body(teacher), armLeft, armRight,
                 Kit.Add<SpriteRenderer>("legs", Rig(teacher)) },
             "bloodySprites", new[] { new Sprite("BloodyHead"), new Sprite("BloodyBody"), new Sprite("BloodyLegs") }, "armLeft", armLeft, "armRight", armRight,
-            "burnTrigger", burn, "endDayMask", endDayMask, "hallwayDoor", Prop("SchoolyardHallwayDoor", Schoolyard, Door),
-            "recessDoorOpen", Prop("RecessDoorOpen", Playground, Door), "recessDoorBlocked", Prop("RecessDoorBlocked", Playground, Door),
-            "ecWindowOpen", Prop("ECWindowOpen", Playground, Door), "ecWindowClosed", Prop("ECWindowClosed", Playground, Door));
+            "burnTrigger", burn, "endDayMask", endDayMask, "hallwayDoor", Prop("SchoolyardHallwayDoor", Schoolyard, Interactable),
+            "recessDoorOpen", Prop("RecessDoorOpen", Playground, Interactable), "recessDoorBlocked", Prop("RecessDoorBlocked", Playground, Interactable),
+            "ecWindowOpen", Prop("ECWindowOpen", Playground, Interactable), "ecWindowClosed", Prop("ECWindowClosed", Playground, Interactable));
 
         Transform janitor = npcs["Janitor"].transform;
         JanitorAnimationEvents janitorEvents = Rig(janitor).GetComponent<JanitorAnimationEvents>();
@@ -134,7 +134,7 @@ public static class K3Npcs
         Set(npcs["Kevin"], "animEvents", Rig(npcs["Kevin"].transform).GetComponent<KevinAnimationEvents>());
         Set(npcs["Monty"], "bodySprite", Body(npcs["Monty"].transform));
         Set(npcs["Austin"], "stone", Kit.Add<SpriteRenderer>("Stone", Arm(npcs["Austin"].transform, "Right")).gameObject,
-            "smashedWindow", Prop("SmashedWindow", Schoolyard, Door));
+            "smashedWindow", Prop("SmashedWindow", Schoolyard, Interactable));
         Set(npcs["Agnes"], "camShake", Object.FindObjectOfType<ProCamera2DShake>());
         Transform principal = npcs["Principal"].transform;
         Set(npcs["Principal"], "suctionParticles", Kit.Add<ParticleSystem>("SuctionParticles", principal).gameObject,

@@ -8,12 +8,12 @@ using static Room;
 public static class K3PropsB
 {
     static readonly Type Sprite = typeof(SpriteRenderer), Box = typeof(BoxCollider2D), Particles = typeof(ParticleSystem),
-        Mask = typeof(SpriteMask), Body = typeof(Rigidbody2D), Held = typeof(HeldObjectBehavior), Door = typeof(InteractableObjectBehavior);
+        Mask = typeof(SpriteMask), Body = typeof(Rigidbody2D), Held = typeof(HeldObjectBehavior), Interactable = typeof(InteractableObjectBehavior);
 
     // Name, room, part, and whether its renderer or collider is on when the scene starts.
     static readonly (string name, Room room, Type type, bool on)[] Props =
     {
-        ("JanitorCSPathBlocker", Classroom, Box, false), ("ApplesoftBoxInteractable", Classroom, Door, true), ("AxeTrailMask", Classroom, Mask, false),
+        ("JanitorCSPathBlocker", Classroom, Box, false), ("ApplesoftBoxInteractable", Classroom, Interactable, true), ("AxeTrailMask", Classroom, Mask, false),
         ("FireAxe", Classroom, Box, true), ("FireAxeGlass", Classroom, Sprite, true), ("FireAxeGlassBroken", Classroom, Sprite, false),
         ("ClassroomStone", Classroom, Held, true), ("CarlaVentScrewdriver", Classroom, Sprite, true), ("ClassroomVentMask", Classroom, Mask, false),
         ("GarbageBagTrapDoor", Office, Sprite, false), ("ArmoryKeyHolder", Office, Body, false), ("DaveyDistractionBlocker", Office, Box, false),
@@ -21,8 +21,8 @@ public static class K3PropsB
         ("JanitorHallwayStarter", Hallway, Box, false), ("JanitorHallwayBlocker", Hallway, Box, false), ("DaveyJanitorHallwayTrigger", Hallway, Box, false),
         ("MopOnShelf", Closet, Sprite, true), ("BearTrapCloset", Closet, Sprite, true),
         ("MontyBurger", Cafeteria, Box, false), ("CafeteriaGooPuddle", Cafeteria, Sprite, true), ("MontyBloodSpatter", Cafeteria, Sprite, true),
-        ("FelixBloodSpatter", Cafeteria, Sprite, true), ("ThrownBurger", Cafeteria, Held, true), ("BurgerOnFloor", Cafeteria, Door, false),
-        ("BurgerOnFloorApplegate", Cafeteria, Door, false), ("StompKeyRing", Cafeteria, Held, false), ("KeyRingUnderTrey", Cafeteria, Sprite, false),
+        ("FelixBloodSpatter", Cafeteria, Sprite, true), ("ThrownBurger", Cafeteria, Held, true), ("BurgerOnFloor", Cafeteria, Interactable, false),
+        ("BurgerOnFloorApplegate", Cafeteria, Interactable, false), ("StompKeyRing", Cafeteria, Held, false), ("KeyRingUnderTrey", Cafeteria, Sprite, false),
         ("StolenCrutch", Cafeteria, Held, true),
         ("PlayerHeadCatcher", Playground, Box, false), ("BoobooKillTriggerTree", Playground, Box, false), ("PlayerHeadTrap", Playground, Body, true),
         ("RecessStone", Playground, Held, true), ("PlaygroundRock", Playground, Held, false),
@@ -85,7 +85,7 @@ public static class K3PropsB
 
     static void Prop(string name, Transform room, Type type, bool on)
     {
-        if (type == Door)
+        if (type == Interactable)
         {
             InteractableObjectBehavior o = K3.Interactable(name, room, name + "0", name + "1");
             o.GetComponent<SpriteRenderer>().enabled = o.GetComponent<BoxCollider2D>().enabled = on;
