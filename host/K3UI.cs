@@ -313,9 +313,9 @@ public static class K3UI
 
     static Image Fader(string name, Transform parent, Color c)
     {
-        Image i = Kit.Add<Image>(name, parent);
-        i.color = new Color(c.r, c.g, c.b, 0f);
-        return i;
+        Image image = Kit.Add<Image>(name, parent);
+        image.color = new Color(c.r, c.g, c.b, 0f);
+        return image;
     }
 
     static Image[] Images(string name, int n, Transform parent)
