@@ -73,13 +73,13 @@ public class CodeModuleBehavior : MonoBehaviour
         BlueTriangle
     }
 
-    public void EnterShape(int x)
+    public void EnterShape(int shape)
     {
         if(activeCode.Count < 3 && !lockInput)
         {
             lockInput = true;
-            activeCode.Add(x);
-            colorShapes[x].DOColor(Color.white, 0.15f).SetLoops(2, LoopType.Yoyo).OnComplete(() =>
+            activeCode.Add(shape);
+            colorShapes[shape].DOColor(Color.white, 0.15f).SetLoops(2, LoopType.Yoyo).OnComplete(() =>
             {
                 lockInput = false;
             });
@@ -93,8 +93,8 @@ public class CodeModuleBehavior : MonoBehaviour
             SFXManager.instance.PlayEnvironmentSFX("SlideBeep");
 
             computerSprites[activeCode.Count - 1].enabled = true;
-            computerSprites[activeCode.Count - 1].sprite = colorShapes[x].sprite;
-            computerSprites[activeCode.Count - 1].color = colorShapes[x].color;
+            computerSprites[activeCode.Count - 1].sprite = colorShapes[shape].sprite;
+            computerSprites[activeCode.Count - 1].color = colorShapes[shape].color;
 
             DialogueLua.SetVariable("Env.ValidCode", activeCode.Count == 3);
 
@@ -117,19 +117,19 @@ public class CodeModuleBehavior : MonoBehaviour
 
     public void SetCode(int code)
     {
-        int x = code / 100;
-        computerSprites[0].sprite = shapes[x / 3];
-        computerSprites[0].color = colors[x % 3];
+        int digit = code / 100;
+        computerSprites[0].sprite = shapes[digit / 3];
+        computerSprites[0].color = colors[digit % 3];
 
-        code -= (x * 100);
-        x = code / 10;
-        computerSprites[1].sprite = shapes[x / 3];
-        computerSprites[1].color = colors[x % 3];
+        code -= (digit * 100);
+        digit = code / 10;
+        computerSprites[1].sprite = shapes[digit / 3];
+        computerSprites[1].color = colors[digit % 3];
 
-        code -= (x * 10);
-        x = code;
-        computerSprites[2].sprite = shapes[x / 3];
-        computerSprites[2].color = colors[x % 3];
+        code -= (digit * 10);
+        digit = code;
+        computerSprites[2].sprite = shapes[digit / 3];
+        computerSprites[2].color = colors[digit % 3];
     }
 
     public void ClearCode()
@@ -152,7 +152,7 @@ public class CodeModuleBehavior : MonoBehaviour
 
     public void SubmitCode()
     {
-        int x = activeCode[0] * 100 + activeCode[1] * 10 + activeCode[2];
+        int code = activeCode[0] * 100 + activeCode[1] * 10 + activeCode[2];
         activeCode.Clear();
         DialogueLua.SetVariable("Env.ValidCode", false);
         DialogueLua.SetVariable("Env.MMCode", false);
@@ -163,9 +163,9 @@ public class CodeModuleBehavior : MonoBehaviour
 
         SFXManager.instance.PlayEnvironmentSFX("ComputerSubmit");
 
-        print("submitted code " + x);
+        print("submitted code " + code);
 
-        if (NPCManager.Instance.GetPlayerController().IsControllingCar() && x != monstermonCode)
+        if (NPCManager.Instance.GetPlayerController().IsControllingCar() && code != monstermonCode)
         {
             NPCManager.Instance.GetPlayerController().StopControllingCar();
             GameObject.Find("RCCarLab").GetComponent<RCCarBehavior>().SlideOffButton();
@@ -177,29 +177,29 @@ public class CodeModuleBehavior : MonoBehaviour
             computerSprites[i].enabled = false;
         }
 
-        if (x == slideCode)
+        if (code == slideCode)
         {
             TurnOnSlideSuction();
         } else
-        if (x == gunCode)
+        if (code == gunCode)
         {
             SFXManager.instance.PlayEnvironmentSFX("LaserOff");
             GameObject.Find("LabGunLaser").GetComponent<SpriteRenderer>().enabled = false;
             DialogueLua.SetVariable("Env.LaserOff", true);
         } else
-        if (x == lindaCode)
+        if (code == lindaCode)
         {
             SummonLinda();
         } else
-        if (x == monstermonCode)
+        if (code == monstermonCode)
         {
             //done in dialogue
         } else
-        if (x == 384) //knew it
+        if (code == 384) //knew it
         {
             NPCManager.Instance.GetNPC("Principal").DelayStartInteract(0.5f, "InvalidCode");
         } else
-        if (x == 483) //tube unlock
+        if (code == 483) //tube unlock
         {
             if (QuestLog.GetQuestEntryState("AliceLab", 1) == QuestState.Active)
             {
@@ -207,11 +207,11 @@ public class CodeModuleBehavior : MonoBehaviour
                 NPCManager.Instance.GetNPC("Principal").DelayStartInteract(1f, "GoodGood");
             }
         } else
-        if (x == 678) //tube lift
+        if (code == 678) //tube lift
         {
             StartCoroutine(LiftTube());
         } else
-        if (x == 516) //kevin cage
+        if (code == 516) //kevin cage
         {
             OpenCage();
         } else //just junk code
@@ -300,32 +300,32 @@ public class CodeModuleBehavior : MonoBehaviour
 
     private void GenerateRandomCodes()
     {
-        int x = 483;
+        int code = 483;
         int i = 0, j = 0, k = 0;
-        while(x == 483 || x == 678 || x == 516 || x == monstermonCode || x == 384)
+        while(code == 483 || code == 678 || code == 516 || code == monstermonCode || code == 384)
         {
             i = Random.Range(0, 9);
             j = Random.Range(0, 9);
             k = Random.Range(0, 9);
-            x = i * 100 + j * 10 + k;
+            code = i * 100 + j * 10 + k;
         }
-        slideCode = x;
+        slideCode = code;
 
         int g = 0, h = 0, l = 0;
-        while (x == 483 || x == 678 || x == 516 || x == slideCode || x == monstermonCode || x == 384)
+        while (code == 483 || code == 678 || code == 516 || code == slideCode || code == monstermonCode || code == 384)
         {
             g = Random.Range(0, 9);
             h = Random.Range(0, 9);
             l = Random.Range(0, 9);
             if (g != i && h != j && l != k)
             {
-                x = g * 100 + h * 10 + l;
+                code = g * 100 + h * 10 + l;
             } else
             {
-                x = 483;
+                code = 483;
             }  
         }
-        gunCode = x;  
+        gunCode = code;  
         
         
         print("generated random codes " + slideCode + " and " + gunCode);
@@ -333,31 +333,31 @@ public class CodeModuleBehavior : MonoBehaviour
 
     private void GenerateMonstermonCode()
     {
-        int x = 483;
+        int code = 483;
         int j = 0, k = 0;
-        while (x == 483 || x == 678 || x == 516 || x == slideCode || x == gunCode || x == lindaCode || x == 384)
+        while (code == 483 || code == 678 || code == 516 || code == slideCode || code == gunCode || code == lindaCode || code == 384)
         {
             int i = Random.Range(0, 9);
             j = Random.Range(0, 9);
             k = Random.Range(0, 9);
-            x = i * 100 + j * 10 + k;
+            code = i * 100 + j * 10 + k;
         }
 
-        monstermonCode = x;
+        monstermonCode = code;
     }
 
     public void GenerateLindaCode()
     {
-        int x = 483;
+        int code = 483;
         int i = 0, j = 0, k = 0;
-        while (x == 483 || x == 678 || x == 516 || x == slideCode || x == gunCode || x == lindaCode)
+        while (code == 483 || code == 678 || code == 516 || code == slideCode || code == gunCode || code == lindaCode)
         {
             i = Random.Range(0, 9);
             j = Random.Range(0, 9);
             k = Random.Range(0, 9);
-            x = i * 100 + j * 10 + k;
+            code = i * 100 + j * 10 + k;
         }
-        lindaCode = x;
+        lindaCode = code;
 
         string realText = shapeNames.GetFieldText(i.ToString()) + ", " + shapeNames.GetFieldText(j.ToString()) + ", " + shapeNames.GetFieldText(k.ToString());
         DialogueLua.SetVariable("Code.Linda", realText);

@@ -8,9 +8,9 @@ public class DollHouseDropBehavior : MonoBehaviour
 
     public void DropTheHouse()
     {
-        foreach(SpriteRenderer x in torsoSprites)
+        foreach(SpriteRenderer torso in torsoSprites)
         {
-            x.enabled = true;
+            torso.enabled = true;
         }
         deathParticles.Play();
         bloodsplatter.enabled = true;

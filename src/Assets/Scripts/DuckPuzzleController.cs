@@ -110,13 +110,13 @@ public class DuckPuzzleController : MonoBehaviour
         SFXManager.instance.PlayEnvironmentSFX("DuckRed");
     }
 
-    private IEnumerator DelayVendingResult(int x)
+    private IEnumerator DelayVendingResult(int result)
     {
         environmentDataController.AddWait();
-        DialogueLua.SetVariable("Code.VendingSuccess", x);
+        DialogueLua.SetVariable("Code.VendingSuccess", result);
         yield return new WaitForSeconds(0.75f);
         GetComponent<DialogueSystemTrigger>().Fire(transform);
-        if (x == 3)
+        if (result == 3)
         {
             SFXManager.instance.PlayEnvironmentSFX("DuckYellow");
             SFXManager.instance.PlayEnvironmentSFX("DuckBlue");

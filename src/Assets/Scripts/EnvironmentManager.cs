@@ -159,14 +159,14 @@ public class EnvironmentManager : MonoBehaviour
         saveData.SaveGame();
     }
 
-    private void SetUnlockedItem(string x) {
-        SetUnlockedItem(int.Parse(x));
+    private void SetUnlockedItem(string item) {
+        SetUnlockedItem(int.Parse(item));
     }
 
-    public void SetUnlockedItem(int x) {
-        saveData.unlocks[x] = true;
+    public void SetUnlockedItem(int item) {
+        saveData.unlocks[item] = true;
         saveData.SaveGame();
-        switch(x) {
+        switch(item) {
             case 0:
                 SetAchievement("TeacherMission");
                 break;
@@ -200,24 +200,24 @@ public class EnvironmentManager : MonoBehaviour
         }
     }
 
-    private void SetUnlockedMonstermon(string x) {
-        SetUnlockedMonstermon(int.Parse(x));
+    private void SetUnlockedMonstermon(string index) {
+        SetUnlockedMonstermon(int.Parse(index));
     }
 
-    public void SetUnlockedMonstermon(int x, bool uiPopout = true) {
-        if(!saveData.monstermon[x]) {
+    public void SetUnlockedMonstermon(int index, bool uiPopout = true) {
+        if(!saveData.monstermon[index]) {
             SetAchievement("FirstMonstermon");
             SFXManager.instance.PlayGetItem();
             if(uiPopout)
-                FindAnyObjectByType<MonstermonUnlockedPanel>().PopOut(x);
-            saveData.monstermon[x] = true;
+                FindAnyObjectByType<MonstermonUnlockedPanel>().PopOut(index);
+            saveData.monstermon[index] = true;
             saveData.SaveGame();
         }
     }
 
-    public void SetAchievement(string x) {
-        print("Unlocked achievement " + x);
-        StatsAndAchievements.Client.SetAchievement(x);
+    public void SetAchievement(string achievement) {
+        print("Unlocked achievement " + achievement);
+        StatsAndAchievements.Client.SetAchievement(achievement);
         StatsAndAchievements.Client.StoreStats();
     }
 
@@ -328,8 +328,8 @@ public class EnvironmentManager : MonoBehaviour
         ChangeRoom(r);
     }
 
-    public void ChangeRoomFromRoom(string x) {
-        string[] s = x.Split(' ');
+    public void ChangeRoomFromRoom(string roomNames) {
+        string[] s = roomNames.Split(' ');
         Room fromRoom = (Room)Enum.Parse(typeof(Room), s[0]);
         Room r = (Room)Enum.Parse(typeof(Room), s[1]);
 

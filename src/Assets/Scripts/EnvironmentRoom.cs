@@ -48,9 +48,9 @@ public class EnvironmentRoom : SerializedMonoBehaviour
         return GetPlayerStartPointVent(0);
     }
 
-    public Transform GetPlayerStartPointVent(int x) {
+    public Transform GetPlayerStartPointVent(int id) {
         foreach (AccessPoint accessPoint in accessPoints) {
-            if(accessPoint.fromVent && accessPoint.accessID == x) {
+            if(accessPoint.fromVent && accessPoint.accessID == id) {
                 return accessPoint.transform;
             }
         }
@@ -84,9 +84,9 @@ public class EnvironmentRoom : SerializedMonoBehaviour
         }
     }
 
-    void SetLights(bool x) {
+    void SetLights(bool on) {
         foreach (Light light in GetComponentsInChildren<Light>()) {
-            light.enabled = x;
+            light.enabled = on;
         }
     }
 

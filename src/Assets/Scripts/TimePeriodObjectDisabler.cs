@@ -27,8 +27,8 @@ public class TimePeriodObjectDisabler : MonoBehaviour
         SetObjectActive(startActive);
     }
 
-    public void SetObjectActive(bool x)
+    public void SetObjectActive(bool active)
     {
-        target.SetActive(x);
+        target.SetActive(active);
     }
 }

@@ -53,12 +53,12 @@ public class MissileLauncherBehavior : MonoBehaviour
         SFXManager.instance.PlayEnvironmentSFX("MontyArms");
     }
 
-    public void FireMissile(int x)
+    public void FireMissile(int missile)
     {
         //turn on missile
         SFXManager.instance.PlayEnvironmentSFX("MissileLaunch");
-        missileFlares[x].enabled = true;
-        missileParticles[x].Play();
+        missileFlares[missile].enabled = true;
+        missileParticles[missile].Play();
     }
 
     void LaunchMissile()
@@ -72,9 +72,9 @@ public class MissileLauncherBehavior : MonoBehaviour
         NPCManager.Instance.GetNPC("Monty").DelayStartInteract(5.5f, "There");
     }
     
-    IEnumerator DelayLaunch(float x)
+    IEnumerator DelayLaunch(float delay)
     {
-        yield return new WaitForSeconds(x);
+        yield return new WaitForSeconds(delay);
         animator.SetTrigger("Launch");
     }
 

@@ -129,23 +129,23 @@ public class MonstermonShelvesController : MonoBehaviour
         environmentDataController.RemoveWait();
     }
 
-    void JumpIntoHole(int x)
+    void JumpIntoHole(int index)
     {
-        Transform mm = mmSprites[x].transform;
+        Transform mm = mmSprites[index].transform;
 
         SFXManager.instance.PlayEnvironmentSFX("Boing");
         Vector3 dest = new Vector3(Random.Range(0.196f, 0.735f), Random.Range(-0.425f, -0.595f));
         Vector3 arc = this.transform.position + new Vector3((mm.position.x + dest.x)/2,0.12f,0);
         Vector3[] movement = {arc, dest};
         mm.DOPath(movement, 0.5f, PathType.Linear).SetEase(Ease.Linear).OnComplete(()=> {
-            if (x == 0)
+            if (index == 0)
             {
                 lightParticles.Stop();
                 rugGlow.DOKill();
             }
 
-            rugGlow.color = new Color(1,1,1,x*0.02f);
-            mmSprites[x].enabled = false;
+            rugGlow.color = new Color(1,1,1,index*0.02f);
+            mmSprites[index].enabled = false;
             jumpParticles.transform.position = dest;
             jumpParticles.Play();
         });

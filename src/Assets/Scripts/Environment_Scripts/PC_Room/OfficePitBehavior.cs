@@ -11,18 +11,18 @@ public class OfficePitBehavior : MonoBehaviour
     [SerializeField]
     private SpriteMask mask;
 
-    public void OpenDoor(float x)
+    public void OpenDoor(float delay)
     {
         SFXManager.instance.PlayEnvironmentSFX("TrapDoorOpen");
         animator.SetTrigger("Open");
         mask.enabled = true;
-        StartCoroutine(DelayCloseDoor(x));
+        StartCoroutine(DelayCloseDoor(delay));
     }
 
-    IEnumerator DelayCloseDoor(float x)
+    IEnumerator DelayCloseDoor(float delay)
     {
         environmentDataController.AddWait();
-        yield return new WaitForSeconds(x);
+        yield return new WaitForSeconds(delay);
         animator.SetTrigger("Close");
         yield return new WaitForSeconds(1);
         environmentDataController.RemoveWait();
