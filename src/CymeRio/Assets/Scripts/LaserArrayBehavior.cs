@@ -64,39 +64,39 @@ public class LaserArrayBehavior : MonoBehaviour
 
    RaycastHit2D[] laserData = new RaycastHit2D[3];
 
-   IEnumerator FollowPlayer(int x)
+   IEnumerator FollowPlayer(int turret)
    {
       activated = true;
-      activatedTurret = x;
-      laserLine[x].enabled = true;
-      NPCManager.Instance.SetCameraToTransform(turrets[x]);
+      activatedTurret = turret;
+      laserLine[turret].enabled = true;
+      NPCManager.Instance.SetCameraToTransform(turrets[turret]);
       SFXManager.instance.PlayEnvironmentSFX("MontyArms");
       while (activatedTurret != -1)
       {
 
          yield return null;
-         turrets[x].transform.up = (turrets[x].position - playerTransform.position).normalized;
-         laserLine[x].SetPosition(0, turrets[x].transform.position);
-         laserData[x] = Physics2D.Raycast(turrets[x].position, -turrets[x].transform.up,
-            Vector2.Distance(turrets[x].position, playerTransform.position), 8192);
-         if (laserData[x])
+         turrets[turret].transform.up = (turrets[turret].position - playerTransform.position).normalized;
+         laserLine[turret].SetPosition(0, turrets[turret].transform.position);
+         laserData[turret] = Physics2D.Raycast(turrets[turret].position, -turrets[turret].transform.up,
+            Vector2.Distance(turrets[turret].position, playerTransform.position), 8192);
+         if (laserData[turret])
          {
-            laserLine[x].SetPosition(1, laserData[x].point);
+            laserLine[turret].SetPosition(1, laserData[turret].point);
          }
          else
          {
-            laserLine[x].SetPosition(1, playerTransform.position);
+            laserLine[turret].SetPosition(1, playerTransform.position);
          }
          
       }
 
    }
 
-   void SetAllColliders(bool x)
+   void SetAllColliders(bool on)
    {
       foreach (var col in colliders)
       {
-         col.enabled = x;
+         col.enabled = on;
       }
    }
    IEnumerator ActivateAll()
@@ -245,28 +245,28 @@ public class LaserArrayBehavior : MonoBehaviour
       environmentDataController.RemoveWait();
    }
 
-   void FinalFireLaser(int x)
+   void FinalFireLaser(int turret)
    {
-      projectile[x].right = turrets[x].position - playerTransform.position;
-      projectile[x].position = turrets[x].position;
+      projectile[turret].right = turrets[turret].position - playerTransform.position;
+      projectile[turret].position = turrets[turret].position;
       SFXManager.instance.PlayEnvironmentSFX("BeepBoopLaser");
-      projectile[x].DOMove(playerTransform.position, .2f).SetEase(Ease.Linear).OnComplete(() =>
+      projectile[turret].DOMove(playerTransform.position, .2f).SetEase(Ease.Linear).OnComplete(() =>
       {
-         projectile[x].position = new Vector3(0,20);
-         laserExplosion[x].transform.position = playerTransform.position;
-         laserExplosion[x].Play();
-         laserLine[x].enabled = false;
-         if (x == 0)
+         projectile[turret].position = new Vector3(0,20);
+         laserExplosion[turret].transform.position = playerTransform.position;
+         laserExplosion[turret].Play();
+         laserLine[turret].enabled = false;
+         if (turret == 0)
          {
             gooCrack1.enabled = true;
             SFXManager.instance.PlayEnvironmentSFX("SmallShatter");
          }
-         else if (x == 1)
+         else if (turret == 1)
          {
             gooCrack2.enabled = true;
             SFXManager.instance.PlayEnvironmentSFX("SmallShatter");
          }
-         else if (x == 2)
+         else if (turret == 2)
          {
             gooOrb.enabled = false;
             gooOrbFlare.enabled = false;
@@ -348,10 +348,10 @@ public class LaserArrayBehavior : MonoBehaviour
       }
    }
 
-   IEnumerator DelayRemoveWait(float x)
+   IEnumerator DelayRemoveWait(float delay)
    {
       environmentDataController.AddWait();
-      yield return new WaitForSeconds(x);
+      yield return new WaitForSeconds(delay);
       environmentDataController.RemoveWait();
    }
 

@@ -17,14 +17,14 @@ public class LawnMowerBehavior : MonoBehaviour
         SetMasksEnabled(false);
     }
 
-    void SetSortingOrder(int x)
+    void SetSortingOrder(int order)
     {
-       gameObject.GetComponent<UnityEngine.Rendering.SortingGroup>().sortingOrder = x;
+       gameObject.GetComponent<UnityEngine.Rendering.SortingGroup>().sortingOrder = order;
     }
     
-   public void SetAnimatorTrigger(string x)
+   public void SetAnimatorTrigger(string trigger)
       {
-         animator.SetTrigger(x);
+         animator.SetTrigger(trigger);
       }
 
    public void StartFrontParticles()
@@ -74,11 +74,11 @@ public class LawnMowerBehavior : MonoBehaviour
                 pc.DelayCallDeath(7, "LawnMower");
    }
 
-   void SetMasksEnabled(bool x)
+   void SetMasksEnabled(bool on)
    {
       for (int i = 0; i < mowerMasks.Length; i++)
       {
-         mowerMasks[i].enabled = x;
+         mowerMasks[i].enabled = on;
       }
    }
    void RunOverBooboo()
@@ -106,19 +106,19 @@ public class LawnMowerBehavior : MonoBehaviour
       
    }
 
-   IEnumerator DelayRemoveWait(float x)
+   IEnumerator DelayRemoveWait(float delay)
    {
       environmentDataController.AddWait();
-      yield return new WaitForSeconds(x);
+      yield return new WaitForSeconds(delay);
       environmentDataController.RemoveWait();
    }
 
-   public void PlaySFX(string x)
+   public void PlaySFX(string sfxName)
    {
-     SFXManager.instance.PlayEnvironmentSFX(x);
+     SFXManager.instance.PlayEnvironmentSFX(sfxName);
    }
-   public void PlayLoop(string x) {
-     SFXManager.instance.PlayLoopingSFX(x, 1);
+   public void PlayLoop(string sfxName) {
+     SFXManager.instance.PlayLoopingSFX(sfxName, 1);
    }
    public void StopLoop() {
      SFXManager.instance.StopLoop();
