@@ -101,10 +101,10 @@ public class KindergartenConversationControl : MonoBehaviour
         StartCoroutine(WaitStop(2));
     }
 
-    private IEnumerator WaitStop(int x)
+    private IEnumerator WaitStop(int frames)
     {
         kindergartenContinueButton.gameObject.SetActive(false);
-        for (int i = 0; i < x; i++)
+        for (int i = 0; i < frames; i++)
         {
             yield return null;
         }
@@ -307,9 +307,9 @@ public class KindergartenConversationControl : MonoBehaviour
         SetRandomizeResponses(false);
     }
 
-    public void SetRandomizeResponses(bool x)
+    public void SetRandomizeResponses(bool randomize)
     {
-        RandomizeResponses = x;
+        RandomizeResponses = randomize;
     }
 
     private bool HasMultipleResponses(Response[] responses)

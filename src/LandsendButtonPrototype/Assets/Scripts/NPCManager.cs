@@ -118,16 +118,16 @@ public class NPCManager : MonoBehaviour
 
 
     /// <summary>
-    /// Sets camera to x npcs name
+    /// Sets camera to the npc named npcName
     /// if they are in the same room
     /// </summary>
-    /// <param name="x"></param>
-    public void SetCameraToNPC(string x)
+    /// <param name="npcName"></param>
+    public void SetCameraToNPC(string npcName)
     {
-        if(!lockCameraToNPC && GetNPC(x).GetMyRoom() == EnvironmentManager.Instance.GetCurrentRoom())
+        if(!lockCameraToNPC && GetNPC(npcName).GetMyRoom() == EnvironmentManager.Instance.GetCurrentRoom())
         {
             proCamera2D.RemoveAllCameraTargets(0f);
-            proCamera2D.AddCameraTarget(GetNPC(x).transform, 1f, 1f, 0f, Vector2.zero);
+            proCamera2D.AddCameraTarget(GetNPC(npcName).transform, 1f, 1f, 0f, Vector2.zero);
         }
     }
 
@@ -144,15 +144,15 @@ public class NPCManager : MonoBehaviour
     /// Sets camera targets to the NPCS in the string
     /// if they are in the same room
     /// </summary>
-    /// <param name="x"></param>
-    public void SetCameraToNPC(string[] x)
+    /// <param name="npcNames"></param>
+    public void SetCameraToNPC(string[] npcNames)
     {
         proCamera2D.RemoveAllCameraTargets(0f);
-        for(int i = 0; i < x.Length; i++)
+        for(int i = 0; i < npcNames.Length; i++)
         {
-            if(GetNPC(x[i]).GetMyRoom() == EnvironmentManager.Instance.GetCurrentRoom())
+            if(GetNPC(npcNames[i]).GetMyRoom() == EnvironmentManager.Instance.GetCurrentRoom())
             {
-                proCamera2D.AddCameraTarget(GetNPC(x[i]).transform, 1f, 1f, 0f, Vector2.zero);
+                proCamera2D.AddCameraTarget(GetNPC(npcNames[i]).transform, 1f, 1f, 0f, Vector2.zero);
                 print("added target");
             }
         }
@@ -162,32 +162,32 @@ public class NPCManager : MonoBehaviour
     /// <summary>
     /// Removes from camera based on name
     /// </summary>
-    /// <param name="x"></param>
-    public void RemoveCameraTarget(string x)
+    /// <param name="npcName"></param>
+    public void RemoveCameraTarget(string npcName)
     {
-        proCamera2D.RemoveCameraTarget(GetNPC(x).transform, 0f);
+        proCamera2D.RemoveCameraTarget(GetNPC(npcName).transform, 0f);
     }
 
 
     /// <summary>
     /// Adds to camera if: Not Locked, doesnt already exist and same room
     /// </summary>
-    /// <param name="x"></param>
-    public void AddCameraTarget(string x)
+    /// <param name="npcName"></param>
+    public void AddCameraTarget(string npcName)
     {
         if (!lockCameraToNPC)
         {
             foreach (var characterTarget in proCamera2D.CameraTargets)
             {
-                if (characterTarget.TargetTransform.name == x)
+                if (characterTarget.TargetTransform.name == npcName)
                 {
                     return;
                 }
             }
 
-            if(GetNPC(x) != null && GetNPC(x).GetMyRoom() == EnvironmentManager.Instance.GetCurrentRoom())
+            if(GetNPC(npcName) != null && GetNPC(npcName).GetMyRoom() == EnvironmentManager.Instance.GetCurrentRoom())
             {
-                proCamera2D.AddCameraTarget(GetNPC(x).transform, 1f, 1f, 0f, Vector2.zero);
+                proCamera2D.AddCameraTarget(GetNPC(npcName).transform, 1f, 1f, 0f, Vector2.zero);
             }
         }
     }
@@ -202,14 +202,14 @@ public class NPCManager : MonoBehaviour
         proCamera2D.RemoveCameraTarget(t, 0f);
     }
 
-    public void SetLockCamera(bool x)
+    public void SetLockCamera(bool locked)
     {
-        lockCameraToNPC = x;
+        lockCameraToNPC = locked;
     }
 
-    public void ShakeCamera(int x)
+    public void ShakeCamera(int preset)
     {
-        proCamera2D.GetComponent<ProCamera2DShake>().Shake(x);
+        proCamera2D.GetComponent<ProCamera2DShake>().Shake(preset);
     }
 
 
@@ -228,17 +228,17 @@ public class NPCManager : MonoBehaviour
         return playerController.transform.position;
     }
 
-    public OverlaySO GetOverlay(string x)
+    public OverlaySO GetOverlay(string overlayName)
     {
         for(int i = 0; i < overlays.Length; i++)
         {
-            if(overlays[i].GetOverlayName() == x)
+            if(overlays[i].GetOverlayName() == overlayName)
             {
                 return overlays[i];
             }
         }
 
-        Debug.Log("Could not find overlay " + x);
+        Debug.Log("Could not find overlay " + overlayName);
         return null;
     }
 }

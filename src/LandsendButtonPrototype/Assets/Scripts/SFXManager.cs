@@ -91,12 +91,12 @@ public class SFXManager : MonoBehaviour
         SetUIVolume(uiVolume = PlayerPrefs.GetFloat("UIVolume", 0.5f));
     }
 
-    public void SetMusicVolume(float x)
+    public void SetMusicVolume(float volume)
     {
-        musicVolume = x;
-        if(x != 0)
+        musicVolume = volume;
+        if(volume != 0)
         {
-            musicMixer.audioMixer.SetFloat("MusicVolume", Mathf.Log10(x) * 20);
+            musicMixer.audioMixer.SetFloat("MusicVolume", Mathf.Log10(volume) * 20);
         }
         else
         {
@@ -104,13 +104,13 @@ public class SFXManager : MonoBehaviour
         }
     }
 
-    public void SetEnvironmentVolume(float x)
+    public void SetEnvironmentVolume(float volume)
     {
-        environmentVolume = x;
+        environmentVolume = volume;
 
-        if (x != 0)
+        if (volume != 0)
         {
-            environmentMixer.audioMixer.SetFloat("SFXVolume", Mathf.Log10(x) * 20);
+            environmentMixer.audioMixer.SetFloat("SFXVolume", Mathf.Log10(volume) * 20);
         }
         else
         {
@@ -118,13 +118,13 @@ public class SFXManager : MonoBehaviour
         }
     }
 
-    public void SetUIVolume(float x)
+    public void SetUIVolume(float volume)
     {
-        uiVolume = x;
+        uiVolume = volume;
 
-        if(x != 0)
+        if(volume != 0)
         {
-            uiMixer.audioMixer.SetFloat("UIVolume", Mathf.Log10(x)*20);
+            uiMixer.audioMixer.SetFloat("UIVolume", Mathf.Log10(volume)*20);
         }
         else
         {
@@ -132,11 +132,11 @@ public class SFXManager : MonoBehaviour
         }
     }
 
-    public void PlayEnvironmentSFX(string x)
+    public void PlayEnvironmentSFX(string sfxName)
     {
         foreach (AudioClip s in environmentSFX)
         {
-            if (s.name == x)
+            if (s.name == sfxName)
             {
                 PlaySFX(s, false, GetAvailableSource(), 1f);
                 return;
@@ -144,11 +144,11 @@ public class SFXManager : MonoBehaviour
         }
     }
 
-    public void PlayEnvironmentSFX(string x, float volume)
+    public void PlayEnvironmentSFX(string sfxName, float volume)
     {
         foreach (AudioClip s in environmentSFX)
         {
-            if (s.name == x)
+            if (s.name == sfxName)
             {
                 PlaySFX(s, false, GetAvailableSource(), volume);
                 return;
@@ -156,22 +156,22 @@ public class SFXManager : MonoBehaviour
         }
     }
 
-    public void PlayLoopingSFX(string x, float volume = 1f)
+    public void PlayLoopingSFX(string sfxName, float volume = 1f)
     {
         foreach (AudioClip s in environmentSFX)
         {
-            if (s.name == x)
+            if (s.name == sfxName)
             {
                 PlaySFX(s, false, looping, volume);
             }
         }
     }
 
-    public void PlayLoopingSFX(string x, float volume, bool second = false)
+    public void PlayLoopingSFX(string sfxName, float volume, bool second = false)
     {
         foreach (AudioClip s in environmentSFX)
         {
-            if (s.name == x)
+            if (s.name == sfxName)
             {
                 if (!second)
                 {
@@ -185,14 +185,14 @@ public class SFXManager : MonoBehaviour
         }
     }
 
-    public void FadeInLoop(float x)
+    public void FadeInLoop(float duration)
     {
-        StartCoroutine(FadeInSFX(x));
+        StartCoroutine(FadeInSFX(duration));
     }
 
-    public void FadeOutLoop(float x)
+    public void FadeOutLoop(float duration)
     {
-        StartCoroutine(FadeOutSFX(x));
+        StartCoroutine(FadeOutSFX(duration));
     }
 
     public void StopLoop()
@@ -200,33 +200,33 @@ public class SFXManager : MonoBehaviour
         looping.Stop();
     }
 
-    public void PlayEnvironmentSFX(string x, int backup)
+    public void PlayEnvironmentSFX(string sfxName, int backup)
     {
         foreach (AudioClip s in environmentSFX)
         {
-            if (s.name == x)
+            if (s.name == sfxName)
             {
                 PlaySFX(s, false, GetAvailableSource(), 1f);
             }
         }
     }
 
-    public void PlayLowVolumeSFX(string x)
+    public void PlayLowVolumeSFX(string sfxName)
     {
         foreach (AudioClip s in environmentSFX)
         {
-            if (s.name == x)
+            if (s.name == sfxName)
             {
                 PlaySFX(s, false, GetAvailableLowVolume(), 1f);
             }
         }
     }
 
-    public void PlayPitch(string x, float pitch)
+    public void PlayPitch(string sfxName, float pitch)
     {
         foreach (AudioClip s in environmentSFX)
         {
-            if (s.name == x)
+            if (s.name == sfxName)
             {
                 AudioSource temp = GetAvailablePitchSource();
                 temp.pitch = pitch;
@@ -235,15 +235,15 @@ public class SFXManager : MonoBehaviour
         }
     }
 
-    public void DelayEnvironmentSFX(string x, float delay)
+    public void DelayEnvironmentSFX(string sfxName, float delay)
     {
-        StartCoroutine(StartDelay(x, delay));
+        StartCoroutine(StartDelay(sfxName, delay));
     }
 
-    IEnumerator StartDelay(string x, float delay)
+    IEnumerator StartDelay(string sfxName, float delay)
     {
         yield return new WaitForSeconds(delay);
-        PlayEnvironmentSFX(x);
+        PlayEnvironmentSFX(sfxName);
     }
 
     public AudioSource GetAvailableSource()
@@ -304,9 +304,9 @@ public class SFXManager : MonoBehaviour
         }
     }
 
-    public void PlayMusicTrack(string x)
+    public void PlayMusicTrack(string trackName)
     {
-        PlayMusicTrack(x, 1f, 1f);
+        PlayMusicTrack(trackName, 1f, 1f);
     }
 
 
@@ -359,23 +359,23 @@ public class SFXManager : MonoBehaviour
         return musicAudioSource.clip.name;
     }
 
-    public void FadeOutMusic(float x = 1f, string fadeInTrack = "None", float volume = 1f)
+    public void FadeOutMusic(float duration = 1f, string fadeInTrack = "None", float volume = 1f)
     {
-        StartCoroutine(FadeOutMusicCoroutine(x, fadeInTrack, volume));
+        StartCoroutine(FadeOutMusicCoroutine(duration, fadeInTrack, volume));
     }
 
-    public void FadeInMusic(float x, float volume = 1f)
+    public void FadeInMusic(float duration, float volume = 1f)
     {
-        StartCoroutine(FadeInMusicCoroutine(x, volume));
+        StartCoroutine(FadeInMusicCoroutine(duration, volume));
     }
 
     /// <summary>
     /// When window change, pause music
     /// </summary>
-    /// <param name="x"></param>
-    public void SetFocusMusic(bool x)
+    /// <param name="hasFocus"></param>
+    public void SetFocusMusic(bool hasFocus)
     {
-        if (x == false)
+        if (hasFocus == false)
         {
             musicAudioSource.Pause();
         }
@@ -387,52 +387,52 @@ public class SFXManager : MonoBehaviour
 
 
 
-    IEnumerator FadeOutMusicCoroutine(float x, string fadeInTrack = "None", float volume = 1f)
+    IEnumerator FadeOutMusicCoroutine(float duration, string fadeInTrack = "None", float volume = 1f)
     {
         if(musicAudioSource.volume == 0)
         {
             yield break;
         }
         float startVolume = musicAudioSource.volume;
-        for (float i = 0; i < x; i+= Time.deltaTime)
+        for (float i = 0; i < duration; i+= Time.deltaTime)
         {
-            musicAudioSource.volume = startVolume - (i / x);
+            musicAudioSource.volume = startVolume - (i / duration);
             yield return null;
         }
         musicAudioSource.volume = 0f;
         if (fadeInTrack != "None")
         {
-            PlayMusicTrack(fadeInTrack, x, volume);
+            PlayMusicTrack(fadeInTrack, duration, volume);
         }
     }
 
-    IEnumerator FadeInMusicCoroutine(float x, float volume)
+    IEnumerator FadeInMusicCoroutine(float duration, float volume)
     {
-        for (float i = 0; i < x; i+=Time.deltaTime)
+        for (float i = 0; i < duration; i+=Time.deltaTime)
         {
-            musicAudioSource.volume = (i / x) * volume;
+            musicAudioSource.volume = (i / duration) * volume;
             yield return null;
         }
         musicAudioSource.volume = volume;
     }
 
-    IEnumerator FadeInSFX(float x)
+    IEnumerator FadeInSFX(float duration)
     {
         float i = 0;
-        while(i < x)
+        while(i < duration)
         {
-            looping.volume = i/x;
+            looping.volume = i/duration;
             yield return null;
             i += Time.deltaTime;
         }
     }
 
-    IEnumerator FadeOutSFX(float x)
+    IEnumerator FadeOutSFX(float duration)
     {
-        float i = x;
+        float i = duration;
         while(i > 0)
         {
-            looping.volume = i / x;
+            looping.volume = i / duration;
             yield return null;
             i -= Time.deltaTime;
         }
