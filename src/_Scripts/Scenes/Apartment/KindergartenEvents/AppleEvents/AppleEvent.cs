@@ -24,9 +24,9 @@ public class AppleEvent : IKindergartenEvent, System.IComparable<AppleEvent>
 
     private int priority;
 
-    public void SetPriority(int x)
+    public void SetPriority(int priority)
     {
-        priority = x;   
+        this.priority = priority;   
     }
     public int GetPriority() 
     { return priority; }

@@ -25,9 +25,9 @@ public class EnvironmentDataController : ScriptableObject
 
 
    
-    public void SetFastForward(bool x)
+    public void SetFastForward(bool fastForward)
     {
-        isFastForwarding = x;
+        isFastForwarding = fastForward;
     }
     public bool GetFastForward()
     {
@@ -107,11 +107,11 @@ public class EnvironmentDataController : ScriptableObject
             events.Clear();
         }
 
-        public void RemoveEvent(string x)
+        public void RemoveEvent(string id)
         {
             foreach (AppleEvent i in events)
             {
-                if(i.GetEventID() == x)
+                if(i.GetEventID() == id)
                 {
                     events.Remove(i);
                     return;
@@ -282,17 +282,17 @@ public class EnvironmentDataController : ScriptableObject
     /*
      * Adds an apple event to the corresponding apple.
      */
-    public void AddAppleEvent(int x, AppleEvent e)
+    public void AddAppleEvent(int apple, AppleEvent e)
     {
-        apples[x].AddEvent(e);
+        apples[apple].AddEvent(e);
         appleIconUpdated.RaiseEvent();
     }
 
-    public void AddAppleEvent(int x, AppleEvent e, int priority = 0)
+    public void AddAppleEvent(int apple, AppleEvent e, int priority = 0)
     {
         Debug.Log("Added event " + e.GetEventID());
         e.SetPriority(priority);
-        apples[x].AddEvent(e);
+        apples[apple].AddEvent(e);
         appleIconUpdated.RaiseEvent();
     }
 
@@ -322,9 +322,9 @@ public class EnvironmentDataController : ScriptableObject
         AddAppleEvent(Mathf.Min(currentApple + plusIndex, 4), e);
     }
 
-    public void RemoveAppleEvent(string id, int x)
+    public void RemoveAppleEvent(string id, int apple)
     {
-        apples[x].RemoveEvent(id);
+        apples[apple].RemoveEvent(id);
         appleIconUpdated.RaiseEvent();
         for (int i = 0; i < queuedEvents.Count; i++)
         {
@@ -386,11 +386,11 @@ public class EnvironmentDataController : ScriptableObject
      * The set Apple should always be used when loading a game.
      * May want to override a function to handle setting an apple.
      */
-    public void SetCurrentApple(int x)
+    public void SetCurrentApple(int apple)
     {
         //Assume Current Apple is set defensively. If not the runEvent
         //will never register anything.
-        currentApple = x;
+        currentApple = apple;
     }
     public int GetCurrentApple()
     {
