@@ -7,11 +7,11 @@ public class ItemSpriteArray : ScriptableObject
 
     public Sprite GetSprite(string name)
     {
-        foreach(Sprite i in sprites)
+        foreach(Sprite sprite in sprites)
         {
-            if(i.name == name)
+            if(sprite.name == name)
             {
-                return i;
+                return sprite;
             }
         }
         Debug.Log("Could not find sprite " + name);

@@ -109,11 +109,11 @@ public class EnvironmentDataController : ScriptableObject
 
         public void RemoveEvent(string id)
         {
-            foreach (AppleEvent i in events)
+            foreach (AppleEvent appleEvent in events)
             {
-                if(i.GetEventID() == id)
+                if(appleEvent.GetEventID() == id)
                 {
-                    events.Remove(i);
+                    events.Remove(appleEvent);
                     return;
                 }
             }
@@ -121,18 +121,18 @@ public class EnvironmentDataController : ScriptableObject
 
         public Sprite GetCurrentIcon(Room r)
         {
-            foreach(AppleEvent i in events)
+            foreach(AppleEvent appleEvent in events)
             {
-                foreach(RoomEvent re in i.roomEvents)
+                foreach(RoomEvent re in appleEvent.roomEvents)
                 {
                     if(re.GetRoom() == r)
                     {
-                        return i.GetAppleIcon();
+                        return appleEvent.GetAppleIcon();
                     }
                 }
-                if (i.GetInactiveAppleIcon() != null)
+                if (appleEvent.GetInactiveAppleIcon() != null)
                 {
-                    return i.GetInactiveAppleIcon();
+                    return appleEvent.GetInactiveAppleIcon();
                 }
             }
 
@@ -142,11 +142,11 @@ public class EnvironmentDataController : ScriptableObject
         public void AddEventsToQueue(List<AppleEvent> e)
         {
             e.Sort();
-            foreach(AppleEvent i in events)
+            foreach(AppleEvent appleEvent in events)
             {
-                if (!e.Contains(i))
+                if (!e.Contains(appleEvent))
                 {
-                    e.Add(i);
+                    e.Add(appleEvent);
                 }   
             }
             events.Clear();
@@ -181,7 +181,7 @@ public class EnvironmentDataController : ScriptableObject
 
     private void SetToInitialValuesForTimePeriod()
     {
-        SetToInitialValuesForTimeperiod(currentTime);
+        SetToInitialValuesForTimePeriod(currentTime);
     }
 
     /*
@@ -356,15 +356,15 @@ public class EnvironmentDataController : ScriptableObject
     /*
      * Add a start event to the dictionary of start events.
      */
-    public void AddStartEvent(UnityEngine.Events.UnityAction r, Room x, int priority = 0)
+    public void AddStartEvent(UnityEngine.Events.UnityAction action, Room room, int priority = 0)
     {
-        if (!startEvents.ContainsKey(x))
+        if (!startEvents.ContainsKey(room))
         {
-            startEvents.Add(x, new List<StartEvent>() { new StartEvent(r, priority) });
+            startEvents.Add(room, new List<StartEvent>() { new StartEvent(action, priority) });
         }
         else
         {
-            startEvents[x].Add(new StartEvent(r, priority));
+            startEvents[room].Add(new StartEvent(action, priority));
         }
     }
 
@@ -478,7 +478,7 @@ public class EnvironmentDataController : ScriptableObject
             if (slotToSaveOrLoadTo > (int)currentTime - 1)
             {
                 SaveSystem.SaveToSlot(slotToSaveOrLoadTo);
-                SetToInitialValuesForTimeperiod(timePeriod);
+                SetToInitialValuesForTimePeriod(timePeriod);
             }
             else
             {
@@ -497,7 +497,7 @@ public class EnvironmentDataController : ScriptableObject
         {
             initialLoad = false;
             SaveSystem.SaveToSlot(slotToSaveOrLoadTo);
-            SetToInitialValuesForTimeperiod(timePeriod);
+            SetToInitialValuesForTimePeriod(timePeriod);
         }
     }
 
@@ -505,7 +505,7 @@ public class EnvironmentDataController : ScriptableObject
      * Function used to reinitialize apples and start and queued events
      * by new time.
      */
-    private void SetToInitialValuesForTimeperiod(TimePeriod timePeriod)
+    private void SetToInitialValuesForTimePeriod(TimePeriod timePeriod)
     {
         waiting = 0;
         currentTime = timePeriod;
@@ -636,12 +636,12 @@ public class EnvironmentDataController : ScriptableObject
 
     public Sprite[] CurrentAppleSprites()
     {
-        Sprite[] temp = new Sprite[5];
+        Sprite[] icons = new Sprite[5];
         for (int i = 0; i < 5; i++)
         {
-            temp[i] = apples[i].GetCurrentIcon(currentRoom.GetRoom());
+            icons[i] = apples[i].GetCurrentIcon(currentRoom.GetRoom());
         }
-        return temp;
+        return icons;
     }
 
     //Holds a fresh set of apples.
