@@ -29,15 +29,15 @@ public class ChopperShadow : MonoBehaviour
     private IEnumerator StartChopperFollow()
     {
         following = true;
-        float offset = 3.0f;
-        float opacityOffset = 0.4f;
+        float scale = 3.0f;
+        float opacity = 0.4f;
         while(following)
         {
             transform.localPosition = new Vector3(chopper.localPosition.x - 0.2f, -0.65f);
-            offset = (chopper.localPosition.y + 0.4f) / 2.4f + 2f;
-            opacityOffset = (0.6f - ((chopper.localPosition.y + 0.4f) / 2.4f) * 0.2f);
-            transform.localScale = new Vector3(offset, offset, 1);
-            shadowSprite.color = new Color(1, 1, 1, opacityOffset);
+            scale = (chopper.localPosition.y + 0.4f) / 2.4f + 2f;
+            opacity = (0.6f - ((chopper.localPosition.y + 0.4f) / 2.4f) * 0.2f);
+            transform.localScale = new Vector3(scale, scale, 1);
+            shadowSprite.color = new Color(1, 1, 1, opacity);
 
             if(!turnOnMask && transform.localPosition.x < -1.5f)
             {

@@ -6,10 +6,10 @@ public class ShuffleResponses : MonoBehaviour
 {
         void OnConversationResponseMenu(Response[] responses) {
         for (int i = 0; i < responses.Length; i++) {
-            var location = responses[i];
-            var r = UnityEngine.Random.Range(i, responses.Length);
-            responses[i] = responses[r];
-            responses[r] = location;
+            var response = responses[i];
+            var randomIndex = UnityEngine.Random.Range(i, responses.Length);
+            responses[i] = responses[randomIndex];
+            responses[randomIndex] = response;
         }
     }
 }

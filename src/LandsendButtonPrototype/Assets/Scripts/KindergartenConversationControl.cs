@@ -15,7 +15,7 @@ public class KindergartenConversationControl : MonoBehaviour
     private Actor currentActor;
     [SerializeField] private StandardUISubtitlePanel subtitlePanel;
     private ExclamationController exclamationController;
-    private Image subtitleColor; 
+    private Image subtitleImage; 
     private Response[] storedResponses;
 
     private bool RandomizeResponses;
@@ -26,7 +26,7 @@ public class KindergartenConversationControl : MonoBehaviour
         if (dialogueUI == null) dialogueUI = DialogueManager.standardDialogueUI;
         if (dialogueUI == null) dialogueUI = FindObjectOfType<AbstractDialogueUI>();
 
-        subtitleColor = subtitlePanel.panel.GetComponent<Image>();
+        subtitleImage = subtitlePanel.panel.GetComponent<Image>();
     }
 
     private IEnumerator WaitCheck()
@@ -93,10 +93,10 @@ public class KindergartenConversationControl : MonoBehaviour
 
         if (currentActor != null)
         {
-            int maxHeadSelection = DialogueLua.GetActorField(currentActor.Name, "PortraitIndex").asInt;
+            int portraitIndex = DialogueLua.GetActorField(currentActor.Name, "PortraitIndex").asInt;
             string overlay = GetOverlay();
-            portraitController.SetSprites(currentActor.spritePortraits[maxHeadSelection], currentActor.spritePortraits[maxHeadSelection + 1], overlay);
-            subtitleColor.color = Tools.WebColor(currentActor.LookupValue("NodeColor"));
+            portraitController.SetSprites(currentActor.spritePortraits[portraitIndex], currentActor.spritePortraits[portraitIndex + 1], overlay);
+            subtitleImage.color = Tools.WebColor(currentActor.LookupValue("NodeColor"));
         }
         StartCoroutine(WaitStop(2));
     }
@@ -147,12 +147,12 @@ public class KindergartenConversationControl : MonoBehaviour
             currentActor = newActor;
 
             Color spriteColor = Tools.WebColor(currentActor.LookupValue("NodeColor"));
-            subtitleColor.color = spriteColor;
+            subtitleImage.color = spriteColor;
 
-            int maxHeadSelection = DialogueLua.GetActorField(currentActor.Name, "PortraitIndex").asInt;
+            int portraitIndex = DialogueLua.GetActorField(currentActor.Name, "PortraitIndex").asInt;
             string overlay = GetOverlay();
 
-            portraitController.SetSprites(currentActor.spritePortraits[maxHeadSelection], currentActor.spritePortraits[maxHeadSelection + 1], overlay);
+            portraitController.SetSprites(currentActor.spritePortraits[portraitIndex], currentActor.spritePortraits[portraitIndex + 1], overlay);
         }
         else
         {
@@ -174,7 +174,7 @@ public class KindergartenConversationControl : MonoBehaviour
             StartCoroutine(DelayPortraitUpdate());
 
             Color spriteColor = Tools.WebColor(currentActor.LookupValue("NodeColor"));
-            subtitleColor.DOColor(spriteColor, 0.2f);
+            subtitleImage.DOColor(spriteColor, 0.2f);
         }
         else
         {
@@ -191,9 +191,9 @@ public class KindergartenConversationControl : MonoBehaviour
         string overlay = GetOverlay();
         if (currentActor != null)
         {
-            int maxHeadSelection = DialogueLua.GetActorField(currentActor.Name, "PortraitIndex").asInt;
+            int portraitIndex = DialogueLua.GetActorField(currentActor.Name, "PortraitIndex").asInt;
 
-            portraitController.SwapHead(currentActor.spritePortraits[maxHeadSelection], currentActor.spritePortraits[maxHeadSelection + 1], overlay);
+            portraitController.SwapHead(currentActor.spritePortraits[portraitIndex], currentActor.spritePortraits[portraitIndex + 1], overlay);
         }
         else
         {

@@ -228,9 +228,9 @@ public class SFXManager : MonoBehaviour
         {
             if (s.name == sfxName)
             {
-                AudioSource temp = GetAvailablePitchSource();
-                temp.pitch = pitch;
-                PlaySFX(s, false, temp, 1f);
+                AudioSource source = GetAvailablePitchSource();
+                source.pitch = pitch;
+                PlaySFX(s, false, source, 1f);
             }
         }
     }
@@ -341,9 +341,9 @@ public class SFXManager : MonoBehaviour
         Debug.LogError("Couldnt find music track " + trackName);
     }
 
-    public static void PlayMusic(AudioClip trackName, AudioSource musicSource)
+    public static void PlayMusic(AudioClip track, AudioSource musicSource)
     {
-        musicSource.clip = trackName;
+        musicSource.clip = track;
         musicSource.Play();
     }
 

@@ -83,11 +83,11 @@ public class RoomEvent
     [SerializeField]
     private UnityEvent eventAction;
 
-    public RoomEvent(Room r, UnityAction are, bool os = true)
+    public RoomEvent(Room r, UnityAction action, bool os = true)
     {
         activeRoom = r;
         eventAction = new UnityEvent();
-        eventAction.AddListener(are);
+        eventAction.AddListener(action);
     }
     public void InvokeEvent()
     {
