@@ -55,9 +55,7 @@ public class EnvironmentManager : MonoBehaviour
     }
 
     public void SetCharactersTimePeriod() {
-        NPCBehavior[] npcbehaviors = FindObjectsOfType<NPCBehavior>();
-
-        foreach (NPCBehavior npcBehavior in npcbehaviors)
+        foreach (NPCBehavior npcBehavior in FindObjectsOfType<NPCBehavior>())
         {
             npcBehavior.SetNPCToTimePosition(startTime);
         }

@@ -146,8 +146,7 @@ public class KindergartenConversationControl : MonoBehaviour
             subtitle.formattedText.text = subtitle.formattedText.text + "<kgwait=0.25>";
             currentActor = newActor;
 
-            Color spriteColor = Tools.WebColor(currentActor.LookupValue("NodeColor"));
-            subtitleImage.color = spriteColor;
+            subtitleImage.color = Tools.WebColor(currentActor.LookupValue("NodeColor"));
 
             int portraitIndex = DialogueLua.GetActorField(currentActor.Name, "PortraitIndex").asInt;
             string overlay = GetOverlay();
@@ -173,8 +172,7 @@ public class KindergartenConversationControl : MonoBehaviour
 
             StartCoroutine(DelayPortraitUpdate());
 
-            Color spriteColor = Tools.WebColor(currentActor.LookupValue("NodeColor"));
-            subtitleImage.DOColor(spriteColor, 0.2f);
+            subtitleImage.DOColor(Tools.WebColor(currentActor.LookupValue("NodeColor")), 0.2f);
         }
         else
         {

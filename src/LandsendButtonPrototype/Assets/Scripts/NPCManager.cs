@@ -22,9 +22,7 @@ public class NPCManager : MonoBehaviour
 
     public void SetCharactersTimePeriod(NPCBehavior excluded, TimePeriod t)
     {
-        NPCBehavior[] characters = FindObjectsOfType<NPCBehavior>();
-
-        foreach(NPCBehavior c in characters)
+        foreach(NPCBehavior c in FindObjectsOfType<NPCBehavior>())
         {
             if(excluded != c)
             {
@@ -55,9 +53,7 @@ public class NPCManager : MonoBehaviour
     {
         playerController = FindObjectOfType<PlayerController>();
         npcs = new Dictionary<string, NPCBehavior>();
-        NPCBehavior[] temp = FindObjectsOfType<NPCBehavior>();
-
-        foreach (NPCBehavior n in temp)
+        foreach (NPCBehavior n in FindObjectsOfType<NPCBehavior>())
         {
             npcs.Add(n.gameObject.name, n);
         }
