@@ -104,35 +104,35 @@ public class EnvironmentManager : MonoBehaviour
 
     public void InitializeUnlockVariables() {
 
-        if(saveData.unlocks[0]) {
+        if(saveData.unlocks[(int)UnlockablesManager.UNLOCKS.PLAYBOOK]) {
             DialogueLua.SetVariable("UnlockedItem.Playbook", true);
         }
 
-        if(saveData.unlocks[1]) {
+        if(saveData.unlocks[(int)UnlockablesManager.UNLOCKS.VENTMAP]) {
             DialogueLua.SetVariable("UnlockedItem.VentMap", true);
         }
 
-        if(saveData.unlocks[2]) {
+        if(saveData.unlocks[(int)UnlockablesManager.UNLOCKS.MOP]) {
             DialogueLua.SetVariable("UnlockedItem.Mop", true);
         }
 
-        if(saveData.unlocks[3]) {
+        if(saveData.unlocks[(int)UnlockablesManager.UNLOCKS.GATORNUGGET]) {
             DialogueLua.SetVariable("UnlockedItem.GatorNugget", true);
         }
 
-        if(saveData.unlocks[4]) {
+        if(saveData.unlocks[(int)UnlockablesManager.UNLOCKS.WHITEFLOWER]) {
             DialogueLua.SetVariable("UnlockedItem.WhiteFlower", true);
         }
 
-        if(saveData.unlocks[5]) {
+        if(saveData.unlocks[(int)UnlockablesManager.UNLOCKS.SUPERCURE]) {
             DialogueLua.SetVariable("UnlockedItem.SuperCure", true);
         }
 
-        if(saveData.unlocks[6]) {
+        if(saveData.unlocks[(int)UnlockablesManager.UNLOCKS.DECODER]) {
             DialogueLua.SetVariable("UnlockedItem.Decoder", true);
         }
         
-        if(saveData.unlocks[7]) {
+        if(saveData.unlocks[(int)UnlockablesManager.UNLOCKS.CARREMOTE]) {
             DialogueLua.SetVariable("UnlockedItem.CarRemote", true);
         }
         
@@ -143,9 +143,9 @@ public class EnvironmentManager : MonoBehaviour
     public void UnlockFinal() {
         GetSaveData().Day++;
 
-        if(!saveData.unlocks[8]) {
+        if(!saveData.unlocks[(int)UnlockablesManager.UNLOCKS.LINDA]) {
             saveData.monstermonTutorial = true;
-            SetUnlockedItem(8);
+            SetUnlockedItem((int)UnlockablesManager.UNLOCKS.LINDA);
         } else {
             saveData.SaveGame();
         }
@@ -165,34 +165,34 @@ public class EnvironmentManager : MonoBehaviour
         saveData.unlocks[item] = true;
         saveData.SaveGame();
         switch(item) {
-            case 0:
+            case (int)UnlockablesManager.UNLOCKS.PLAYBOOK:
                 SetAchievement("TeacherMission");
                 break;
-            case 1:
+            case (int)UnlockablesManager.UNLOCKS.VENTMAP:
                 SetAchievement("CarlaMission");
                 break;
-            case 2:
+            case (int)UnlockablesManager.UNLOCKS.MOP:
                 SetAchievement("JanitorMission");
                 break;
-            case 3:
+            case (int)UnlockablesManager.UNLOCKS.GATORNUGGET:
                 SetAchievement("DaveyMission");
                 break;
-            case 4:
+            case (int)UnlockablesManager.UNLOCKS.WHITEFLOWER:
                 SetAchievement("EmmyMission");
                 break;
-            case 5:
+            case (int)UnlockablesManager.UNLOCKS.SUPERCURE:
                 if(QuestLog.GetQuestEntryState("FelixStudyHall", 3) != QuestState.Success)
                     SetAchievement("FelixMission");
                 else
                     SetAchievement("MontyMission");   
                 break;
-            case 6:
+            case (int)UnlockablesManager.UNLOCKS.DECODER:
                 SetAchievement("AliceMission");
                 break;
-            case 7:
+            case (int)UnlockablesManager.UNLOCKS.CARREMOTE:
                 SetAchievement("NuggetMission");
                 break;
-            case 8:
+            case (int)UnlockablesManager.UNLOCKS.LINDA:
                 SetAchievement("FinalMission");
                 break;
         }
