@@ -181,14 +181,14 @@ public class PlayerController : SerializedMonoBehaviour
         waitEnded.OnEventRaised -= OnEndWait;
     }
 
-    public void FaceNPC(string x)
+    public void FaceNPC(string npcName)
     {
-        SetDirection(transform.position.x < NPCManager.Instance.GetNPC(x).transform.position.x);
+        SetDirection(transform.position.x < NPCManager.Instance.GetNPC(npcName).transform.position.x);
     }
 
-    public void FaceTransform(Transform t)
+    public void FaceTransform(Transform target)
     {
-        SetDirection(transform.position.x < t.position.x);
+        SetDirection(transform.position.x < target.position.x);
     }
 
     public void SetPlayerAsCameraTarget()
@@ -208,48 +208,48 @@ public class PlayerController : SerializedMonoBehaviour
             
     }
 
-    private void SetPortraitIndex(string x)
+    private void SetPortraitIndex(string index)
     {
-        SetPortraitIndex(Int32.Parse(x));
+        SetPortraitIndex(Int32.Parse(index));
     }
 
-    public void SetPortraitIndex(int x)
+    public void SetPortraitIndex(int index)
     {
-        if (portraitIndex == 2 && x == 8)
+        if (portraitIndex == 2 && index == 8)
         {
             print("no override big bleed");
             return;
         }
         
-        if (x == 2)
+        if (index == 2)
         {
             smallBloodStream.Play();
         }
 
-        if (x == 14)
+        if (index == 14)
         {
             mowedBloodStream.Play();
         }
 
-        if (x == 8)
+        if (index == 8)
         {
             if (DialogueLua.GetActorField("PlayerCharacter", "Overlay").AsString != "Bandage")
             {
                 DialogueLua.SetVariable("Player.MinorWound", true);
             }
         }
-        DialogueLua.SetActorField("PlayerCharacter", "PortraitIndex", x);
+        DialogueLua.SetActorField("PlayerCharacter", "PortraitIndex", index);
         if (headSprite)
         {
-            if (portraitIndex == 16 && x == 2)
+            if (portraitIndex == 16 && index == 2)
             {
                 return;
             }
             
-            headSprite.sprite = DialogueManager.masterDatabase.GetActor("PlayerCharacter").spritePortraits[x];
+            headSprite.sprite = DialogueManager.masterDatabase.GetActor("PlayerCharacter").spritePortraits[index];
         }
 
-        portraitIndex = x;
+        portraitIndex = index;
     }
 
     public int GetPortraitIndex()
@@ -257,21 +257,21 @@ public class PlayerController : SerializedMonoBehaviour
         return portraitIndex;
     }
     
-    public void SetOverlay(string x)
+    public void SetOverlay(string overlayName)
     {
-        if (x == "" || x == "None")
+        if (overlayName == "" || overlayName == "None")
         {
             overlay.enabled = false;
             DialogueLua.SetActorField("PlayerCharacter", "Overlay", "None");
         }
         else
         {
-            DialogueLua.SetActorField("PlayerCharacter", "Overlay", x);
-            OverlaySO curr = NPCManager.Instance.GetOverlay(x);
+            DialogueLua.SetActorField("PlayerCharacter", "Overlay", overlayName);
+            OverlaySO curr = NPCManager.Instance.GetOverlay(overlayName);
             overlay.sprite = curr.GetOverlaySprite();
             overlay.transform.localPosition = curr.GetOverlayWorldOffset();
             overlay.enabled = true;
-            if (x == "Gash")
+            if (overlayName == "Gash")
             {
                 SetAnimatorTrigger("Flail");
                 SetPortraitIndex(10);
@@ -281,22 +281,22 @@ public class PlayerController : SerializedMonoBehaviour
                 neckBloodExplosion.Play();
             }
 
-            if (x == "Bandage")
+            if (overlayName == "Bandage")
             {
                 smallBloodStream.Stop();
             }
         }
     }
 
-    public Transform GetStartPoint(TimePeriod t)
+    public Transform GetStartPoint(TimePeriod timePeriod)
     {
-        return startPoints[t];
+        return startPoints[timePeriod];
     }
     
     private void CheckPlayerState()
     {
-        PlayerState s = environmentDataController.GetPlayerState();
-        bool selectorEnabled = s == PlayerState.Actionable && !environmentDataController.GetWaiting();
+        PlayerState playerState = environmentDataController.GetPlayerState();
+        bool selectorEnabled = playerState == PlayerState.Actionable && !environmentDataController.GetWaiting();
         selector.enabled = selectorEnabled;
         if (selectorEnabled)
         {
@@ -310,7 +310,7 @@ public class PlayerController : SerializedMonoBehaviour
             }
         }
 
-        if (s == PlayerState.Dialogue)
+        if (playerState == PlayerState.Dialogue)
         {
             StartCoroutine(WaitEnableSkip());   
         }
@@ -525,21 +525,21 @@ public class PlayerController : SerializedMonoBehaviour
         }
     }
 
-    public void SetLockDirection(bool x)
+    public void SetLockDirection(bool locked)
     {
-        lockDirection = x;
+        lockDirection = locked;
     }
 
-    private void SetDirection(string x)
+    private void SetDirection(string faceRight)
     {
-        SetDirection(x == "true" || x == "True");
+        SetDirection(faceRight == "true" || faceRight == "True");
     }
 
-    public void SetDirection(bool x)
+    public void SetDirection(bool faceRight)
     {
         if (!lockDirection)
         {
-            transform.localScale = new Vector3(x ? 1 : -1, 1, 1);
+            transform.localScale = new Vector3(faceRight ? 1 : -1, 1, 1);
         }
     }
 
@@ -658,45 +658,45 @@ public class PlayerController : SerializedMonoBehaviour
         NPCManager.Instance.GetNPC("Teacher").DelayStartInteract(1f);
     }
 
-    public void SetCollider2D(bool x)
+    public void SetCollider2D(bool isEnabled)
     {
-        myCollider2D.enabled = x;
+        myCollider2D.enabled = isEnabled;
     }
 
-    public void SetSortingGroup(int x)
+    public void SetSortingGroup(int sortingOrder)
     {
-        sortingGroup.sortingOrder = x;
+        sortingGroup.sortingOrder = sortingOrder;
     }
 
-    public void SetShadowEnabled(bool x)
+    public void SetShadowEnabled(bool visible)
     {
-        shadow.GetComponent<SpriteRenderer>().enabled = x;
+        shadow.GetComponent<SpriteRenderer>().enabled = visible;
     }
 
-    public void UpdatePlayerStatus(string x)
+    public void UpdatePlayerStatus(string status)
     {
-        DialogueLua.SetActorField("PlayerCharacter", "Status", x);
+        DialogueLua.SetActorField("PlayerCharacter", "Status", status);
     }
 
-    public void SetAnimatorBool(string x, bool y)
+    public void SetAnimatorBool(string parameter, bool value)
     {
-        animator.SetBool(x, y);
+        animator.SetBool(parameter, value);
     }
 
-    public void SetAnimatorTrigger(string x)
+    public void SetAnimatorTrigger(string trigger)
     {
-        animator.SetTrigger(x);
+        animator.SetTrigger(trigger);
     }
 
-    public void SetAnimatorTrigger(string x, float delay)
+    public void SetAnimatorTrigger(string trigger, float delay)
     {
-        StartCoroutine(WaitSetTrigger(x, delay));
+        StartCoroutine(WaitSetTrigger(trigger, delay));
     }
 
-    IEnumerator WaitSetTrigger(string x, float delay)
+    IEnumerator WaitSetTrigger(string trigger, float delay)
     {
         yield return new WaitForSeconds(delay);
-        SetAnimatorTrigger(x);
+        SetAnimatorTrigger(trigger);
     }
 
     public void StartSlowAnimator()
@@ -760,9 +760,9 @@ public class PlayerController : SerializedMonoBehaviour
         }
     }
     
-    public void SetExclamation(Transform t)
+    public void SetExclamation(Transform target)
     {
-        exclamationController.AttachExclamtion(t);    
+        exclamationController.AttachExclamtion(target);    
     }
 
     public void UnsetExclamation()
@@ -804,10 +804,10 @@ public class PlayerController : SerializedMonoBehaviour
        }).onComplete += del;
     }
 
-    public void ForceMoveX(string s)
+    public void ForceMoveX(string distanceAndDuration)
     {
-        float x = float.Parse(s.Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture);
-        float duration = float.Parse(s.Split(' ')[1], System.Globalization.CultureInfo.InvariantCulture);
+        float x = float.Parse(distanceAndDuration.Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture);
+        float duration = float.Parse(distanceAndDuration.Split(' ')[1], System.Globalization.CultureInfo.InvariantCulture);
         ForceMove(new Vector2(x, 0f), duration, PlayerState.None, null);
     }
 
@@ -857,7 +857,7 @@ public class PlayerController : SerializedMonoBehaviour
 
         latestWalkDuration = duration;
         
-        TweenCallback t = () =>
+        TweenCallback removeWait = () =>
         {
             environmentDataController.RemoveWait();
         };
@@ -878,7 +878,7 @@ public class PlayerController : SerializedMonoBehaviour
             {
                 SetAnimatorBool("IsMoving", false);
                 myRigidbody2D.simulated = true;
-            }).onComplete += del + t;
+            }).onComplete += del + removeWait;
     }
     
     public void WalkStraightLine(Vector2 destination, float duration = 0, TweenCallback del = null)
@@ -908,9 +908,9 @@ public class PlayerController : SerializedMonoBehaviour
             }).onComplete += del;
     }
 
-    public void WalkToAccessPoint(Room r, float duration, TweenCallback t = null)
+    public void WalkToAccessPoint(Room room, float duration, TweenCallback del = null)
     {
-        WalkToPoint(EnvironmentManager.Instance.GetRoom(EnvironmentManager.Instance.GetCurrentRoom()).GetPlayerStartPoint(r).position, duration, t);
+        WalkToPoint(EnvironmentManager.Instance.GetRoom(EnvironmentManager.Instance.GetCurrentRoom()).GetPlayerStartPoint(room).position, duration, del);
     }    
 
     private void PlayerWalkToNurse()
@@ -972,18 +972,18 @@ public class PlayerController : SerializedMonoBehaviour
         {
             WalkStraightLine(new Vector2(-0.3f, 0f), 0, () =>
             {
-                NPCBehavior c = NPCManager.Instance.GetNPC("Carla");
-                if (c.GetCurrentNPCStatus() =="Dude!" || c.GetCurrentNPCStatus() == "AwaitingReturn")
+                NPCBehavior carla = NPCManager.Instance.GetNPC("Carla");
+                if (carla.GetCurrentNPCStatus() =="Dude!" || carla.GetCurrentNPCStatus() == "AwaitingReturn")
                 {
                     environmentDataController.AddWait();
-                    if (c.GetCurrentNPCStatus() == "Dude!")
+                    if (carla.GetCurrentNPCStatus() == "Dude!")
                     {
-                        c.SetPortraitIndex(2);
+                        carla.SetPortraitIndex(2);
                     }
                     
-                    c.WalkToPoint(transform.position, 2, true, () =>
+                    carla.WalkToPoint(transform.position, 2, true, () =>
                     {
-                        c.FireDialogue();
+                        carla.FireDialogue();
                         environmentDataController.RemoveWait();
                     }, true);
                 }
@@ -993,17 +993,17 @@ public class PlayerController : SerializedMonoBehaviour
         {
            WalkStraightLine(new Vector2(2.273f, -0.02f), 0, () =>
             {
-                NPCBehavior c = NPCManager.Instance.GetNPC("Carla");
-                if (c.GetCurrentNPCStatus() =="Dude!" || c.GetCurrentNPCStatus() == "AwaitingReturn")
+                NPCBehavior carla = NPCManager.Instance.GetNPC("Carla");
+                if (carla.GetCurrentNPCStatus() =="Dude!" || carla.GetCurrentNPCStatus() == "AwaitingReturn")
                 {
                     environmentDataController.AddWait();
-                    if (c.GetCurrentNPCStatus() == "Dude!")
+                    if (carla.GetCurrentNPCStatus() == "Dude!")
                     {
-                        c.SetPortraitIndex(2);
+                        carla.SetPortraitIndex(2);
                     }
-                    c.WalkToPoint(transform.position, 2, true, () =>
+                    carla.WalkToPoint(transform.position, 2, true, () =>
                     {
-                        c.FireDialogue();
+                        carla.FireDialogue();
                         environmentDataController.RemoveWait();
                     }, true);
                 }
@@ -1058,7 +1058,7 @@ public class PlayerController : SerializedMonoBehaviour
         SetAnimatorTrigger("Punch");
         FindObjectOfType<InventoryBehavior>().UseItem("Guppy");
         SplinePositioner guppy = GameObject.Find("GuppySchoolyard").GetComponent<SplinePositioner>();
-        Gator g = GameObject.Find("Gator").GetComponent<Gator>();
+        Gator gator = GameObject.Find("Gator").GetComponent<Gator>();
         yield return new WaitForSeconds(0.25f);
         guppy.GetComponent<SpriteRenderer>().enabled = true;
         int i = 0;
@@ -1067,7 +1067,7 @@ public class PlayerController : SerializedMonoBehaviour
             guppy.SetPercent(i / 45f);
             if (i == 30)
             {
-                g.SetAnimatorTrigger("QuickChomp");
+                gator.SetAnimatorTrigger("QuickChomp");
             }
             yield return null;
             i++;
@@ -1078,7 +1078,7 @@ public class PlayerController : SerializedMonoBehaviour
         i = 0;
         while (i < 2)
         {
-            g.SetAnimatorTrigger("QuickChomp");
+            gator.SetAnimatorTrigger("QuickChomp");
             SFXManager.instance.PlayEnvironmentSFX("GatorBite2", 3);
             yield return new WaitForSeconds(0.1f);
             i++;
@@ -1087,7 +1087,7 @@ public class PlayerController : SerializedMonoBehaviour
         yield return new WaitForSeconds(1f);
         SFXManager.instance.PlayEnvironmentSFX("LindaGrowl", 5);
         yield return new WaitForSeconds(1f);
-        g.SetAnimatorTrigger("HoldMouthOpen");
+        gator.SetAnimatorTrigger("HoldMouthOpen");
         GameObject.Find("JanitorArmLinda").GetComponent<SpriteRenderer>().enabled = true;
         NPCManager.Instance.GetNPC("Davey").FireDialogue("GetTheArm");
         environmentDataController.RemoveWait();
@@ -1153,35 +1153,35 @@ public class PlayerController : SerializedMonoBehaviour
         ForceMove(new Vector3(0.1f, 0f), 0.5f);
     }
 
-    private void SetPlayerState(string x)
+    private void SetPlayerState(string state)
     {
-        environmentDataController.SetPlayerState((PlayerState)Enum.Parse(typeof(PlayerState), x));
+        environmentDataController.SetPlayerState((PlayerState)Enum.Parse(typeof(PlayerState), state));
     }
 
-    public void SetMaskInteraction(bool x)
+    public void SetMaskInteraction(bool masked)
     {
         SpriteRenderer[] spriteRenderers = this.GetComponentsInChildren<SpriteRenderer>();
-        foreach (SpriteRenderer s in spriteRenderers)
+        foreach (SpriteRenderer spriteRenderer in spriteRenderers)
         {
-            if (x)
+            if (masked)
             {
-                s.maskInteraction = SpriteMaskInteraction.VisibleOutsideMask;
+                spriteRenderer.maskInteraction = SpriteMaskInteraction.VisibleOutsideMask;
             }
             else
             {
-                s.maskInteraction = SpriteMaskInteraction.None;
+                spriteRenderer.maskInteraction = SpriteMaskInteraction.None;
             }
         }
     }
 
-    public void SetPlayerSpritesEnabled(bool x)
+    public void SetPlayerSpritesEnabled(bool visible)
     {
-        foreach (var c in allSprites)
+        foreach (var sprite in allSprites)
         {
-            c.enabled = x;
-            if (c.transform != shadow)
+            sprite.enabled = visible;
+            if (sprite.transform != shadow)
             {
-                c.color = Color.white;
+                sprite.color = Color.white;
             }
         }
     }
@@ -1260,11 +1260,11 @@ public class PlayerController : SerializedMonoBehaviour
             SetAnimatorBool("OverrideWalk", true);
         });
         yield return new WaitForSeconds(0.5f);
-        float t = 0.5f;
-        this.transform.DORotate(new Vector3(0f, 0f, -85), t).SetEase(Ease.Linear);
-        this.transform.DOMove(new Vector3(-1.116f, -0.026f), t).SetEase(Ease.Linear);
+        float duration = 0.5f;
+        this.transform.DORotate(new Vector3(0f, 0f, -85), duration).SetEase(Ease.Linear);
+        this.transform.DOMove(new Vector3(-1.116f, -0.026f), duration).SetEase(Ease.Linear);
 
-        yield return new WaitForSeconds(t);
+        yield return new WaitForSeconds(duration);
         this.transform.eulerAngles = Vector3.zero;
 
         SetAnimatorTrigger("NeckSnap");
@@ -1419,12 +1419,12 @@ public class PlayerController : SerializedMonoBehaviour
         usePhysics = false;
     }
     
-    public void CallDeath(string x)
+    public void CallDeath(string deathMessage)
     {
 
         SFXManager.instance.FadeOutMusic(0.2f, "None");
         environmentDataController.SetPlayerState(PlayerState.Dead);
-        callDeath.SetDescription(x);
+        callDeath.SetDescription(deathMessage);
         callDeath.RaiseEvent();
         
     }
@@ -1517,20 +1517,20 @@ public class PlayerController : SerializedMonoBehaviour
         });
     }
     
-    void DelayCameraShake(float x)
+    void DelayCameraShake(float delay)
     {
-        StartCoroutine(DelayCameraShakeCoroutine(x));
+        StartCoroutine(DelayCameraShakeCoroutine(delay));
     }
 
-    IEnumerator DelayCameraShakeCoroutine(float x)
+    IEnumerator DelayCameraShakeCoroutine(float delay)
     {
-        yield return new WaitForSeconds(x);
+        yield return new WaitForSeconds(delay);
         FindAnyObjectByType<ProCamera2DShake>().Shake(2);
     }
 
-    public void OverrideWalk(bool x)
+    public void OverrideWalk(bool active)
     {
-        SetAnimatorBool("OverrideWalk", x);
+        SetAnimatorBool("OverrideWalk", active);
     }
 
     IEnumerator FollowDivePath()
@@ -1699,12 +1699,12 @@ public class PlayerController : SerializedMonoBehaviour
     IEnumerator BurnToDeathCoroutine(string deathCode)
     {
         
-        Color c = new Color(0.35f, 0.35f, 0.35f);
-        foreach (var s in allSprites)
+        Color burntColor = new Color(0.35f, 0.35f, 0.35f);
+        foreach (var sprite in allSprites)
         {
-            if (s.transform != shadow)
+            if (sprite.transform != shadow)
             {
-                s.DOColor(c, 2f);
+                sprite.DOColor(burntColor, 2f);
             }
         }
         SFXManager.instance.PlayEnvironmentSFX("FireLoop");
@@ -1773,18 +1773,18 @@ public class PlayerController : SerializedMonoBehaviour
         DelayCallDeath(4f, deathMessage);
     }
     
-    public void DelayCallDeath(float x, string y)
+    public void DelayCallDeath(float delay, string deathMessage)
     {
-        StartCoroutine(WaitCallDeath(x, y));
+        StartCoroutine(WaitCallDeath(delay, deathMessage));
     }
 
-    IEnumerator WaitCallDeath(float x, string y)
+    IEnumerator WaitCallDeath(float delay, string deathMessage)
     {
         environmentDataController.SetPlayerState(PlayerState.Dead);
         environmentDataController.AddWait();
-        yield return new WaitForSeconds(x);
+        yield return new WaitForSeconds(delay);
         environmentDataController.RemoveWait();
-        CallDeath(y);
+        CallDeath(deathMessage);
     }
 
     public void StartTurnIntoMonster()
@@ -1832,13 +1832,13 @@ public class PlayerController : SerializedMonoBehaviour
         }
     }
 
-    public void SetSpriteColor(Color c)
+    public void SetSpriteColor(Color color)
     {
-        foreach (SpriteRenderer s in this.GetComponentsInChildren<SpriteRenderer>())
+        foreach (SpriteRenderer sprite in this.GetComponentsInChildren<SpriteRenderer>())
         {
-            if (s.transform != shadow && s.transform.name != "ExclamationScaler")
+            if (sprite.transform != shadow && sprite.transform.name != "ExclamationScaler")
             {
-                s.color = c;
+                sprite.color = color;
             }
         }
     }
@@ -1897,9 +1897,9 @@ public class PlayerController : SerializedMonoBehaviour
         SFXManager.instance.PlayEnvironmentSFX(sfxName, backupIndex);
     }
 
-    public void SetEndDay(bool x)
+    public void SetEndDay(bool endDay)
     {
-        EndDay = x;
+        EndDay = endDay;
     }
     
     public void WalkHomeEndDayLinda()
@@ -1980,10 +1980,10 @@ public class PlayerController : SerializedMonoBehaviour
         }
     }
 
-    public void SetHeadSpriteEnabled(bool x)
+    public void SetHeadSpriteEnabled(bool visible)
     {
-        headSprite.enabled = x;
-        if (!x)
+        headSprite.enabled = visible;
+        if (!visible)
         {
             bloodExplosion.Play();
             SetOverlay("");
@@ -2206,11 +2206,11 @@ public class PlayerController : SerializedMonoBehaviour
         gibbets.Play();
         SetPlayerSpritesEnabled(false);
         GameObject head = GameObject.Find("PlayerHeadCoreExplosion");
-        Rigidbody2D r = head.GetComponent<Rigidbody2D>();
+        Rigidbody2D headBody = head.GetComponent<Rigidbody2D>();
         head.transform.position = headSprite.transform.position;
-        r.simulated = true;
-        r.velocity = new Vector2(-.1f, 5f);
-        r.AddTorque(1f);
+        headBody.simulated = true;
+        headBody.velocity = new Vector2(-.1f, 5f);
+        headBody.AddTorque(1f);
         GameObject.Find("PlayerHeadCatcherCS").transform.position = shadow.transform.position;
         yield return new WaitForSeconds(0.5f);
         SFXManager.instance.PlayEnvironmentSFX("GoreSplat2");
