@@ -4,8 +4,8 @@ public class SpriteSwapper : MonoBehaviour
 {
     [SerializeField] private Sprite[] sprites;
 
-    public void SetSprite(int x)
+    public void SetSprite(int index)
     {
-        GetComponent<SpriteRenderer>().sprite = sprites[x];
+        GetComponent<SpriteRenderer>().sprite = sprites[index];
     }
 }
