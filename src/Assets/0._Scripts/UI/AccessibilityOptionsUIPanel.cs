@@ -58,9 +58,9 @@ public class AccessibilityOptionsUIPanel : UIPanel
         }
     }
 
-    public void OnSelectBox(string x) 
+    public void OnSelectBox(string fieldName) 
     { 
-        toolTipText.text = textTable.GetFieldText(x);
+        toolTipText.text = textTable.GetFieldText(fieldName);
     }
 
     public override void Close()

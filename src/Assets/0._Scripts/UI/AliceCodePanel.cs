@@ -49,9 +49,9 @@ public class AliceCodePanel : UIPanel
         GenerateCode(gunCodeSprites, code2, code2CB);
     }
 
-    public void DecodeMM(int x)
+    public void DecodeMM(int code)
     {
-        GenerateCode(slideCodeSprites, x, code1CB);
+        GenerateCode(slideCodeSprites, code, code1CB);
     }
 
     public void OpenPage() 
@@ -89,36 +89,36 @@ public class AliceCodePanel : UIPanel
 
     }
 
-    private void GenerateSpriteFromInt(Image s, int x, TMP_Text t)
+    private void GenerateSpriteFromInt(Image image, int number, TMP_Text cbText)
     {
-        s.sprite = GetRandomSpriteShape(x);
+        image.sprite = GetRandomSpriteShape(number);
 
-        s.color = GetColorForNumber(x, t);
+        image.color = GetColorForNumber(number, cbText);
     }
 
-    private Color GetColorForNumber(int x, TMP_Text t)
+    private Color GetColorForNumber(int number, TMP_Text cbText)
     {
-        switch (x) 
+        switch (number) 
         {
             case 0: case 3: case 6:
-                t.text = uiTable.GetFieldText("R");
+                cbText.text = uiTable.GetFieldText("R");
                 return Color.red;
             case 1: case 4: case 7:
-                t.text = uiTable.GetFieldText("G");
+                cbText.text = uiTable.GetFieldText("G");
                 return new Color(0.1f, 0.9f, 0f, 1f);
             default:
-                t.text = uiTable.GetFieldText("B");
+                cbText.text = uiTable.GetFieldText("B");
                 return Color.blue;
         }
     }
 
-    private Sprite GetRandomSpriteShape(int x)
+    private Sprite GetRandomSpriteShape(int number)
     {
-        if (x >= 0 && x < 3)
+        if (number >= 0 && number < 3)
         {
             return squares[Random.Range(0, 2)];
         }
-        else if (x >= 3 && x < 6)
+        else if (number >= 3 && number < 6)
         {
             return circles[Random.Range(0, 2)];
         }

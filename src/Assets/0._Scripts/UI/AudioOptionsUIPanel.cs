@@ -8,22 +8,22 @@ public class AudioOptionsUIPanel : UIPanel
 {
     [SerializeField] KGSlider[] sliders;
 
-    public void UpdateSliderValue(int x) 
+    public void UpdateSliderValue(int sliderIndex) 
     {
-        sliders[x].valueText.text = sliders[x].slider.value.ToString("p0");
+        sliders[sliderIndex].valueText.text = sliders[sliderIndex].slider.value.ToString("p0");
         
-        if (x == (int)SFXTypes.music) 
+        if (sliderIndex == (int)SFXTypes.music) 
         {
-            SFXManager.instance.SetMusicVolume(sliders[x].slider.value);
+            SFXManager.instance.SetMusicVolume(sliders[sliderIndex].slider.value);
         }
-        else if(x == (int)SFXTypes.environment)
+        else if(sliderIndex == (int)SFXTypes.environment)
         {
-            SFXManager.instance.SetEnvironmentVolume(sliders[x].slider.value);
+            SFXManager.instance.SetEnvironmentVolume(sliders[sliderIndex].slider.value);
             SFXManager.instance.PlayEnvironmentSFX("PlantPop");
         }
-        else if (x == (int)SFXTypes.ui)
+        else if (sliderIndex == (int)SFXTypes.ui)
         {
-            SFXManager.instance.SetUIVolume(sliders[x].slider.value);
+            SFXManager.instance.SetUIVolume(sliders[sliderIndex].slider.value);
             SFXManager.instance.PlayButtonPop();
         }
     }
@@ -35,14 +35,14 @@ public class AudioOptionsUIPanel : UIPanel
         PlayerPrefs.SetFloat("UIVolume", sliders[(int)SFXTypes.ui].slider.value);
     }
 
-    public void SelectSlider(int x) 
+    public void SelectSlider(int sliderIndex) 
     {
-        SelectPanel(sliders[x].border, sliders[x].rect);
+        SelectPanel(sliders[sliderIndex].border, sliders[sliderIndex].rect);
     }
 
-    public void DeselectSlider(int x)
+    public void DeselectSlider(int sliderIndex)
     {
-        DeselectPanel(sliders[x].border, sliders[x].rect);
+        DeselectPanel(sliders[sliderIndex].border, sliders[sliderIndex].rect);
     }
 
     private void SelectPanel(Image border, RectTransform rect)
