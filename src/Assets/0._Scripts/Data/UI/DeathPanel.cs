@@ -23,20 +23,20 @@ public class DeathPanel : UIPanel
     bool resetToPrevious;
 
 
-    public void OpenDeathPanel(string x) 
+    public void OpenDeathPanel(string dm) 
     {
         
-        print(x);
+        print(dm);
         EnvironmentManager.Instance.SetAchievement("FirstDeath");
-        if(x == "Dive")
+        if(dm == "Dive")
         {
             EnvironmentManager.Instance.SetAchievement("Gravity");
         }
 
         SFXManager.instance.PlayDeathTone();
-        deathMessage.text = deathTable.GetFieldText(x);
+        deathMessage.text = deathTable.GetFieldText(dm);
 
-        int mmIndex = DeathToMonstermon(x);
+        int mmIndex = DeathToMonstermon(dm);
         if(mmIndex != -1 && !EnvironmentManager.Instance.GetSaveData().monstermon[mmIndex])
         {
             mmDeathPanel.SetActive(true);
@@ -48,11 +48,11 @@ public class DeathPanel : UIPanel
             mmDeathPanel.SetActive(false);
         }
 
-        if (x == "DaveyDeath")
+        if (dm == "DaveyDeath")
         {
             youDiedText.text = deathTable.GetFieldText("DaveyDied");
         }
-        else if (x.Contains("Lab3")) 
+        else if (dm.Contains("Lab3")) 
         {
             youDiedText.text = deathTable.GetFieldText("LindaDied");
         }
@@ -120,10 +120,10 @@ public class DeathPanel : UIPanel
         }
     }
 
-    IEnumerator DelayTimePeriodChange(TimePeriod x)
+    IEnumerator DelayTimePeriodChange(TimePeriod timePeriod)
     {
         yield return null;
 
-        EnvironmentManager.Instance.ChangeTimePeriod(x);
+        EnvironmentManager.Instance.ChangeTimePeriod(timePeriod);
     }
 }

@@ -38,10 +38,10 @@ public class EndDayPanel : MonoBehaviour
     {
     }
 
-    public void SetUnlockedItem(string x) 
+    public void SetUnlockedItem(string item) 
     {
-        unlockedItem = x;
-        PixelCrushers.DialogueSystem.DialogueLua.SetVariable("Player.UnlockedItem", x);
+        unlockedItem = item;
+        PixelCrushers.DialogueSystem.DialogueLua.SetVariable("Player.UnlockedItem", item);
     }
 
     public void CallEndDay() 
@@ -111,8 +111,8 @@ public class EndDayPanel : MonoBehaviour
 
     }
 
-    private void UpdateItemData(string x) 
+    private void UpdateItemData(string item) 
     {
-        itemName.text = x;
+        itemName.text = item;
     }
 }

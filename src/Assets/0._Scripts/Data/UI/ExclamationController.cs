@@ -12,26 +12,26 @@ public class ExclamationController : MonoBehaviour
         
     }
 
-    public void AttachExclamtion(Transform t) 
+    public void AttachExclamtion(Transform actor) 
     {
-        if(currentActor == t) 
+        if(currentActor == actor) 
         {
             return;
         }
 
         StopAllCoroutines();
 
-        currentActor = t;
+        currentActor = actor;
 
         float offset = 0;
 
-        if(t.GetComponent<NPCBehavior>()) 
+        if(actor.GetComponent<NPCBehavior>()) 
         {
-            offset = t.GetComponent<NPCBehavior>().GetOffset();
+            offset = actor.GetComponent<NPCBehavior>().GetOffset();
         }
         else 
         {
-            BoxCollider2D box = t.GetComponent<BoxCollider2D>();
+            BoxCollider2D box = actor.GetComponent<BoxCollider2D>();
             if(box != null) 
             {
                 offset = box.bounds.size.y / 2 + 0.15f;
@@ -39,8 +39,8 @@ public class ExclamationController : MonoBehaviour
         }
 
 
-        transform.position = t.position + new Vector3 (0,offset,0);
-        transform.parent = t;
+        transform.position = actor.position + new Vector3 (0,offset,0);
+        transform.parent = actor;
 
 
         myAnimation.Play("Exclamation_Intro");
