@@ -18,32 +18,32 @@ public class KindergartenResponseButton : StandardUIResponseButton, IPointerEnte
 
     [SerializeField] KindergartenConversationControl kcc;
 
-    public void SetPops(bool x) 
+    public void SetPops(bool shouldPop) 
     {
-        pops = x;
+        pops = shouldPop;
     }
 
-    public void SetApple(bool x) 
+    public void SetApple(bool usesApple) 
     {
-        AppleIcon.enabled = x;
+        AppleIcon.enabled = usesApple;
     }
 
-    public void SetItemIcon(string s)
+    public void SetItemIcon(string item)
     {
-        Sprite sp = null;
-        if (!string.IsNullOrEmpty(s)) 
+        Sprite sprite = null;
+        if (!string.IsNullOrEmpty(item)) 
         { 
-            sp = itemSprites.GetSprite(s);
+            sprite = itemSprites.GetSprite(item);
         }
 
-        if(sp == null)
+        if(sprite == null)
         {
             ItemIcon.enabled = false;
         }
         else 
         {
             ItemIcon.enabled = true;
-            ItemIcon.sprite = sp;
+            ItemIcon.sprite = sprite;
         }
     }
 
