@@ -38,9 +38,9 @@ public class UIFile : MonoBehaviour
     [SerializeField]
     private TextTable uiTable;
 
-    public void LoadSaveFile(int x)
+    public void LoadSaveFile(int file)
     {
-        mData = SaveLoadFile.LoadGame(x);
+        mData = SaveLoadFile.LoadGame(file);
 
         if (!mData.newFile)
         {
@@ -98,7 +98,7 @@ public class UIFile : MonoBehaviour
         {
             usedFile.SetActive(false);
             emptyFile.SetActive(true);
-            print("empty save found in " + x);
+            print("empty save found in " + file);
             mData.SaveGame();
         }
     }

@@ -45,8 +45,8 @@ public class WaitingLogoBehavior : MonoBehaviour
             SetDots(false);
         }
     }
-    private void SetDots(bool x)
+    private void SetDots(bool visible)
     {
-        dots.enabled = x;
+        dots.enabled = visible;
     }
 }
