@@ -8,13 +8,13 @@ public class BasicAnimatorBehavior : MonoBehaviour
     {
         mAnimator = GetComponent<Animator>();
     }
-    public void SetAnimatorTrigger(string x)
+    public void SetAnimatorTrigger(string trigger)
     {
-        mAnimator.SetTrigger(x);
+        mAnimator.SetTrigger(trigger);
     }
-    public void PlaySFX(string x)
+    public void PlaySFX(string sfxName)
     {
-        SFXManager.instance.PlayEnvironmentSFX(x, 5);
+        SFXManager.instance.PlayEnvironmentSFX(sfxName, 5);
     }
     public void PlayAnimOnNPC(string npc, string anim)
     {

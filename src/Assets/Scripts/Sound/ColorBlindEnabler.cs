@@ -23,9 +23,9 @@ public class ColorBlindEnabler : MonoBehaviour
     void SetColorBlind()
     {
         cbEnabled = !cbEnabled;
-        foreach(Canvas c in colorBlindCanvases)
+        foreach(Canvas canvas in colorBlindCanvases)
         {
-            c.enabled = cbEnabled;
+            canvas.enabled = cbEnabled;
         }
     }
     void Awake()
