@@ -8,9 +8,9 @@ public class MonstermonUnlockedPanel : MonoBehaviour
 {
     [SerializeField] RectTransform unlockPanel;
 
-    public void PopOut(int x)
+    public void PopOut(int monstermonIndex)
     {
-        Debug.Log("pop out " + x);
+        Debug.Log("pop out " + monstermonIndex);
 
         unlockPanel.DOKill();
         StopAllCoroutines();

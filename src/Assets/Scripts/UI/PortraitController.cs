@@ -15,7 +15,7 @@ public class PortraitController : MonoBehaviour
     [SerializeField] private TextAnimator_TMP mText;
     [SerializeField] private Animator animator;
     [SerializeField] private VoidEventChannel resetPortrait;
-    private Sprite tempC, tempMo;
+    private Sprite swapClosedSprite, swapOpenSprite;
 
     private string setOverlay = "";
 
@@ -68,31 +68,31 @@ public class PortraitController : MonoBehaviour
         portrait.sprite = mouthClose;
     }
 
-    public void PortraitOverride(Sprite og, Sprite mc, Sprite mo)
+    public void PortraitOverride(Sprite originalSprite, Sprite closedSprite, Sprite openSprite)
     {
-        if (og == mouthClose)
+        if (originalSprite == mouthClose)
         {
-            mouthOpen = mo;
-            mouthClose = mc;
+            mouthOpen = openSprite;
+            mouthClose = closedSprite;
         }
     }
 
-    public void SetSprites(Sprite c, Sprite mo, string overlay = "")
+    public void SetSprites(Sprite closedSprite, Sprite openSprite, string overlay = "")
     {
-        portrait.sprite = c;
-        tempC = c;
-        tempMo = mo;
-        mouthOpen = mo;
-        mouthClose = c;
-        tempC = null;
-        tempMo = null;
+        portrait.sprite = closedSprite;
+        swapClosedSprite = closedSprite;
+        swapOpenSprite = openSprite;
+        mouthOpen = openSprite;
+        mouthClose = closedSprite;
+        swapClosedSprite = null;
+        swapOpenSprite = null;
         setOverlay = "";
         if (overlay != "" && overlay != "None")
         {
-            OverlaySO os = GetOverlay(overlay);
+            OverlaySO overlaySO = GetOverlay(overlay);
             overlayImage.enabled = true;
-            overlayImage.sprite = os.GetOverlaySprite();
-            overlayImage.rectTransform.anchoredPosition = os.GetOverlayOffset();
+            overlayImage.sprite = overlaySO.GetOverlaySprite();
+            overlayImage.rectTransform.anchoredPosition = overlaySO.GetOverlayOffset();
         }
         else
         {
@@ -100,19 +100,19 @@ public class PortraitController : MonoBehaviour
         }
     }
 
-    public void SwapHead(Sprite c, Sprite mo, string overlay)
+    public void SwapHead(Sprite closedSprite, Sprite openSprite, string overlay)
     {
         animator.SetTrigger("Swap");
-        tempC = c;
-        tempMo = mo;
+        swapClosedSprite = closedSprite;
+        swapOpenSprite = openSprite;
         setOverlay = overlay;
     }
 
     public void ExectuteSwap()
     {
-        if (tempC != null)
+        if (swapClosedSprite != null)
         {
-            SetSprites(tempC, tempMo, setOverlay);
+            SetSprites(swapClosedSprite, swapOpenSprite, setOverlay);
         }
     }
 

@@ -9,20 +9,20 @@ public class ScreenFlare : MonoBehaviour
     [SerializeField] private Image flare;
 
     // Flashes up to full colour, then fades out over the same time.
-    public void StartScreenFlare(Color c, float duration)
+    public void StartScreenFlare(Color color, float duration)
     {
         StopAllCoroutines();
         flare.DOKill();
-        flare.color = c;
+        flare.color = color;
         flare.DOFade(1, duration / 2).OnComplete(() => flare.DOFade(0, duration / 2));
     }
 
     // Fades up to full colour and holds it, then clears at once.
-    public void StartScreenFlareNoFade(Color c, float duration, float hold)
+    public void StartScreenFlareNoFade(Color color, float duration, float hold)
     {
         StopAllCoroutines();
         flare.DOKill();
-        flare.color = c;
+        flare.color = color;
         flare.DOFade(1, duration);
         StartCoroutine(ClearFlare(duration + hold));
     }
