@@ -35,17 +35,17 @@ public class MonstermonCollectionPanel : UIPanel
         UpdatePanel();
     }
 
-    public void SelectMonstermon(int x)
+    public void SelectMonstermon(int monstermonIndex)
     {
 
-        if (saveData.monstermon[x])
+        if (saveData.monstermon[monstermonIndex])
         {
-            infoText.text = monstermonDescriptions.GetField(IntToFieldName(x)).fieldName + "<br>"
-             + monstermonDescriptions.GetFieldText(IntToFieldName(x));
-            if (saveData.newMonstermon[x])
+            infoText.text = monstermonDescriptions.GetField(IntToFieldName(monstermonIndex)).fieldName + "<br>"
+             + monstermonDescriptions.GetFieldText(IntToFieldName(monstermonIndex));
+            if (saveData.newMonstermon[monstermonIndex])
             {
-                saveData.newMonstermon[x] = false;
-                exclamations[x].enabled = false;
+                saveData.newMonstermon[monstermonIndex] = false;
+                exclamations[monstermonIndex].enabled = false;
                 triggeredSave = true;
             }
         }
@@ -53,7 +53,7 @@ public class MonstermonCollectionPanel : UIPanel
         {
             if (saveData.unlocks[(int)UnlockablesManager.UNLOCKS.LINDA]) 
             {
-                infoText.text = monstermonLocations.GetFieldText(IntToFieldName(x)) + "";
+                infoText.text = monstermonLocations.GetFieldText(IntToFieldName(monstermonIndex)) + "";
             }
             else
             {
@@ -62,9 +62,9 @@ public class MonstermonCollectionPanel : UIPanel
         }
     }
 
-    private string IntToFieldName(int x)
+    private string IntToFieldName(int monstermonIndex)
     {
-        switch (x)
+        switch (monstermonIndex)
         {
             case (0): return "Slurpolotl"; 
             case (1): return "Bung Deetle"; 

@@ -129,10 +129,10 @@ public class TitleScreenController : MonoBehaviour
     }
 
     //GO TO GAME w/ SPECIFIC FILE
-    public void GoToGame(int x)
+    public void GoToGame(int file)
     {
 
-        PlayerPrefs.SetInt("ActiveFile", x);
+        PlayerPrefs.SetInt("ActiveFile", file);
 
         StartCoroutine(DelayTransition(true));
 
@@ -171,9 +171,9 @@ public class TitleScreenController : MonoBehaviour
         OpenFileSelect();
     }
 
-    public void SetActiveFile(int x)
+    public void SetActiveFile(int file)
     {
-        activeFile = x;
+        activeFile = file;
         SFXManager.instance.PlayConfirm();
         if (erasingData)
         {
@@ -185,7 +185,7 @@ public class TitleScreenController : MonoBehaviour
         else
         {
             fileSelectPanel.Close();
-            GoToGame(x);
+            GoToGame(file);
         }
     }
 
@@ -201,14 +201,14 @@ public class TitleScreenController : MonoBehaviour
 
     }
 
-    public void SetErasing(bool x)
+    public void SetErasing(bool erasing)
     {
         SFXManager.instance.PlayConfirm();
-        this.erasingData = x;
-        eraseButton.interactable = !x;
+        this.erasingData = erasing;
+        eraseButton.interactable = !erasing;
         for (int i = 0; i < 3; i++)
         {
-            if (x)
+            if (erasing)
             {
                 fileTexts[i].color = Color.red;
                 fileSelectPanel.SetFocus(uiFiles[0].gameObject);

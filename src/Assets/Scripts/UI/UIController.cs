@@ -107,7 +107,7 @@ public class UIController : MonoBehaviour
         }
     }
 
-    private void OpenPanel(UIPanel p)
+    private void OpenPanel(UIPanel panel)
     {
         SFXManager.instance.PlayConfirm();
         if (currentOpenPanel != null)
@@ -119,8 +119,8 @@ public class UIController : MonoBehaviour
             SetScreenDarken(0.8f);
         }
 
-        currentOpenPanel = p;
-        p.Open();
+        currentOpenPanel = panel;
+        panel.Open();
     }
 
     public void CallPause()
