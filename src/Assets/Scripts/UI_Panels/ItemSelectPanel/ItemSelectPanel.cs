@@ -54,25 +54,25 @@ public class ItemSelectPanel : UIPanel
         }
     }
 
-    public void SubmitItem(int x)
+    public void SubmitItem(int itemIndex)
     {
-        if(!unlocks[x])
+        if(!unlocks[itemIndex])
         {
             return;
         }
-        string itemString = ItemIntToString(x);
+        string itemString = ItemIntToString(itemIndex);
 
         if (DialogueLua.GetItemField(itemString, "Count").asInt == 1)
         {
             inventory.UseItem(itemString);
-            SetItemColor(x, true);
+            SetItemColor(itemIndex, true);
             remaining++;
             UpdateRemaining();
         }
         else if (remaining > 0)
         {
             inventory.GetItem(itemString);
-            SetItemColor(x, false);
+            SetItemColor(itemIndex, false);
             remaining--;
             UpdateRemaining();
         }
@@ -97,14 +97,14 @@ public class ItemSelectPanel : UIPanel
         SFXManager.instance.PlayFailed();
     }
 
-    private string ItemIntToString(int x)
+    private string ItemIntToString(int itemIndex)
     {
-        return itemSprites[x].transform.name;
+        return itemSprites[itemIndex].transform.name;
     }
 
-    public void SelectItem(int x)
+    public void SelectItem(int itemIndex)
     {
-        if(!unlocks[x])
+        if(!unlocks[itemIndex])
         {
             toolTip.enabled = false;
             questionText.enabled = true;
@@ -112,22 +112,22 @@ public class ItemSelectPanel : UIPanel
         else
         {
             toolTip.enabled = true;
-            toolTip.text = unlockedItemsTable.GetFieldText(ItemIntToString(x));
+            toolTip.text = unlockedItemsTable.GetFieldText(ItemIntToString(itemIndex));
             questionText.enabled = false;
         }
     }
 
-    private void SetItemColor(int x, bool lighten)
+    private void SetItemColor(int itemIndex, bool lighten)
     {
         if(lighten)
         {
-            itemSprites[x].color = Color.white;
-            shelf.LightenItem(x);
+            itemSprites[itemIndex].color = Color.white;
+            shelf.LightenItem(itemIndex);
         }
         else
         {
-            itemSprites[x].color = Color.black;
-            shelf.DarkenItem(x);
+            itemSprites[itemIndex].color = Color.black;
+            shelf.DarkenItem(itemIndex);
         }
     }
 }

@@ -18,21 +18,21 @@ public class RestartUIPanel : UIPanel
         pausePressed.RaiseEvent();
     }
 
-    public void CallRestart(int x)
+    public void CallRestart(int timePeriod)
     {
         Time.timeScale = 1;
         Close();
         callRestart.RaiseEvent();
-        StartCoroutine(DelayTimePeriodChange(x));
+        StartCoroutine(DelayTimePeriodChange(timePeriod));
         
     }
 
-    private IEnumerator DelayTimePeriodChange(int x)
+    private IEnumerator DelayTimePeriodChange(int timePeriod)
     {
         yield return null;
         print("call restart");
         DialogueManager.StopAllConversations();
-        EnvironmentManager.Instance.ChangeTimePeriod((TimePeriod)x);
+        EnvironmentManager.Instance.ChangeTimePeriod((TimePeriod)timePeriod);
 
     }
 

@@ -47,9 +47,9 @@ public class VideoOptionsUIPanel : PixelCrushers.UIPanel
         }
     }
 
-    private bool ResolutionEqual(Resolution a, Resolution b)
+    private bool ResolutionEqual(Resolution first, Resolution second)
     {
-        return (a.width == b.width && a.height == b.height);
+        return (first.width == second.width && first.height == second.height);
     }
 
     public void NextResolution()
