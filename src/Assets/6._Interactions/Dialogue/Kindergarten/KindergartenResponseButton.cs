@@ -28,12 +28,12 @@ public class KindergartenResponseButton : StandardUIResponseButton, IPointerEnte
         AppleIcon.enabled = usesApple;
     }
 
-    public void SetItemIcon(string item)
+    public void SetItemIcon(string itemName)
     {
         Sprite sprite = null;
-        if (!string.IsNullOrEmpty(item)) 
+        if (!string.IsNullOrEmpty(itemName)) 
         { 
-            sprite = itemSprites.GetSprite(item);
+            sprite = itemSprites.GetSprite(itemName);
         }
 
         if(sprite == null)

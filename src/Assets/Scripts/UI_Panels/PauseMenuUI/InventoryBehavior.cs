@@ -32,11 +32,11 @@ public class InventoryBehavior : MonoBehaviour
     private void Awake()
     {
         itemBehaviors = GetComponentsInChildren<ItemBehavior>(true);
-        foreach (Item i in DialogueManager.masterDatabase.items)
+        foreach (Item item in DialogueManager.masterDatabase.items)
         {
-            if (i.IsItem && i.LookupInt("Count") > 0)
+            if (item.IsItem && item.LookupInt("Count") > 0)
             {
-                myInventory.Add(i.Name);
+                myInventory.Add(item.Name);
             }
         }
         DialogueLua.SetVariable("Inventory", string.Join(",", myInventory.ToArray()));
@@ -45,21 +45,21 @@ public class InventoryBehavior : MonoBehaviour
     public void VerifyInventory()
     {
 
-        foreach(Item i in DialogueManager.masterDatabase.items)
+        foreach(Item item in DialogueManager.masterDatabase.items)
         {
-            if (!i.IsItem) {
-                if(QuestLog.GetQuestState(i.Name) != QuestState.Active)
+            if (!item.IsItem) {
+                if(QuestLog.GetQuestState(item.Name) != QuestState.Active)
                 {
-                    print("Quest " + i.Name + " is active");
+                    print("Quest " + item.Name + " is active");
                 }
-                if (QuestLog.GetQuestEntryCount(i.Name) > 0)
+                if (QuestLog.GetQuestEntryCount(item.Name) > 0)
                 {
-                    int entries = QuestLog.GetQuestEntryCount(i.Name);
+                    int entries = QuestLog.GetQuestEntryCount(item.Name);
                     for (int j = 0; j < entries; j++)
                     {
-                        if (QuestLog.GetQuestEntryState(i.Name, j) != QuestState.Active)
+                        if (QuestLog.GetQuestEntryState(item.Name, j) != QuestState.Active)
                         {
-                            print("quest entry " + i.Name + " " +j + " is active");
+                            print("quest entry " + item.Name + " " +j + " is active");
                         }
                     }
 
@@ -111,22 +111,22 @@ public class InventoryBehavior : MonoBehaviour
         }
     }
 
-    public void GetItem(string s)
+    public void GetItem(string itemName)
     {
-        GetItem(s, true, true);
+        GetItem(itemName, true, true);
     }
 
-    private void GetItem(string s, bool playSound = true, bool increment = true)
+    private void GetItem(string itemName, bool playSound = true, bool increment = true)
     {
-        if (s.Contains("Soda"))
+        if (itemName.Contains("Soda"))
         {
-            Soda = s;
+            Soda = itemName;
         }
         if (increment)
         {
-            int count = DialogueLua.GetItemField(s, "Count").asInt + 1;
-            DialogueLua.SetItemField(s, "Count", count);
-            myInventory.Add(s);
+            int count = DialogueLua.GetItemField(itemName, "Count").asInt + 1;
+            DialogueLua.SetItemField(itemName, "Count", count);
+            myInventory.Add(itemName);
             DialogueLua.SetVariable("Inventory", string.Join(",", myInventory.ToArray()));
         }
 
@@ -135,7 +135,7 @@ public class InventoryBehavior : MonoBehaviour
             if (!item.gameObject.activeSelf)
             {
                 item.gameObject.SetActive(true);
-                item.SetItem(s, itemSprites.GetSprite(s));
+                item.SetItem(itemName, itemSprites.GetSprite(itemName));
                 break;
 
             }
@@ -152,18 +152,18 @@ public class InventoryBehavior : MonoBehaviour
 
     private void PrintInventory()
     {
-        foreach (Item i in DialogueManager.masterDatabase.items)
+        foreach (Item item in DialogueManager.masterDatabase.items)
         {
-            if (i.IsItem)
+            if (item.IsItem)
             {
-                print(i.Name + " " + DialogueLua.GetItemField(i.Name, "Count").asInt.ToString());
+                print(item.Name + " " + DialogueLua.GetItemField(item.Name, "Count").asInt.ToString());
             }
         }
     }
 
-    public void UseItem(string x)
+    public void UseItem(string itemName)
     {
-        UseItem(x, true);
+        UseItem(itemName, true);
     }
 
     private IEnumerator DelayUseBurger()
@@ -182,27 +182,27 @@ public class InventoryBehavior : MonoBehaviour
 
     public void ClearItems()
     {
-        foreach (ItemBehavior g in itemBehaviors)
+        foreach (ItemBehavior item in itemBehaviors)
         {
-            g.HideItem();
-            StartCoroutine(SetInactiveOnClose(g));
+            item.HideItem();
+            StartCoroutine(SetInactiveOnClose(item));
 
         }
     }
 
-    public void UseItem(string s, bool playSound = true)
+    public void UseItem(string itemName, bool playSound = true)
     {
-        int count = DialogueLua.GetItemField(s, "Count").asInt - 1;
+        int count = DialogueLua.GetItemField(itemName, "Count").asInt - 1;
         if(count < 0)
         {
             return;
         }
-        DialogueLua.SetItemField(s, "Count", count);
-        myInventory.Remove(s);
+        DialogueLua.SetItemField(itemName, "Count", count);
+        myInventory.Remove(itemName);
         DialogueLua.SetVariable("Inventory", string.Join(",", myInventory.ToArray()));
         foreach (ItemBehavior item in itemBehaviors)
         {
-            if(item.gameObject.activeSelf && item.GetItem() == s)
+            if(item.gameObject.activeSelf && item.GetItem() == itemName)
             {
                 item.HideItem();
                 StartCoroutine(SetInactiveOnClose(item));
@@ -229,25 +229,25 @@ public class InventoryBehavior : MonoBehaviour
             DialogueLua.SetVariable("NPC.CindyBlueFlowers", true);
         }
         UseItem("Crown");
-        foreach (ItemBehavior i in itemBehaviors)
+        foreach (ItemBehavior item in itemBehaviors)
         {
-            if (i.GetItem().Contains("Goo"))
+            if (item.GetItem().Contains("Goo"))
             {
-                UseItem(i.GetItem());
+                UseItem(item.GetItem());
                 return;
             }
         }
     }
 
-    private bool HasItem(string s)
+    private bool HasItem(string itemName)
     {
-        return DialogueLua.GetItemField(s, "Count").asInt > 0;
+        return DialogueLua.GetItemField(itemName, "Count").asInt > 0;
     }
 
-    private IEnumerator SetInactiveOnClose(ItemBehavior ib)
+    private IEnumerator SetInactiveOnClose(ItemBehavior item)
     {
         yield return new WaitForSeconds(0.2f);
-        ib.gameObject.SetActive(false);
+        item.gameObject.SetActive(false);
     }
 
 

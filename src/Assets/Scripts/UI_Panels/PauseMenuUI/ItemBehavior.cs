@@ -9,10 +9,10 @@ public class ItemBehavior : MonoBehaviour
     [SerializeField] private Animator animator;
 
     private string myItem = "None";
-    public void SetItem(string i, Sprite s)
+    public void SetItem(string itemName, Sprite sprite)
     {
-        myItem = i;
-        itemImage.sprite = s;
+        myItem = itemName;
+        itemImage.sprite = sprite;
         animator.SetTrigger("Open");
     }
 
