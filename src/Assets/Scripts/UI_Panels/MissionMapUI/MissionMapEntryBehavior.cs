@@ -31,32 +31,32 @@ public class MissionMapEntryBehavior : MonoBehaviour
         missionMapUIPanel.UpdatePanel(missionMapData);
     }
 
-    public void InitializeEntry(SaveData s, TextTable t)
+    public void InitializeEntry(SaveData saveData, TextTable textTable)
     {
-        if (s.unlocks[missionMapData.CharacterKey])
+        if (saveData.unlocks[missionMapData.CharacterKey])
         {
-            SetComplete(t.GetFieldText(missionMapData.NPCName + "Title"));
+            SetComplete(textTable.GetFieldText(missionMapData.NPCName + "Title"));
         }
-        else if (CheckRequirements(s,missionMapData.Requirements))
+        else if (CheckRequirements(saveData,missionMapData.Requirements))
         {
-            SetAvailable(t.GetFieldText(missionMapData.NPCName + "Title"));
+            SetAvailable(textTable.GetFieldText(missionMapData.NPCName + "Title"));
         }
         else
         {
             SetLocked();
         }
     }
-    public void SetComplete(string x)
+    public void SetComplete(string title)
     {
-        titleText.text = x;
+        titleText.text = title;
         itemIcon.color = Color.white;
         isComplete = true;
         isAvailable = true;
     }
 
-    public void SetAvailable(string x)
+    public void SetAvailable(string title)
     {
-        titleText.text = x;
+        titleText.text = title;
         itemIcon.color = Color.black;
         isAvailable = true;
     }
@@ -67,11 +67,11 @@ public class MissionMapEntryBehavior : MonoBehaviour
         transform.GetChild(0).GetComponent<Image>().color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
     }
 
-    private bool CheckRequirements(SaveData saveData, int[] s)
+    private bool CheckRequirements(SaveData saveData, int[] requirements)
     {
-        for(int i = 0;i < s.Length;i++)
+        for(int i = 0;i < requirements.Length;i++)
         {
-            if(!saveData.unlocks[s[i]])
+            if(!saveData.unlocks[requirements[i]])
             {
                 return false;
             }

@@ -95,9 +95,9 @@ public class MissionMapUIPanel : UIPanel
 
     }
 
-    private string IntToNPCName(int x)
+    private string IntToNPCName(int characterKey)
     {
-        switch (x)
+        switch (characterKey)
         {
             case 0:
                 return "Teacher";
@@ -122,11 +122,11 @@ public class MissionMapUIPanel : UIPanel
         }
     }
 
-    private bool CheckRequirements(int[] s)
+    private bool CheckRequirements(int[] requirements)
     {
-        for (int i = 0; i < s.Length; i++)
+        for (int i = 0; i < requirements.Length; i++)
         {
-            if (!saveData.unlocks[s[i]])
+            if (!saveData.unlocks[requirements[i]])
             {
                 return false;
             }
@@ -134,16 +134,16 @@ public class MissionMapUIPanel : UIPanel
         return true;
     }
     
-    private void SetRequirements(MissionMapData m)
+    private void SetRequirements(MissionMapData data)
     {
-        noneText.enabled = m.Requirements.Length == 0;
+        noneText.enabled = data.Requirements.Length == 0;
         for (int i = 0; i < requirementObjects.Length; i++)
         {
-            if (i < m.Requirements.Length)
+            if (i < data.Requirements.Length)
             {
                 requirementObjects[i].SetActive(true);
-                requirementImages[i].sprite = m.RequirementSprites[i];
-                if (saveData.unlocks[m.Requirements[i]])
+                requirementImages[i].sprite = data.RequirementSprites[i];
+                if (saveData.unlocks[data.Requirements[i]])
                 {
                     requirementImages[i].color = Color.white;
                 }
@@ -158,14 +158,14 @@ public class MissionMapUIPanel : UIPanel
             }
         }
     }
-    private void SetFaces(MissionMapData m)
+    private void SetFaces(MissionMapData data)
     {
         for (int i = 0; i < faceIcons.Length; i++)
         {
-            if (i < m.Faces.Length)
+            if (i < data.Faces.Length)
             {
                 faceIcons[i].enabled = true;
-                faceIcons[i].sprite = m.Faces[i];
+                faceIcons[i].sprite = data.Faces[i];
             }
             else
             {
@@ -174,11 +174,11 @@ public class MissionMapUIPanel : UIPanel
         }
     }
 
-    private void SetFaceDarken(bool x)
+    private void SetFaceDarken(bool darken)
     {
         for (int i = 0;i < faceIcons.Length; i++)
         {
-            if (x)
+            if (darken)
             {
                 faceIcons[i].color = Color.black;
             }
