@@ -208,45 +208,45 @@ public class CreditsScene : MonoBehaviour
             yield return null;
         }
     }
-    IEnumerator DropNPC(Transform n)
+    IEnumerator DropNPC(Transform npc)
     {
         float rotSpeed = Random.Range(-360, 360);
-        if (n.name == "Scippio")
+        if (npc.name == "Scippio")
         {
             rotSpeed = 360;
         }
-        else if (n.name == "Janitor")
+        else if (npc.name == "Janitor")
         {
             rotSpeed = -360;
-            n.GetComponentInChildren<Animator>().SetTrigger("Credits");
+            npc.GetComponentInChildren<Animator>().SetTrigger("Credits");
         }
-        else if (n.name == "Applegate")
+        else if (npc.name == "Applegate")
         {
-            n.GetComponentInChildren<Animator>().SetTrigger("Credits");
+            npc.GetComponentInChildren<Animator>().SetTrigger("Credits");
         }
-        else if (n.name == "LindaKaiju")
+        else if (npc.name == "LindaKaiju")
         {
             rotSpeed = 0;
             davey.transform.parent.DOLocalRotate(new Vector3(0, 0, -245), 0.5f).
                                             SetLoops(-1, LoopType.Yoyo).
                                             SetEase(Ease.Linear);
-            n.GetComponentInChildren<Animator>().SetTrigger("Credits");
+            npc.GetComponentInChildren<Animator>().SetTrigger("Credits");
             SFXManager.instance.DelayEnvironmentSFX("LindaGrowl", 2);
         }
         else
         {
-            n.GetComponentInChildren<Animator>().SetTrigger("Flail");
+            npc.GetComponentInChildren<Animator>().SetTrigger("Flail");
 
-            if (n.name == "Nugget")
+            if (npc.name == "Nugget")
             {
                 nuggetParticles.Play();
             }
         }
 
-        while (n.position.y > -4f)
+        while (npc.position.y > -4f)
         {
-            n.position -= new Vector3(0, npcFallSpeed * Time.deltaTime, 0);
-            n.eulerAngles += new Vector3(0, 0, rotSpeed * Time.deltaTime);
+            npc.position -= new Vector3(0, npcFallSpeed * Time.deltaTime, 0);
+            npc.eulerAngles += new Vector3(0, 0, rotSpeed * Time.deltaTime);
             yield return null;
         }
     }
