@@ -76,8 +76,8 @@ public class EnvironmentManager : MonoBehaviour
         startRooms = new Dictionary<TimePeriod, Room>();
 
         rooms = new Dictionary<Room, EnvironmentRoom>();
-        foreach (EnvironmentRoom r in roomsList) {
-            rooms.Add(r.GetRoom(), r);
+        foreach (EnvironmentRoom environmentRoom in roomsList) {
+            rooms.Add(environmentRoom.GetRoom(), environmentRoom);
         }
 
         environmentDataController.InitializeCurrentTime(startTime);
@@ -300,14 +300,14 @@ public class EnvironmentManager : MonoBehaviour
         return currentRoom.GetRoom();
     }
 
-    private void SetActiveRoom(Room r) {
+    private void SetActiveRoom(Room room) {
         foreach (EnvironmentRoom environmentRoom in rooms.Values) {
             environmentRoom.Deactivate();
         }
-        currentRoom = rooms[r];
+        currentRoom = rooms[room];
         currentRoom.gameObject.SetActive(true);
         currentRoom.Activate();
-        environmentDataController.SetCurrentRoom(rooms[r]);
+        environmentDataController.SetCurrentRoom(rooms[room]);
     }
 
     public EnvironmentRoom GetRoom(Room room) {
@@ -319,44 +319,44 @@ public class EnvironmentManager : MonoBehaviour
 
     #region Change Room Code
 
-    public void ChangeRoom(string s) {
-        Room r = (Room)Enum.Parse(typeof(Room), s);
+    public void ChangeRoom(string roomName) {
+        Room room = (Room)Enum.Parse(typeof(Room), roomName);
 
-        SetActiveAccessPoint(GetRoom(r).GetPlayerStartPoint(currentRoom.GetRoom()));
-        ChangeRoom(r);
+        SetActiveAccessPoint(GetRoom(room).GetPlayerStartPoint(currentRoom.GetRoom()));
+        ChangeRoom(room);
     }
 
     public void ChangeRoomFromRoom(string roomNames) {
-        string[] s = roomNames.Split(' ');
-        Room fromRoom = (Room)Enum.Parse(typeof(Room), s[0]);
-        Room r = (Room)Enum.Parse(typeof(Room), s[1]);
+        string[] names = roomNames.Split(' ');
+        Room fromRoom = (Room)Enum.Parse(typeof(Room), names[0]);
+        Room toRoom = (Room)Enum.Parse(typeof(Room), names[1]);
 
-        ChangeRoom(r, fromRoom);
+        ChangeRoom(toRoom, fromRoom);
     }
     
-    public void ChangeRoom(Room toRoom, Room fromRoom, UnityAction a = null) {
+    public void ChangeRoom(Room toRoom, Room fromRoom, UnityAction onArrive = null) {
         SetActiveAccessPoint(GetRoom(toRoom).GetPlayerStartPoint(fromRoom));
-        ChangeRoom(toRoom, a);
+        ChangeRoom(toRoom, onArrive);
     }
 
-    public void ChangeRoomVent(string s) {
-        Room r = (Room)Enum.Parse(typeof(Room), s);
+    public void ChangeRoomVent(string roomName) {
+        Room room = (Room)Enum.Parse(typeof(Room), roomName);
         
-        if(s == "Classroom") {
+        if(roomName == "Classroom") {
 
             bool beanstalk = DialogueLua.GetVariable("Env.GrewBeanstalk").asBool;
             if(beanstalk) {
-                SetActiveAccessPoint(GetRoom(r).GetPlayerStartPointVent());
+                SetActiveAccessPoint(GetRoom(room).GetPlayerStartPointVent());
             }
             else {
                 playerController.SetCollider2D(false);
                 playerController.SetMaskInteraction(true);
                 GameObject.Find("PlayerVentMask").GetComponent<SpriteMask>().enabled = true;
-                SetActiveAccessPoint(GetRoom(r).GetPlayerStartPointVent(1));
+                SetActiveAccessPoint(GetRoom(room).GetPlayerStartPointVent(1));
             }
 
 
-            ChangeRoom(r, () => {
+            ChangeRoom(room, () => {
                 if(beanstalk) {
                     playerController.SetOnBeanstalk();
                     playerController.SetCollider2D(true);
@@ -366,64 +366,64 @@ public class EnvironmentManager : MonoBehaviour
                     playerController.FallOffBeanstalk();
             });
         } else {
-            if(s == "NurseOffice") {
+            if(roomName == "NurseOffice") {
                 if(NPCManager.Instance.GetNPC("Nurse").GetCurrentNPCStatus() == "None")
                     NPCManager.Instance.GetNPC("Nurse").UpdateNPCStatus("Vent");
             }
 
-            SetActiveAccessPoint(GetRoom(r).GetPlayerStartPointVent());
+            SetActiveAccessPoint(GetRoom(room).GetPlayerStartPointVent());
 
-            ChangeRoom(r, () => {
+            ChangeRoom(room, () => {
                 playerController.SetCollider2D(true);
             });
         }
     }
 
-    public void ChangeRoomFromID(Room r, int id = 0, UnityAction a = null) {
-        SetActiveAccessPoint(GetRoom(r).GetPlayerStartPoint(currentRoom.GetRoom(), id));
-        ChangeRoom(r, a, true);
+    public void ChangeRoomFromID(Room room, int id = 0, UnityAction onArrive = null) {
+        SetActiveAccessPoint(GetRoom(room).GetPlayerStartPoint(currentRoom.GetRoom(), id));
+        ChangeRoom(room, onArrive, true);
     }
 
-    public void ChangeRoomFromID(string s) {
-        int id = int.Parse(s.Split(' ')[1]);
-        Room r = (Room)Enum.Parse(typeof(Room), s.Split(' ')[0]);
+    public void ChangeRoomFromID(string roomAndId) {
+        int id = int.Parse(roomAndId.Split(' ')[1]);
+        Room room = (Room)Enum.Parse(typeof(Room), roomAndId.Split(' ')[0]);
 
-        SetActiveAccessPoint(GetRoom(r).GetPlayerStartPoint(currentRoom.GetRoom(), id));
-        ChangeRoom(r);
+        SetActiveAccessPoint(GetRoom(room).GetPlayerStartPoint(currentRoom.GetRoom(), id));
+        ChangeRoom(room);
     }
 
-    public void ChangeRoomFromID(string s, UnityAction a = null) {
-        int id = int.Parse(s.Split(' ')[1]);
-        Room r = (Room)Enum.Parse(typeof(Room), s.Split(' ')[0]);
+    public void ChangeRoomFromID(string roomAndId, UnityAction onArrive = null) {
+        int id = int.Parse(roomAndId.Split(' ')[1]);
+        Room room = (Room)Enum.Parse(typeof(Room), roomAndId.Split(' ')[0]);
 
-        SetActiveAccessPoint(GetRoom(r).GetPlayerStartPoint(currentRoom.GetRoom(), id));
-        ChangeRoom(r, a, true);
+        SetActiveAccessPoint(GetRoom(room).GetPlayerStartPoint(currentRoom.GetRoom(), id));
+        ChangeRoom(room, onArrive, true);
     }
 
-    public void ChangeRoom(Room r, UnityAction a = null, bool setAccessPoint = false) {
+    public void ChangeRoom(Room room, UnityAction onArrive = null, bool setAccessPoint = false) {
         if(activeAccessPoint == null)
-            SetActiveAccessPoint(GetRoom(r).GetPlayerStartPoint(currentRoom.GetRoom()));
+            SetActiveAccessPoint(GetRoom(room).GetPlayerStartPoint(currentRoom.GetRoom()));
         environmentTransitionStart.RaiseEvent();
-        StartCoroutine(WaitForRoomTransition(r, a, ProCamera2DTransitionsFX.Instance.DurationEnter));
+        StartCoroutine(WaitForRoomTransition(room, onArrive, ProCamera2DTransitionsFX.Instance.DurationEnter));
     }
 
-    public void SetActiveAccessPoint(Transform t) {
-        activeAccessPoint = t;
+    public void SetActiveAccessPoint(Transform accessPoint) {
+        activeAccessPoint = accessPoint;
     }
 
-    IEnumerator WaitForRoomTransition(Room r, UnityAction a, float delay) {
+    IEnumerator WaitForRoomTransition(Room room, UnityAction onArrive, float delay) {
 
         environmentDataController.SetPlayerState(PlayerState.Transitioning, false);
         ProCamera2DTransitionsFX.Instance.TransitionExit();
         environmentDataController.AddWait();
 
-        if(r == Room.Lab || currentRoom.GetRoom() == Room.Lab)
+        if(room == Room.Lab || currentRoom.GetRoom() == Room.Lab)
             SFXManager.instance.FadeOutMusic(delay, "None");
 
         yield return new WaitForSeconds(delay);
 
         currentRoom.Deactivate();
-        currentRoom = GetRoom(r);
+        currentRoom = GetRoom(room);
 
         yield return null;
 
@@ -437,18 +437,18 @@ public class EnvironmentManager : MonoBehaviour
         }
         playerController.ResetAnimator();
 
-        if(a != null)
-            a();
+        if(onArrive != null)
+            onArrive();
 
         environmentDataController.SetCurrentRoom(currentRoom);
         playerController.SetPlayerAsCameraTarget();
         ProCamera2DTransitionsFX.Instance.TransitionEnter();
 
-        if (r == Room.Lab)
+        if (room == Room.Lab)
         {
             SFXManager.instance.PlayMusicTrack("LabTheme", 0.5f, 1f);
         }
-        else if (r != Room.Lab2 && r != Room.Lab3)
+        else if (room != Room.Lab2 && room != Room.Lab3)
         {
             SFXManager.instance.PlayMusicTrack("KG3ThemeNew", 0.5f, 1f);
         }
@@ -464,10 +464,10 @@ public class EnvironmentManager : MonoBehaviour
         environmentTransitionEnd.RaiseEvent();
     }
 
-    IEnumerator WaitForTransition(UnityAction a) {
+    IEnumerator WaitForTransition(UnityAction action) {
         environmentDataController.AddWait();
         yield return new WaitForSeconds(ProCamera2DTransitionsFX.Instance.DurationEnter);
-        a();
+        action();
         ProCamera2DTransitionsFX.Instance.TransitionEnter();
         yield return new WaitForSeconds(ProCamera2DTransitionsFX.Instance.DurationEnter);
         environmentDataController.RemoveWait();
@@ -490,16 +490,16 @@ public class EnvironmentManager : MonoBehaviour
         SceneManager.LoadScene("TitleScreen");
     }
 
-    public void MoveNPCToRoom(Transform t, Room r, Vector2 v) {
-        rooms[r].SetNPCToRoom(t, v);
+    public void MoveNPCToRoom(Transform npc, Room room, Vector2 position) {
+        rooms[room].SetNPCToRoom(npc, position);
     }
     
-    public void ChangeTimePeriod(string t) {
-        string[] s = t.Split(" ");
-        TimePeriod time = (TimePeriod)Enum.Parse(typeof(TimePeriod), s[0]);
-        Room r = (Room)Enum.Parse(typeof(Room), s[1]);
+    public void ChangeTimePeriod(string timeAndRoom) {
+        string[] names = timeAndRoom.Split(" ");
+        TimePeriod time = (TimePeriod)Enum.Parse(typeof(TimePeriod), names[0]);
+        Room room = (Room)Enum.Parse(typeof(Room), names[1]);
 
-        ChangeTimePeriod(time, r);
+        ChangeTimePeriod(time, room);
     }
 
     public void ChangeTimePeriod() {
@@ -507,37 +507,37 @@ public class EnvironmentManager : MonoBehaviour
         ChangeTimePeriod(environmentDataController.GetCurrentTime());
     }
 
-    public void ChangeTimePeriod(TimePeriod t, Room r) {
+    public void ChangeTimePeriod(TimePeriod timePeriod, Room room) {
 
-        if(!startRooms.ContainsKey(t))
-            startRooms.Add(t, r);
+        if(!startRooms.ContainsKey(timePeriod))
+            startRooms.Add(timePeriod, room);
         else 
-            startRooms[t] = r;
+            startRooms[timePeriod] = room;
 
 
-        StartCoroutine(WaitForRoomTransition(r, ()=>
+        StartCoroutine(WaitForRoomTransition(room, ()=>
         {
             playerController.SetCollider2D(true);
-            if(currentRoom.GetRoom() == Room.Schoolyard && t == TimePeriod.SchoolyardTime)
+            if(currentRoom.GetRoom() == Room.Schoolyard && timePeriod == TimePeriod.SchoolyardTime)
                 SFXManager.instance.PlayMusicTrack("KG3ThemeNew", 0.25f, 0.5f);
-            else if(t == TimePeriod.NuggetTime || t == TimePeriod.BedroomTime)
+            else if(timePeriod == TimePeriod.NuggetTime || timePeriod == TimePeriod.BedroomTime)
                 SFXManager.instance.FadeOutMusic(0.5f, "None");
 
-            environmentDataController.SetCurrentTime(t);
+            environmentDataController.SetCurrentTime(timePeriod);
         }, ProCamera2DTransitionsFX.Instance.DurationEnter));
     }
 
     
 
-    public void ChangeTimePeriod(TimePeriod t) {
-        ChangeTimePeriod(t, startRooms[t]);
+    public void ChangeTimePeriod(TimePeriod timePeriod) {
+        ChangeTimePeriod(timePeriod, startRooms[timePeriod]);
     }
 
     public void ChangeTimePeriodQS() {
         TimePeriod time = startTime;
-        Room r = GetStartRoom();
+        Room room = GetStartRoom();
 
-        StartCoroutine(WaitForRoomTransition(r, ()=>
+        StartCoroutine(WaitForRoomTransition(room, ()=>
         {
             environmentDataController.SetCurrentTime(time);
         }, ProCamera2DTransitionsFX.Instance.DurationEnter));
