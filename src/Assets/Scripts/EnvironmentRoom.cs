@@ -15,8 +15,8 @@ public class EnvironmentRoom : SerializedMonoBehaviour
     
 
     private void SetAsActiveRoom() {
-        foreach(EnvironmentRoom r in FindObjectsOfType<EnvironmentRoom>()) {
-            r.transform.position = new Vector3(0, 20, 0);
+        foreach(EnvironmentRoom environmentRoom in FindObjectsOfType<EnvironmentRoom>()) {
+            environmentRoom.transform.position = new Vector3(0, 20, 0);
         }
 
         transform.position = Vector3.zero;
@@ -90,9 +90,9 @@ public class EnvironmentRoom : SerializedMonoBehaviour
         }
     }
 
-    public void SetNPCToRoom(Transform t, Vector2 v) {
-        t.parent = npcs;
-        t.localPosition = v;
+    public void SetNPCToRoom(Transform npc, Vector2 position) {
+        npc.parent = npcs;
+        npc.localPosition = position;
     }
 
     public Transform GetNPCTransform() {
