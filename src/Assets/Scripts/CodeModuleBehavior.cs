@@ -301,25 +301,25 @@ public class CodeModuleBehavior : MonoBehaviour
     private void GenerateRandomCodes()
     {
         int code = 483;
-        int i = 0, j = 0, k = 0;
+        int slideFirstDigit = 0, slideSecondDigit = 0, slideThirdDigit = 0;
         while(code == 483 || code == 678 || code == 516 || code == monstermonCode || code == 384)
         {
-            i = Random.Range(0, 9);
-            j = Random.Range(0, 9);
-            k = Random.Range(0, 9);
-            code = i * 100 + j * 10 + k;
+            slideFirstDigit = Random.Range(0, 9);
+            slideSecondDigit = Random.Range(0, 9);
+            slideThirdDigit = Random.Range(0, 9);
+            code = slideFirstDigit * 100 + slideSecondDigit * 10 + slideThirdDigit;
         }
         slideCode = code;
 
-        int g = 0, h = 0, l = 0;
+        int gunFirstDigit = 0, gunSecondDigit = 0, gunThirdDigit = 0;
         while (code == 483 || code == 678 || code == 516 || code == slideCode || code == monstermonCode || code == 384)
         {
-            g = Random.Range(0, 9);
-            h = Random.Range(0, 9);
-            l = Random.Range(0, 9);
-            if (g != i && h != j && l != k)
+            gunFirstDigit = Random.Range(0, 9);
+            gunSecondDigit = Random.Range(0, 9);
+            gunThirdDigit = Random.Range(0, 9);
+            if (gunFirstDigit != slideFirstDigit && gunSecondDigit != slideSecondDigit && gunThirdDigit != slideThirdDigit)
             {
-                code = g * 100 + h * 10 + l;
+                code = gunFirstDigit * 100 + gunSecondDigit * 10 + gunThirdDigit;
             } else
             {
                 code = 483;
@@ -334,13 +334,13 @@ public class CodeModuleBehavior : MonoBehaviour
     private void GenerateMonstermonCode()
     {
         int code = 483;
-        int j = 0, k = 0;
+        int secondDigit = 0, thirdDigit = 0;
         while (code == 483 || code == 678 || code == 516 || code == slideCode || code == gunCode || code == lindaCode || code == 384)
         {
-            int i = Random.Range(0, 9);
-            j = Random.Range(0, 9);
-            k = Random.Range(0, 9);
-            code = i * 100 + j * 10 + k;
+            int firstDigit = Random.Range(0, 9);
+            secondDigit = Random.Range(0, 9);
+            thirdDigit = Random.Range(0, 9);
+            code = firstDigit * 100 + secondDigit * 10 + thirdDigit;
         }
 
         monstermonCode = code;
@@ -349,17 +349,17 @@ public class CodeModuleBehavior : MonoBehaviour
     public void GenerateLindaCode()
     {
         int code = 483;
-        int i = 0, j = 0, k = 0;
+        int firstDigit = 0, secondDigit = 0, thirdDigit = 0;
         while (code == 483 || code == 678 || code == 516 || code == slideCode || code == gunCode || code == lindaCode)
         {
-            i = Random.Range(0, 9);
-            j = Random.Range(0, 9);
-            k = Random.Range(0, 9);
-            code = i * 100 + j * 10 + k;
+            firstDigit = Random.Range(0, 9);
+            secondDigit = Random.Range(0, 9);
+            thirdDigit = Random.Range(0, 9);
+            code = firstDigit * 100 + secondDigit * 10 + thirdDigit;
         }
         lindaCode = code;
 
-        string realText = shapeNames.GetFieldText(i.ToString()) + ", " + shapeNames.GetFieldText(j.ToString()) + ", " + shapeNames.GetFieldText(k.ToString());
+        string realText = shapeNames.GetFieldText(firstDigit.ToString()) + ", " + shapeNames.GetFieldText(secondDigit.ToString()) + ", " + shapeNames.GetFieldText(thirdDigit.ToString());
         DialogueLua.SetVariable("Code.Linda", realText);
 
         print("generated random linda code " + lindaCode + " " + realText);
