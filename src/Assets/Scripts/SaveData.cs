@@ -29,9 +29,9 @@ public class SaveData
     public int TotalMonstermon()
     {
         int total = 0;
-        foreach (bool m in monstermon)
+        foreach (bool collected in monstermon)
         {
-            if (m)
+            if (collected)
             {
                 total++;
             }
