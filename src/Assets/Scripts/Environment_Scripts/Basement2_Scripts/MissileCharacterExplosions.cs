@@ -81,11 +81,11 @@ public class MissileCharacterExplosions : SerializedMonoBehaviour
         NPCManager.Instance.GetPlayerController().DelayCallDeath(2f,"GuppyMissile");
     }
 
-    private void ApplyPhysics(Rigidbody2D b)
+    private void ApplyPhysics(Rigidbody2D body)
     {
-        b.transform.position = startPoints[b.transform].position;
-        b.simulated = true;
-        b.velocity = new Vector2(Random.Range(0f,-2f),Random.Range(2,5));
-        b.angularVelocity = Random.Range(-5, -20);
+        body.transform.position = startPoints[body.transform].position;
+        body.simulated = true;
+        body.velocity = new Vector2(Random.Range(0f,-2f),Random.Range(2,5));
+        body.angularVelocity = Random.Range(-5, -20);
     }
 }
