@@ -47,17 +47,17 @@ public class AppleEvent : IKindergartenEvent, System.IComparable<AppleEvent>
         roomEvents = new List<RoomEvent>() { roomEvent };
         appleIcon = icon;
     }
-    public void AddRoomEvent(RoomEvent r)
+    public void AddRoomEvent(RoomEvent roomEvent)
     {
-        roomEvents.Add(r);
+        roomEvents.Add(roomEvent);
     }
-    public bool InvokeEvent(Room r)
+    public bool InvokeEvent(Room room)
     {
         generalAction.Invoke();
 
         foreach(RoomEvent aRoomEvent in roomEvents)
         {
-            if(aRoomEvent.GetRoom() == r)
+            if(aRoomEvent.GetRoom() == room)
             {
                 aRoomEvent.InvokeEvent();
                 return true;
@@ -83,9 +83,9 @@ public class RoomEvent
     [SerializeField]
     private UnityEvent eventAction;
 
-    public RoomEvent(Room r, UnityAction action, bool os = true)
+    public RoomEvent(Room room, UnityAction action, bool os = true)
     {
-        activeRoom = r;
+        activeRoom = room;
         eventAction = new UnityEvent();
         eventAction.AddListener(action);
     }

@@ -1,4 +1,4 @@
 public interface IKindergartenEvent
 {
-    bool InvokeEvent(Room r);
+    bool InvokeEvent(Room room);
 }
