@@ -26,11 +26,11 @@ public class KindergartenWait : ActionScriptableBase
         }
 
         resetPortrait.RaiseEvent();
-        float t = 0;
+        float elapsed = 0;
         //wait time
-        while (t <= targetTime)
+        while (elapsed <= targetTime)
         {
-            t += typewriter.TextAnimator.time.deltaTime;
+            elapsed += typewriter.TextAnimator.time.deltaTime;
             yield return null;
         }
 
