@@ -92,13 +92,13 @@ public class Grid : MonoBehaviour
 			Gizmos.DrawWireCube(transform.position, new Vector3(gridWorldSize.x, gridWorldSize.y, 1));
 			if (grid != null)
 			{
-				foreach (Node n in grid)
+				foreach (Node node in grid)
 				{
-					Gizmos.color = (n.walkable) ? Color.white : Color.red;
+					Gizmos.color = (node.walkable) ? Color.white : Color.red;
 					if (path != null)
-						if (path.Contains(n))
+						if (path.Contains(node))
 							Gizmos.color = Color.black;
-					Gizmos.DrawCube(n.worldPosition, Vector3.one * (nodeDiameter * .5f));
+					Gizmos.DrawCube(node.worldPosition, Vector3.one * (nodeDiameter * .5f));
 				}
 			}
 		}
@@ -114,9 +114,9 @@ public class Grid : MonoBehaviour
 		if (path == null)
 			return null;
 		List<Vector3> newList = new List<Vector3>();
-		foreach (Node n in path)
+		foreach (Node node in path)
 		{
-			newList.Add(n.worldPosition);
+			newList.Add(node.worldPosition);
 		}
 
 		if (newList.Count > 0)

@@ -38,10 +38,10 @@ public class PathFinding : MonoBehaviour
 		while (openSet.Count > 0)
 		{
 			Node currentNode = openSet[0];
-			foreach (Node n in openSet)
+			foreach (Node node in openSet)
 			{
-				if (n.fCost < currentNode.fCost || n.fCost == currentNode.fCost && n.hCost < currentNode.hCost)
-					currentNode = n;
+				if (node.fCost < currentNode.fCost || node.fCost == currentNode.fCost && node.hCost < currentNode.hCost)
+					currentNode = node;
 			}
 			openSet.Remove(currentNode);
 			closedSet.Add(currentNode);
@@ -85,10 +85,10 @@ public class PathFinding : MonoBehaviour
 		return path;
 	}
 
-	int GetDistance(Node a, Node b)
+	int GetDistance(Node nodeA, Node nodeB)
 	{
-		int dstX = System.Math.Abs(a.gridX - b.gridX);
-		int dstY = System.Math.Abs(a.gridY - b.gridY);
+		int dstX = System.Math.Abs(nodeA.gridX - nodeB.gridX);
+		int dstY = System.Math.Abs(nodeA.gridY - nodeB.gridY);
 		if (dstX > dstY)
 			return 14 * dstY + 10 * (dstX - dstY);
 		return 14 * dstX + 10 * (dstY - dstX);
