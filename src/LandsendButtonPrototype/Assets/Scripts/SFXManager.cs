@@ -134,11 +134,11 @@ public class SFXManager : MonoBehaviour
 
     public void PlayEnvironmentSFX(string sfxName)
     {
-        foreach (AudioClip s in environmentSFX)
+        foreach (AudioClip clip in environmentSFX)
         {
-            if (s.name == sfxName)
+            if (clip.name == sfxName)
             {
-                PlaySFX(s, false, GetAvailableSource(), 1f);
+                PlaySFX(clip, false, GetAvailableSource(), 1f);
                 return;
             }
         }
@@ -146,11 +146,11 @@ public class SFXManager : MonoBehaviour
 
     public void PlayEnvironmentSFX(string sfxName, float volume)
     {
-        foreach (AudioClip s in environmentSFX)
+        foreach (AudioClip clip in environmentSFX)
         {
-            if (s.name == sfxName)
+            if (clip.name == sfxName)
             {
-                PlaySFX(s, false, GetAvailableSource(), volume);
+                PlaySFX(clip, false, GetAvailableSource(), volume);
                 return;
             }
         }
@@ -158,28 +158,28 @@ public class SFXManager : MonoBehaviour
 
     public void PlayLoopingSFX(string sfxName, float volume = 1f)
     {
-        foreach (AudioClip s in environmentSFX)
+        foreach (AudioClip clip in environmentSFX)
         {
-            if (s.name == sfxName)
+            if (clip.name == sfxName)
             {
-                PlaySFX(s, false, looping, volume);
+                PlaySFX(clip, false, looping, volume);
             }
         }
     }
 
     public void PlayLoopingSFX(string sfxName, float volume, bool second = false)
     {
-        foreach (AudioClip s in environmentSFX)
+        foreach (AudioClip clip in environmentSFX)
         {
-            if (s.name == sfxName)
+            if (clip.name == sfxName)
             {
                 if (!second)
                 {
-                    PlaySFX(s, false, looping, volume);
+                    PlaySFX(clip, false, looping, volume);
                 }
                 else
                 {
-                    PlaySFX(s, false, looping2, volume);
+                    PlaySFX(clip, false, looping2, volume);
                 }
             }
         }
@@ -202,35 +202,35 @@ public class SFXManager : MonoBehaviour
 
     public void PlayEnvironmentSFX(string sfxName, int backup)
     {
-        foreach (AudioClip s in environmentSFX)
+        foreach (AudioClip clip in environmentSFX)
         {
-            if (s.name == sfxName)
+            if (clip.name == sfxName)
             {
-                PlaySFX(s, false, GetAvailableSource(), 1f);
+                PlaySFX(clip, false, GetAvailableSource(), 1f);
             }
         }
     }
 
     public void PlayLowVolumeSFX(string sfxName)
     {
-        foreach (AudioClip s in environmentSFX)
+        foreach (AudioClip clip in environmentSFX)
         {
-            if (s.name == sfxName)
+            if (clip.name == sfxName)
             {
-                PlaySFX(s, false, GetAvailableLowVolume(), 1f);
+                PlaySFX(clip, false, GetAvailableLowVolume(), 1f);
             }
         }
     }
 
     public void PlayPitch(string sfxName, float pitch)
     {
-        foreach (AudioClip s in environmentSFX)
+        foreach (AudioClip clip in environmentSFX)
         {
-            if (s.name == sfxName)
+            if (clip.name == sfxName)
             {
                 AudioSource source = GetAvailablePitchSource();
                 source.pitch = pitch;
-                PlaySFX(s, false, source, 1f);
+                PlaySFX(clip, false, source, 1f);
             }
         }
     }
@@ -439,18 +439,18 @@ public class SFXManager : MonoBehaviour
         looping.volume = 0;
     }
 
-    public void StartFadeOutLoops(float t)
+    public void StartFadeOutLoops(float duration)
     {
-        StartCoroutine(FadeOutLoops(t));
+        StartCoroutine(FadeOutLoops(duration));
     }
 
-    IEnumerator FadeOutLoops(float t)
+    IEnumerator FadeOutLoops(float duration)
     {
-        float i = t;
+        float i = duration;
         while (i > 0)
         {
-            looping.volume = i / t;
-            looping2.volume = i/t;
+            looping.volume = i / duration;
+            looping2.volume = i/duration;
             yield return null;
             i -= Time.deltaTime;
         }
