@@ -20,13 +20,13 @@ public class NPCManager : MonoBehaviour
     bool lockCameraToNPC;
 
 
-    public void SetCharactersTimePeriod(NPCBehavior excluded, TimePeriod t)
+    public void SetCharactersTimePeriod(NPCBehavior excluded, TimePeriod timePeriod)
     {
-        foreach(NPCBehavior c in FindObjectsOfType<NPCBehavior>())
+        foreach(NPCBehavior npc in FindObjectsOfType<NPCBehavior>())
         {
-            if(excluded != c)
+            if(excluded != npc)
             {
-                c.SetNPCToTimePosition(t);
+                npc.SetNPCToTimePosition(timePeriod);
             }
         }
     }
@@ -53,9 +53,9 @@ public class NPCManager : MonoBehaviour
     {
         playerController = FindObjectOfType<PlayerController>();
         npcs = new Dictionary<string, NPCBehavior>();
-        foreach (NPCBehavior n in FindObjectsOfType<NPCBehavior>())
+        foreach (NPCBehavior npc in FindObjectsOfType<NPCBehavior>())
         {
-            npcs.Add(n.gameObject.name, n);
+            npcs.Add(npc.gameObject.name, npc);
         }
 
         proCamera2D = FindObjectOfType<ProCamera2D>();
@@ -96,18 +96,18 @@ public class NPCManager : MonoBehaviour
     /// </summary>
     void OnTimePeriodUpdated()
     {
-        foreach (NPCBehavior b in npcs.Values)
+        foreach (NPCBehavior npc in npcs.Values)
         {
-            b.UpdateNPCStatus("None");
-            b.OnTimePeriodUpdated();
+            npc.UpdateNPCStatus("None");
+            npc.OnTimePeriodUpdated();
         }
     }
 
     private void OnCallRestart()
     {
-        foreach (NPCBehavior n in npcs.Values)
+        foreach (NPCBehavior npc in npcs.Values)
         {
-            n.CancelWalk();
+            npc.CancelWalk();
         }
     }
 
@@ -127,12 +127,12 @@ public class NPCManager : MonoBehaviour
         }
     }
 
-    public void SetCameraToTransform(Transform t)
+    public void SetCameraToTransform(Transform target)
     {
         if(!lockCameraToNPC)
         {
             proCamera2D.RemoveAllCameraTargets(0f);
-            proCamera2D.AddCameraTarget(t, 1f, 1f, 0f, Vector2.zero);
+            proCamera2D.AddCameraTarget(target, 1f, 1f, 0f, Vector2.zero);
         }
     }
 
@@ -188,14 +188,14 @@ public class NPCManager : MonoBehaviour
         }
     }
 
-    public void AddCameraTarget(Transform t)
+    public void AddCameraTarget(Transform target)
     {
-        proCamera2D.AddCameraTarget(t, 1f, 1f, 0f, Vector2.zero);
+        proCamera2D.AddCameraTarget(target, 1f, 1f, 0f, Vector2.zero);
     }
 
-    public void RemoveCameraTarget(Transform t)
+    public void RemoveCameraTarget(Transform target)
     {
-        proCamera2D.RemoveCameraTarget(t, 0f);
+        proCamera2D.RemoveCameraTarget(target, 0f);
     }
 
     public void SetLockCamera(bool locked)
@@ -209,9 +209,9 @@ public class NPCManager : MonoBehaviour
     }
 
 
-    public void SetExclamation(Transform t)
+    public void SetExclamation(Transform target)
     {
-        playerController.SetExclamation(t);
+        playerController.SetExclamation(target);
     }
 
     public PlayerController GetPlayerController()
