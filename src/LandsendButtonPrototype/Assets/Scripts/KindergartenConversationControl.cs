@@ -204,12 +204,12 @@ public class KindergartenConversationControl : MonoBehaviour
         if (subtitle.speakerInfo.id == 1 || subtitle.speakerInfo.id == 28 || subtitle.speakerInfo.id == 27 || subtitle.speakerInfo.id == 29) return;
 
         NPCBehavior npc = NPCManager.Instance.GetNPC(DialogueManager.masterDatabase.GetActor(subtitle.speakerInfo.id).Name);
-        Transform t = npc != null ? npc.transform : null;
-        if (t != null && t.GetComponent<NPCBehavior>() && !string.IsNullOrEmpty(subtitle.dialogueEntry.subtitleText))
+        Transform speakerTransform = npc != null ? npc.transform : null;
+        if (speakerTransform != null && speakerTransform.GetComponent<NPCBehavior>() && !string.IsNullOrEmpty(subtitle.dialogueEntry.subtitleText))
         {
             NPCManager.Instance.AddCameraTarget(subtitle.speakerInfo.Name);
-            GetExclamation().AttachExclamtion(t);
-            t.GetComponent<NPCBehavior>().CheckTurnAround();
+            GetExclamation().AttachExclamtion(speakerTransform);
+            speakerTransform.GetComponent<NPCBehavior>().CheckTurnAround();
         }
     }
 
