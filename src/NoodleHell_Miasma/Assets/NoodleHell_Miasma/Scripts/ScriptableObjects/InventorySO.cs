@@ -12,17 +12,17 @@ public class InventorySO : SerializedScriptableObject
 
     [SerializeField] private VoidEventChannel ItemsUpdated;
 
-    public void AddItem(string i)
+    public void AddItem(string item)
     {
         //Assume all items are different and are not
         //Pickupable types. 
-        items.Add(i);
+        items.Add(item);
         ItemsUpdated.RaiseEvent();
     }
 
-    public void RemoveItem(string i)
+    public void RemoveItem(string item)
     {
-        items.Remove(i);
+        items.Remove(item);
         ItemsUpdated.RaiseEvent();
     }
 

@@ -20,9 +20,9 @@ public class VoidEventChannel : ScriptableObject
         OnEventRaised?.Invoke();
     }
 
-    public void SetDescription(string s)
+    public void SetDescription(string text)
     {
-        description = s;
+        description = text;
     }
     public string GetDescription()
     {
