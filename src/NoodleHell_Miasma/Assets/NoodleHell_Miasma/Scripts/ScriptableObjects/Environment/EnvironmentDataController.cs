@@ -95,9 +95,9 @@ public class EnvironmentDataController : ScriptableObject
 
         private List<AppleEvent> events;
 
-        public void AddEvent(AppleEvent e)
+        public void AddEvent(AppleEvent appleEvent)
         {
-            events.Add(e);
+            events.Add(appleEvent);
             events.Sort();
         }
 
@@ -119,13 +119,13 @@ public class EnvironmentDataController : ScriptableObject
             }
         }
 
-        public Sprite GetCurrentIcon(Room r)
+        public Sprite GetCurrentIcon(Room room)
         {
             foreach(AppleEvent appleEvent in events)
             {
                 foreach(RoomEvent re in appleEvent.roomEvents)
                 {
-                    if(re.GetRoom() == r)
+                    if(re.GetRoom() == room)
                     {
                         return appleEvent.GetAppleIcon();
                     }
@@ -139,14 +139,14 @@ public class EnvironmentDataController : ScriptableObject
             return null;
         }
 
-        public void AddEventsToQueue(List<AppleEvent> e)
+        public void AddEventsToQueue(List<AppleEvent> queue)
         {
-            e.Sort();
+            queue.Sort();
             foreach(AppleEvent appleEvent in events)
             {
-                if (!e.Contains(appleEvent))
+                if (!queue.Contains(appleEvent))
                 {
-                    e.Add(appleEvent);
+                    queue.Add(appleEvent);
                 }   
             }
             events.Clear();
@@ -282,26 +282,26 @@ public class EnvironmentDataController : ScriptableObject
     /*
      * Adds an apple event to the corresponding apple.
      */
-    public void AddAppleEvent(int apple, AppleEvent e)
+    public void AddAppleEvent(int apple, AppleEvent appleEvent)
     {
-        apples[apple].AddEvent(e);
+        apples[apple].AddEvent(appleEvent);
         appleIconUpdated.RaiseEvent();
     }
 
-    public void AddAppleEvent(int apple, AppleEvent e, int priority = 0)
+    public void AddAppleEvent(int apple, AppleEvent appleEvent, int priority = 0)
     {
-        Debug.Log("Added event " + e.GetEventID());
-        e.SetPriority(priority);
-        apples[apple].AddEvent(e);
+        Debug.Log("Added event " + appleEvent.GetEventID());
+        appleEvent.SetPriority(priority);
+        apples[apple].AddEvent(appleEvent);
         appleIconUpdated.RaiseEvent();
     }
 
-    public void AddNextAppleEvent(AppleEvent e)
+    public void AddNextAppleEvent(AppleEvent appleEvent)
     {
         if(currentApple < 5)
         {
-            Debug.Log("Added next apple event" + e.GetEventID());
-            AddAppleEvent(currentApple, e);
+            Debug.Log("Added next apple event" + appleEvent.GetEventID());
+            AddAppleEvent(currentApple, appleEvent);
         }
         else
         {
@@ -309,17 +309,17 @@ public class EnvironmentDataController : ScriptableObject
         }
     }
 
-    public void AddNextAppleEventOffset(AppleEvent e, int offset)
+    public void AddNextAppleEventOffset(AppleEvent appleEvent, int offset)
     {
         int index = offset + currentApple;
         if (index <= 4)
         {
-            AddAppleEvent(index, e);
+            AddAppleEvent(index, appleEvent);
         }
     }
-    public void AddNextAppleEvent(AppleEvent e, int plusIndex)
+    public void AddNextAppleEvent(AppleEvent appleEvent, int plusIndex)
     {
-        AddAppleEvent(Mathf.Min(currentApple + plusIndex, 4), e);
+        AddAppleEvent(Mathf.Min(currentApple + plusIndex, 4), appleEvent);
     }
 
     public void RemoveAppleEvent(string id, int apple)
@@ -556,14 +556,14 @@ public class EnvironmentDataController : ScriptableObject
         return currentTime;
     }
 
-    public void InitializeCurrentTime(TimePeriod t)
+    public void InitializeCurrentTime(TimePeriod timePeriod)
     {
-        currentTime = t;
+        currentTime = timePeriod;
     }
 
-    public void SetCurrentRoom(EnvironmentRoom r)
+    public void SetCurrentRoom(EnvironmentRoom environmentRoom)
     {
-        currentRoom = r;
+        currentRoom = environmentRoom;
         DialogueLua.SetVariable("CurrentLocation", currentRoom.GetRoom().ToString());
         appleIconUpdated.RaiseEvent();
     }
