@@ -61,24 +61,24 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
 
     private void SetStartPosForTime()
     {
-        TimePeriod t = FindObjectOfType<EnvironmentManager>().startTime;
+        TimePeriod startTime = FindObjectOfType<EnvironmentManager>().startTime;
 
-        if (startPoints.ContainsKey(t))
+        if (startPoints.ContainsKey(startTime))
         {
-            startPoints[t].position = transform.position;
-            startPoints[t].localScale = transform.localScale;
+            startPoints[startTime].position = transform.position;
+            startPoints[startTime].localScale = transform.localScale;
         }
     }
 
-    protected void AddStartEventDelay(UnityAction a, Room r, int p = 0)
+    protected void AddStartEventDelay(UnityAction action, Room room, int priority = 0)
     {
-        StartCoroutine(DelayAddStartEvent(a, r, p));
+        StartCoroutine(DelayAddStartEvent(action, room, priority));
     }
 
-    IEnumerator DelayAddStartEvent(UnityAction a, Room r, int p = 0)
+    IEnumerator DelayAddStartEvent(UnityAction action, Room room, int priority = 0)
     {
         yield return null;
-        environmentDataController.AddStartEvent(a, r, p);
+        environmentDataController.AddStartEvent(action, room, priority);
     }
 
     protected HeldObjectBehavior heldObject;
@@ -130,8 +130,8 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
             {
 
 
-                Room r = startPoints[environmentDataController.GetCurrentTime()].GetComponentInParent<EnvironmentRoom>().GetRoom();
-                ChangeRoom(r, startPoints[environmentDataController.GetCurrentTime()].localPosition);
+                Room room = startPoints[environmentDataController.GetCurrentTime()].GetComponentInParent<EnvironmentRoom>().GetRoom();
+                ChangeRoom(room, startPoints[environmentDataController.GetCurrentTime()].localPosition);
                 SetDirection(startPoints[environmentDataController.GetCurrentTime()].localScale.x == 1);
                 startPos = startPoints[environmentDataController.GetCurrentTime()].localPosition;
             }
@@ -146,8 +146,8 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
             {
                 if (startPoints[TimePeriod.SchoolyardTime] != null)
                 {
-                    Room r = startPoints[TimePeriod.SchoolyardTime].GetComponentInParent<EnvironmentRoom>().GetRoom();
-                    ChangeRoom(r, startPoints[TimePeriod.SchoolyardTime].localPosition);
+                    Room room = startPoints[TimePeriod.SchoolyardTime].GetComponentInParent<EnvironmentRoom>().GetRoom();
+                    ChangeRoom(room, startPoints[TimePeriod.SchoolyardTime].localPosition);
                     SetDirection(startPoints[TimePeriod.SchoolyardTime].localScale.x == 1);
                     startPos = startPoints[TimePeriod.SchoolyardTime].localPosition;
                 }
@@ -204,26 +204,26 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         animator.speed = endValue;
     }
 
-    protected NPCBehavior GetNPC(string x) { return NPCManager.Instance.GetNPC(x);  }
+    protected NPCBehavior GetNPC(string npcName) { return NPCManager.Instance.GetNPC(npcName);  }
     protected PlayerController GetPlayerController() {  return NPCManager.Instance.GetPlayerController(); }
 
-    public void OverrideSortingGroup(int x)
+    public void OverrideSortingGroup(int sortingOrder)
     {
         if(GetComponent<SortingGroup>() != null)
         {
-            GetComponent<SortingGroup>().sortingOrder = x;
+            GetComponent<SortingGroup>().sortingOrder = sortingOrder;
         }
         
     }
 
-    public void OverrideSortingLayer(string x)
+    public void OverrideSortingLayer(string sortingLayerName)
     {
-        GetComponent<SortingGroup>().sortingLayerName = x;
+        GetComponent<SortingGroup>().sortingLayerName = sortingLayerName;
     }
 
-    public void SetShadow(bool x)
+    public void SetShadow(bool visible)
     {
-        shadow.enabled = x;
+        shadow.enabled = visible;
     }
 
 
@@ -231,9 +231,9 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
     {
         DialogueLua.SetActorField(transform.name, "CurrentRoom", myRoom.ToString());
     }
-    public void UpdateNPCStatus(string x){
+    public void UpdateNPCStatus(string status){
         prevStatus = DialogueLua.GetActorField(transform.name, "Status").asString;
-        DialogueLua.SetActorField(transform.name, "Status", x);
+        DialogueLua.SetActorField(transform.name, "Status", status);
     }
 
     private void RevertStatus()
@@ -246,27 +246,27 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
 
     public void SetDead() { DialogueLua.SetActorField(transform.name, "Dead", true); }
 
-    public void SetDead(bool x) { DialogueLua.SetActorField(transform.name, "Dead", x); }
+    public void SetDead(bool dead) { DialogueLua.SetActorField(transform.name, "Dead", dead); }
 
     public bool IsDead() { return DialogueLua.GetActorField(transform.name, "Dead").AsBool; }
 
     public void EnterRoomFromAccessPoint(Room toRoom, Room fromRoom)
     {
-        Vector2 v = EnvironmentManager.Instance.GetRoom(toRoom).GetPlayerStartPoint(fromRoom).position;
-        ChangeRoom(toRoom, v);
+        Vector2 startPoint = EnvironmentManager.Instance.GetRoom(toRoom).GetPlayerStartPoint(fromRoom).position;
+        ChangeRoom(toRoom, startPoint);
     }
 
     public void EnterRoomFromAccessPoint(Room toRoom, Room fromRoom, int id)
     {
-        Vector2 v = EnvironmentManager.Instance.GetRoom(toRoom).GetPlayerStartPoint(fromRoom, id).position;
-        ChangeRoom(toRoom, v);
+        Vector2 startPoint = EnvironmentManager.Instance.GetRoom(toRoom).GetPlayerStartPoint(fromRoom, id).position;
+        ChangeRoom(toRoom, startPoint);
     }
 
-    public void ChangeRoom(Room r, Vector2 v = default)
+    public void ChangeRoom(Room room, Vector2 localPosition = default)
     {
 
-        EnvironmentManager.Instance.MoveNPCToRoom(transform, r, v);
-        myRoom = r;
+        EnvironmentManager.Instance.MoveNPCToRoom(transform, room, localPosition);
+        myRoom = room;
 
         UpdateDialogueRoom();
         NPCManager.Instance.RemoveCameraTarget(transform.name);
@@ -277,27 +277,27 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         return myRoom;
     }
 
-    public void ChangeRoom(Transform r)
+    public void ChangeRoom(Transform point)
     {
-        transform.parent = r.parent.parent.GetComponent<EnvironmentRoom>().GetNPCTransform();
-        SetPosition(r.localPosition);
-        myRoom = r.parent.parent.GetComponent<EnvironmentRoom>().GetRoom();
+        transform.parent = point.parent.parent.GetComponent<EnvironmentRoom>().GetNPCTransform();
+        SetPosition(point.localPosition);
+        myRoom = point.parent.parent.GetComponent<EnvironmentRoom>().GetRoom();
         UpdateDialogueRoom();
     }
 
-    public void SetPortraitIndex(string x) { SetPortraitIndex(int.Parse(x)); }
-    public virtual void SetPortraitIndex(int x)
+    public void SetPortraitIndex(string portraitIndex) { SetPortraitIndex(int.Parse(portraitIndex)); }
+    public virtual void SetPortraitIndex(int portraitIndex)
     {
 
 
         if (headSprite && environmentDataController.GetPlayerState() == PlayerState.Dialogue)
         {
-            FindAnyObjectByType<PortraitController>().PortraitOverride(headSprite.sprite, DialogueManager.masterDatabase.GetActor(transform.name).spritePortraits[x],
-                DialogueManager.masterDatabase.GetActor(transform.name).spritePortraits[x+1]);
+            FindAnyObjectByType<PortraitController>().PortraitOverride(headSprite.sprite, DialogueManager.masterDatabase.GetActor(transform.name).spritePortraits[portraitIndex],
+                DialogueManager.masterDatabase.GetActor(transform.name).spritePortraits[portraitIndex+1]);
         }
 
-        activeHeadSprite = x;
-        DialogueLua.SetActorField(transform.name, "PortraitIndex", x);
+        activeHeadSprite = portraitIndex;
+        DialogueLua.SetActorField(transform.name, "PortraitIndex", portraitIndex);
         UpdateHeadSprite();
     }
 
@@ -309,11 +309,11 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         }
     }
 
-    public void OverrideHeadSprite(Sprite x)
+    public void OverrideHeadSprite(Sprite sprite)
     {
         if (headSprite)
         {
-            headSprite.sprite = x;
+            headSprite.sprite = sprite;
         }
     }
 
@@ -329,27 +329,27 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         }
     }
 
-    public void SetHeadSprite(Sprite x)
+    public void SetHeadSprite(Sprite sprite)
     {
-        headSprite.sprite = x;
+        headSprite.sprite = sprite;
     }
 
-    public void SetOverlay(string x)
+    public void SetOverlay(string overlayName)
     {
          if (overlaySprite == null)
         {
             return;
         }
 
-        DialogueLua.SetActorField(transform.name, "Overlay", x);
+        DialogueLua.SetActorField(transform.name, "Overlay", overlayName);
 
-        if (x == "" || x == "None")
+        if (overlayName == "" || overlayName == "None")
         {
             overlaySprite.enabled = false;
         }
         else
         {
-            OverlaySO overlayInfo = NPCManager.Instance.GetOverlay(x);
+            OverlaySO overlayInfo = NPCManager.Instance.GetOverlay(overlayName);
             overlaySprite.sprite = overlayInfo.GetOverlaySprite();
             overlaySprite.transform.localPosition = overlayInfo.GetOverlayWorldOffset();
             overlaySprite.enabled = true;
@@ -361,36 +361,36 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         NPCManager.Instance.SetCameraToNPC(transform.name);
     }
 
-    public virtual void HoldObject(Transform t, Vector2 offset = default, Vector3 rot = default, bool leftHand = false)
+    public virtual void HoldObject(Transform item, Vector2 offset = default, Vector3 rot = default, bool leftHand = false)
     {
-        t.SetParent(null);
-        Vector3 scale = t.localScale;
+        item.SetParent(null);
+        Vector3 scale = item.localScale;
         if (!leftHand)
         {
-            t.SetParent(transform.Find("PlayerRoot/bodyBone/armRightBone/armRight"));
+            item.SetParent(transform.Find("PlayerRoot/bodyBone/armRightBone/armRight"));
         }
         else
         {
-            t.SetParent(transform.Find("PlayerRoot/bodyBone/armLeftBone/armLeft"));
+            item.SetParent(transform.Find("PlayerRoot/bodyBone/armLeftBone/armLeft"));
         }
-        t.localPosition = offset;
-        t.localRotation = Quaternion.Euler(rot);
+        item.localPosition = offset;
+        item.localRotation = Quaternion.Euler(rot);
         
         if(transform.localScale.x < 0)
         {
-            t.localScale = new Vector3(-Mathf.Abs(scale.x), scale.y, 1);
+            item.localScale = new Vector3(-Mathf.Abs(scale.x), scale.y, 1);
         }
 
         if(!leftHand)
         {
-            t.GetComponent<SpriteRenderer>().sortingLayerName = "ArmRight";
+            item.GetComponent<SpriteRenderer>().sortingLayerName = "ArmRight";
         }
         else
         {
-            t.GetComponent<SpriteRenderer>().sortingLayerName = "ArmLeft";
+            item.GetComponent<SpriteRenderer>().sortingLayerName = "ArmLeft";
         }
         
-        heldObject = t.GetComponent<HeldObjectBehavior>();
+        heldObject = item.GetComponent<HeldObjectBehavior>();
     }
 
     protected void ClearHeldObject()
@@ -424,9 +424,9 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         }
     }
 
-    public void SetOnGetHit(UnityAction a)
+    public void SetOnGetHit(UnityAction callback)
     {
-        onGetHit = a;
+        onGetHit = callback;
     }
 
     public void PlayOnGetHit()
@@ -447,18 +447,18 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         onPickUp = null;
     }
 
-    public void SetPickupItem(Transform t, Vector2 offset, Vector3 rot,  UnityAction e = null, bool leftHand = false)
+    public void SetPickupItem(Transform item, Vector2 offset, Vector3 rot,  UnityAction callback = null, bool leftHand = false)
     {
-        pendingHeldItem = t;
+        pendingHeldItem = item;
         pendingOffset = offset;
         pendingEuler = rot;
-        onPickUp = e;
+        onPickUp = callback;
         switchHand = leftHand;
     }
 
-    public void SetPunchCharacter(string x, string sfx = "BasicHit")
+    public void SetPunchCharacter(string npcName, string sfx = "BasicHit")
     {
-        pendingPunchCharacter = x;
+        pendingPunchCharacter = npcName;
         pendingPunchSoundEffect = sfx;
     }
 
@@ -468,20 +468,20 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
 
     }
 
-    public void ThrowObject(Transform t, Vector3 dest, float duration, TweenCallback callback)
+    public void ThrowObject(Transform item, Vector3 dest, float duration, TweenCallback callback)
     {
-        StartCoroutine(WaitReleaseObject(t, dest, duration, callback));
+        StartCoroutine(WaitReleaseObject(item, dest, duration, callback));
     }
 
-    private IEnumerator WaitReleaseObject(Transform t, Vector3 dest, float duration, TweenCallback callback)
+    private IEnumerator WaitReleaseObject(Transform item, Vector3 dest, float duration, TweenCallback callback)
     {
         SetAnimatorTrigger("Punch");
 
         yield return new WaitForSeconds(0.2f);
-        t.GetComponent<SpriteRenderer>().sortingLayerName = "Default";
-        t.transform.parent = EnvironmentManager.Instance.GetRoom(myRoom).transform;
-        t.transform.eulerAngles = Vector3.zero;
-        t.DOLocalMove(dest, duration).SetEase(Ease.Linear).onComplete += callback;
+        item.GetComponent<SpriteRenderer>().sortingLayerName = "Default";
+        item.transform.parent = EnvironmentManager.Instance.GetRoom(myRoom).transform;
+        item.transform.eulerAngles = Vector3.zero;
+        item.DOLocalMove(dest, duration).SetEase(Ease.Linear).onComplete += callback;
     }
 
     public void CheckTurnAround()
@@ -492,14 +492,14 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         }
     }
 
-    public void SetDirection(bool x)
+    public void SetDirection(bool faceRight)
     {
-        transform.localScale = new Vector3(x ? 1 : -1, 1, 1);
+        transform.localScale = new Vector3(faceRight ? 1 : -1, 1, 1);
     }
 
-    public void SetDirection(string x)
+    public void SetDirection(string faceRight)
     {
-        SetDirection(x == "true" || x == "True");
+        SetDirection(faceRight == "true" || faceRight == "True");
     }
 
     public void FacePlayer()
@@ -517,14 +517,14 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         SetDirection(false);
     }
 
-    public void SetLockDirection(bool x)
+    public void SetLockDirection(bool locked)
     {
-        lockDirection = x;
+        lockDirection = locked;
     }
 
-    public void SetLockDirection(string x)
+    public void SetLockDirection(string locked)
     {
-        SetLockDirection(x == "true" || x == "True");
+        SetLockDirection(locked == "true" || locked == "True");
     }
 
     float latestDuration;
@@ -548,9 +548,9 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
 
     }
 
-    public void SetWalkDelay(float x)
+    public void SetWalkDelay(float delay)
     {
-        walkDelay = x;
+        walkDelay = delay;
     }
 
     public void WalkStraightLine(Vector3 destination, float duration = 0, TweenCallback callback = null, bool setPlayerStatus = false, bool isLocal = false)
@@ -621,16 +621,16 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         WalkToPoint(destination, duration, setPlayerState, () => { });
     }
 
-    public void WalkToAccessPoint(Room r, float duration = 0, bool setPlayerState = false, TweenCallback t = null)
+    public void WalkToAccessPoint(Room toRoom, float duration = 0, bool setPlayerState = false, TweenCallback callback = null)
     {
-        Vector3 dest = EnvironmentManager.Instance.GetRoom(myRoom).GetPlayerStartPoint(r).position;
-        WalkToPoint(dest, duration, setPlayerState, t);
+        Vector3 dest = EnvironmentManager.Instance.GetRoom(myRoom).GetPlayerStartPoint(toRoom).position;
+        WalkToPoint(dest, duration, setPlayerState, callback);
     }
 
-    public void WalkToAccessPointStraightLine(Room r, float duration = 0, bool setPlayerState = false, TweenCallback t = null)
+    public void WalkToAccessPointStraightLine(Room toRoom, float duration = 0, bool setPlayerState = false, TweenCallback callback = null)
     {
-        Vector3 dest = EnvironmentManager.Instance.GetRoom(myRoom).GetPlayerStartPoint(r).position;
-        WalkStraightLine(dest, duration, t, setPlayerState);
+        Vector3 dest = EnvironmentManager.Instance.GetRoom(myRoom).GetPlayerStartPoint(toRoom).position;
+        WalkStraightLine(dest, duration, callback, setPlayerState);
     }
 
     public bool CheckPath(Vector3 destination)
@@ -710,65 +710,65 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         WalkToPoint(startPos, duration, setPlayerState, callback);
     }
 
-    public void SetAnimatorWeight(int x, float w)
+    public void SetAnimatorWeight(int layerIndex, float weight)
     {
-        animator.SetLayerWeight(x, w);
+        animator.SetLayerWeight(layerIndex, weight);
     }
 
-    public void SetAnimatorTrigger(string x)
+    public void SetAnimatorTrigger(string trigger)
     {
-        animator.SetTrigger(x);
+        animator.SetTrigger(trigger);
     }
 
-    public void DelaySetAnimatorTrigger(string x, float delay)
+    public void DelaySetAnimatorTrigger(string trigger, float delay)
     {
-        StartCoroutine(DelayTrigger(x, delay));
+        StartCoroutine(DelayTrigger(trigger, delay));
     }
 
-    private IEnumerator DelayTrigger(string x, float delay)
+    private IEnumerator DelayTrigger(string trigger, float delay)
     {
         yield return new WaitForSeconds(delay);
-        SetAnimatorTrigger(x);
+        SetAnimatorTrigger(trigger);
     }
 
-    public void SetAnimatorBool(bool x, string y)
+    public void SetAnimatorBool(bool value, string parameter)
     {
-        animator.SetBool(y, x);
+        animator.SetBool(parameter, value);
     }
 
-    public void SetAnimatorBool(string x, bool y)
+    public void SetAnimatorBool(string parameter, bool value)
     {
-        SetAnimatorBool(y, x);
+        SetAnimatorBool(value, parameter);
     }
 
-    public void SetColliders(bool x)
+    public void SetColliders(bool enable)
     {
-        foreach(Collider2D c in colliders)
+        foreach(Collider2D collider in colliders)
         {
-            c.enabled = x;
+            collider.enabled = enable;
         }
     }
 
     public float GetOffset() { return exclamationOffset; }
 
-    public void SetNPCToTimePosition(TimePeriod t)
+    public void SetNPCToTimePosition(TimePeriod timePeriod)
     {
-        if(t == TimePeriod.TrueEndTime)
+        if(timePeriod == TimePeriod.TrueEndTime)
         {
-            t = TimePeriod.SchoolyardTime;
+            timePeriod = TimePeriod.SchoolyardTime;
         }
         if(startPoints != null)
         {
-            if (startPoints.ContainsKey(t))
+            if (startPoints.ContainsKey(timePeriod))
             {
-                if (startPoints[t] == null)
+                if (startPoints[timePeriod] == null)
                 {
                     transform.position = new Vector3(0, 5, 0);
                 }
                 else
                 {
-                    ChangeRoom(startPoints[t]);
-                    SetDirection(startPoints[t].localScale.x == 1);
+                    ChangeRoom(startPoints[timePeriod]);
+                    SetDirection(startPoints[timePeriod].localScale.x == 1);
                 }
             }
             else
@@ -787,9 +787,9 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         }
     }
 
-    public void DelayStartInteract(string x)
+    public void DelayStartInteract(string duration)
     {
-        DelayStartInteract(float.Parse(x, System.Globalization.CultureInfo.InvariantCulture));
+        DelayStartInteract(float.Parse(duration, System.Globalization.CultureInfo.InvariantCulture));
     }
 
     public void DelayStartInteract(float duration)
@@ -798,22 +798,22 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         StartCoroutine(WaitToInteract(duration));
     }
 
-    public void DelayStartInteract(float d, string x)
+    public void DelayStartInteract(float duration, string status)
     {
-        UpdateNPCStatus(x);
-        DelayStartInteract(d);
+        UpdateNPCStatus(status);
+        DelayStartInteract(duration);
     }
 
-    IEnumerator WaitToInteract(float x)
+    IEnumerator WaitToInteract(float duration)
     {
-        yield return new WaitForSeconds(x);
+        yield return new WaitForSeconds(duration);
         dialogueTrigger.Fire(transform);
         environmentDataController.RemoveWait();
     }
 
-    public void SetPosition(Vector2 v)
+    public void SetPosition(Vector2 localPosition)
     {
-        transform.localPosition = v;
+        transform.localPosition = localPosition;
     }
 
     public void SetToStartPos()
@@ -826,28 +826,28 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
         dialogueTrigger.Fire(transform);
     }
 
-    public void FireDialogue(string x)
+    public void FireDialogue(string status)
     {
-        UpdateNPCStatus(x);
+        UpdateNPCStatus(status);
         FireDialogue();
     }
 
     private string prevStatus;
-    public void FireTempDialogue(string x)
+    public void FireTempDialogue(string status)
     {
         prevStatus = DialogueLua.GetActorField(transform.name, "Status").asString;
 
-        UpdateNPCStatus(x);
+        UpdateNPCStatus(status);
         FireDialogue();
         UpdateNPCStatus(prevStatus);
     }
 
-    public void SetOverrideWalkAnim(bool x)
+    public void SetOverrideWalkAnim(bool overrideWalk)
     {
-        SetAnimatorBool(x, "OverrideWalk");
+        SetAnimatorBool(overrideWalk, "OverrideWalk");
     }
 
-    protected void SetSpriteColor(Color c)
+    protected void SetSpriteColor(Color color)
     {
        foreach(var sprite in GetComponentsInChildren<SpriteRenderer>())
         {
@@ -856,18 +856,18 @@ public class NPCBehavior : SerializedMonoBehaviour, IInteractable
                 && sprite.transform.name != "NuggetCureGlow"
                 && !sprite.transform.name.Contains("Shadow"))
             {
-                sprite.color = c;
+                sprite.color = color;
             }
         }
     }
 
-    public void SetMaskInteraction(bool x)
+    public void SetMaskInteraction(bool visibleOutsideMask)
     {
         foreach (var sprite in GetComponentsInChildren<SpriteRenderer>())
         {
             if (sprite.transform.name != "ExclamationSprite" )
             {
-                if (x)
+                if (visibleOutsideMask)
                 {
 
                     sprite.maskInteraction = SpriteMaskInteraction.VisibleOutsideMask;

@@ -90,14 +90,14 @@ public class Scipio : NPCBehavior
         QuestLog.SetQuestState("NuggetMorningTime", QuestState.Failure);
     }
 
-    public override void SetPortraitIndex(int x)
+    public override void SetPortraitIndex(int portraitIndex)
     {
-        DialogueLua.SetActorField(transform.name, "PortraitIndex", x);
-        if (x == 0)
+        DialogueLua.SetActorField(transform.name, "PortraitIndex", portraitIndex);
+        if (portraitIndex == 0)
         {
             headSprite.sprite = defaultHeadSprite;
         }
-        else if (x == 2)
+        else if (portraitIndex == 2)
         {
             headSprite.sprite = sleepyHeadSprite;
         }

@@ -12,12 +12,12 @@ public class Stevie : NPCBehavior
     // Events
     [SerializeField] AppleEvent goToSchoolyard;
 
-    public override void HoldObject(Transform t, Vector2 offset, Vector3 rot, bool leftHand = false)
+    public override void HoldObject(Transform item, Vector2 offset, Vector3 rot, bool leftHand = false)
     {
-        t.SetParent(transform.Find("Stevie_Root/body"));
-        t.localPosition = new Vector3(0.087f, 0.031f);
-        t.localRotation = Quaternion.Euler(rot);
-        heldObject = t.GetComponent<HeldObjectBehavior>();
+        item.SetParent(transform.Find("Stevie_Root/body"));
+        item.localPosition = new Vector3(0.087f, 0.031f);
+        item.localRotation = Quaternion.Euler(rot);
+        heldObject = item.GetComponent<HeldObjectBehavior>();
     }
 
     public override void OnTimePeriodUpdated()

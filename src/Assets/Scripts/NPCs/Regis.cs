@@ -255,7 +255,7 @@ public class Regis : NPCBehavior
     void LeavePlayground()
     {
         environmentDataController.AddWait();
-        WalkToAccessPoint(Room.Hallway, t: () =>
+        WalkToAccessPoint(Room.Hallway, callback: () =>
         {
             ChangeRoom(Room.Office);
             GetNPC("Lily").EnterRoomFromAccessPoint(Room.Playground, Room.Alcove);
@@ -468,7 +468,7 @@ public class Regis : NPCBehavior
     void LetBoobooOut()
     {
         GetNPC("Applegate_Lunch").ChangeRoom(Room.Cafeteria, new Vector2(0.651f, -0.043f));
-        WalkToAccessPoint(Room.Hallway, t: () =>
+        WalkToAccessPoint(Room.Hallway, callback: () =>
         {
             ChangeRoom(Room.Playground, new Vector2(0.361f, 0.253f));
             GetPlayerController().JumpOutOfPot("true");
@@ -481,7 +481,7 @@ public class Regis : NPCBehavior
     }
     void LeaveFromPicture()
     {
-        WalkToAccessPoint(Room.Hallway, t: () =>
+        WalkToAccessPoint(Room.Hallway, callback: () =>
         {
             ChangeRoom(Room.Lab, new Vector2(0.361f, 0.253f));
             GetPlayerController().JumpOutOfPot("true");
@@ -713,7 +713,7 @@ public class Regis : NPCBehavior
     {
         SetCameraToSelf();
         environmentDataController.AddWait();
-        WalkToAccessPoint(Room.Playground, t: () =>
+        WalkToAccessPoint(Room.Playground, callback: () =>
         {
             ChangeRoom(Room.EmptyClassroom, new Vector2(100, 0));
             environmentDataController.RemoveWait();

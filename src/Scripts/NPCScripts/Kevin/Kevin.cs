@@ -238,7 +238,7 @@ public class Kevin : NPCBehavior
         NPCManager.Instance.GetPlayerController().CallDeath("Kevin2");
     }
 
-    public override void SetPortraitIndex(int x)
+    public override void SetPortraitIndex(int portraitIndex)
     {
         return;
     }

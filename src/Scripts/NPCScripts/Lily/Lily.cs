@@ -101,7 +101,7 @@ public class Lily : NPCBehavior
 
     void GoInside()
     {
-        WalkToAccessPoint(Room.Hallway, t: () =>
+        WalkToAccessPoint(Room.Hallway, callback: () =>
         {
             GetNPC("Nugget").SetLockDirection(false);
             ChangeRoom(Room.Library, Vector2.zero);
@@ -133,7 +133,7 @@ public class Lily : NPCBehavior
         environmentDataController.AddWait();
         SetLockDirection(false);
 
-        WalkToAccessPoint(Room.Hallway, t: () =>
+        WalkToAccessPoint(Room.Hallway, callback: () =>
         {
             environmentDataController.RemoveWait();
             ChangeRoom(Room.Classroom, new Vector2(1.557f, -0.33f));
@@ -141,7 +141,7 @@ public class Lily : NPCBehavior
 
         environmentDataController.AddWait();
         GetNPC("Nugget").SetLockDirection(false);
-        GetNPC("Nugget").WalkToAccessPoint(Room.Hallway, t: () =>
+        GetNPC("Nugget").WalkToAccessPoint(Room.Hallway, callback: () =>
         {
             environmentDataController.RemoveWait();
             GetNPC("Nugget").ChangeRoom(Room.Classroom, new Vector2(1.2f, -0.33f));
@@ -165,7 +165,7 @@ public class Lily : NPCBehavior
 
         if (GetMyRoom() == Room.EmptyClassroom)
         {
-            WalkToAccessPoint(Room.Hallway, t: () =>
+            WalkToAccessPoint(Room.Hallway, callback: () =>
             {
                 SetPosition(new Vector2(0, 20f));
                 environmentDataController.RemoveWait();
@@ -317,7 +317,7 @@ public class Lily : NPCBehavior
     {
         SetLockDirection(false);
 
-        WalkToAccessPointStraightLine(Room.Hallway, t: () =>
+        WalkToAccessPointStraightLine(Room.Hallway, callback: () =>
         {
             ChangeRoom(Room.Playground, Vector2.zero);
         });
