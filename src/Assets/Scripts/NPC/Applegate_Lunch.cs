@@ -36,16 +36,16 @@ public class Applegate_Lunch : NPCBehavior
         }
     }
 
-    public override void SetPortraitIndex(int x)
+    public override void SetPortraitIndex(int portraitIndex)
     {
-        DialogueLua.SetActorField(transform.name, "PortraitIndex", x);
+        DialogueLua.SetActorField(transform.name, "PortraitIndex", portraitIndex);
 
         if (environmentDataController.GetPlayerState() == PlayerState.Dialogue)
         {
-            FindAnyObjectByType<PortraitController>().PortraitOverride(headSprite.sprite, DialogueManager.masterDatabase.GetActor(transform.name).spritePortraits[x], DialogueManager.masterDatabase.GetActor(transform.name).spritePortraits[x + 1]);
+            FindAnyObjectByType<PortraitController>().PortraitOverride(headSprite.sprite, DialogueManager.masterDatabase.GetActor(transform.name).spritePortraits[portraitIndex], DialogueManager.masterDatabase.GetActor(transform.name).spritePortraits[portraitIndex + 1]);
         }
 
-        if(x == 2)
+        if(portraitIndex == 2)
         {
             headSprite.sprite = messHeadSprite;
         }

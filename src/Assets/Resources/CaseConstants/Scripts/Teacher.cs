@@ -52,18 +52,18 @@ public class Teacher : NPCBehavior
 
     string[] kidNames = { "Alice", "Davey", "Monty", "Austin", "Carla", "Cindy", "Felix", "Emmy", "Nugget" };
 
-    public override void SetPortraitIndex(int x)
+    public override void SetPortraitIndex(int portraitIndex)
     {
-        DialogueLua.SetActorField(transform.name, "PortraitIndex", x);
+        DialogueLua.SetActorField(transform.name, "PortraitIndex", portraitIndex);
 
-        if (x == 8)
+        if (portraitIndex == 8)
             teacherSprites[0].sprite = cryingHead;
 
-        if (x == 4)
+        if (portraitIndex == 4)
             teacherSprites[0].sprite = angryHead;
-        else if (x == 6)
+        else if (portraitIndex == 6)
             teacherSprites[0].sprite = angryUpHead;
-        else if (x == 0)
+        else if (portraitIndex == 0)
             teacherSprites[0].sprite = defaultHead;
     }
 
@@ -1155,9 +1155,9 @@ public class Teacher : NPCBehavior
         ecWindowOpen.SetInteractableObject(canLeaveRecess);
     }
 
-    public void SetCanLeaveRecess(string x)
+    public void SetCanLeaveRecess(string canLeaveRecess)
     {
-        SetCanLeaveRecess(x == "true");
+        SetCanLeaveRecess(canLeaveRecess == "true");
     }
 
     #endregion RecessTime
