@@ -112,8 +112,8 @@ public class NuggetAnimationEvents : AnimationEvents
         digs += 1;
     }
 
-    public void SetAntiGooTarget(string x){
-        antiGooTarget = x;
+    public void SetAntiGooTarget(string target){
+        antiGooTarget = target;
     }
 
     public void FireAntiGoo(){

@@ -13,8 +13,8 @@ public class PlayerAnimationEvents : MonoBehaviour
         controller.HeadBurst();
     }
 
-    public void SetAntiGooTarget(string x){
-        antiGooTarget = x;
+    public void SetAntiGooTarget(string target){
+        antiGooTarget = target;
     }
 
     public void FireAntiGoo(){

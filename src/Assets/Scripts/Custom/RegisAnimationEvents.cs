@@ -31,16 +31,16 @@ public class RegisAnimationEvents : AnimationEvents
         SFXManager.instance.PlayEnvironmentSFX("CannonFire");
         FindAnyObjectByType<ProCamera2DShake>().Shake(2);
         if(cannonTarget == "Player"){
-            float t = .15f;
+            float duration = .15f;
             Vector3 headPoint = NPCManager.Instance.GetPlayerController().GetHeadTransform().position;
             Vector3 offset = (headPoint - cannonStartPoint.position).normalized * .1f;
             Vector3 dest = NPCManager.Instance.GetPlayerController().transform.position + offset - new Vector3(.1f,0);
             if(cannonDeath == "EarlyLab"){
-                t = .1f;
+                duration = .1f;
                 dest = new Vector3(.363f,.181f);//Pants
                 offset = (dest - cannonStartPoint.position).normalized * .1f;
             }
-            cannonProjectile.DOMove(dest, t).SetEase(Ease.Linear).OnComplete(() => {
+            cannonProjectile.DOMove(dest, duration).SetEase(Ease.Linear).OnComplete(() => {
                 SFXManager.instance.PlayEnvironmentSFX("CannonExplosion");
                 cannonStain.right = -offset.normalized;
                 NPCManager.Instance.GetPlayerController().CannonDeath(cannonDeath,-offset.normalized);

@@ -10,8 +10,8 @@ public class RegisMonsterAnimationEvents : AnimationEvents
         SFXManager.instance.PlayEnvironmentSFX("GoreSplat2");
     }
 
-    public void SetArmLeftMask(int x){//so that the chainsaw shows in the right place
-        if(x == 1){
+    public void SetArmLeftMask(int visibleOutsideMask){//so that the chainsaw shows in the right place
+        if(visibleOutsideMask == 1){
             armLeft.maskInteraction = SpriteMaskInteraction.VisibleOutsideMask;
         }
         else{

@@ -1731,19 +1731,19 @@ public class Nugget : NPCBehavior
     IEnumerator EnterLindaFinalCoroutine()
     {
         environmentDataController.AddWait();
-        PlayerController p = GetPlayerController();
-        p.SetAnimatorBool("OverrideWalk", true);
-        p.SetAnimatorTrigger("Jump");
+        PlayerController player = GetPlayerController();
+        player.SetAnimatorBool("OverrideWalk", true);
+        player.SetAnimatorTrigger("Jump");
         Vector2 destination = new Vector2(1.363f, -0.847f);
         FinalBunnyBehavior fb1 = GameObject.Find("FinalBunnySY1").GetComponent<FinalBunnyBehavior>();
         FinalBunnyBehavior fb2 = GameObject.Find("FinalBunnySY2").GetComponent<FinalBunnyBehavior>();
         fb2.SetSortingOrder(0);
-        p.WalkStraightLine(destination, 0.5f, () =>
+        player.WalkStraightLine(destination, 0.5f, () =>
         {
-            p.SetAnimatorTrigger("Idle");
-            p.SetAnimatorBool("OverrideWalk", false);
-            p.SetDirection(false);
-            p.SetCollider2D(false);
+            player.SetAnimatorTrigger("Idle");
+            player.SetAnimatorBool("OverrideWalk", false);
+            player.SetDirection(false);
+            player.SetCollider2D(false);
         });
         yield return new WaitForSeconds(0.5f);
         SetOverrideWalkAnim(true);
