@@ -64,9 +64,9 @@ public class BeepBoopBehavior : MonoBehaviour
         SetShadowEnabled(true);
     }
 
-    public void SetMaskInteraction(bool x) {
+    public void SetMaskInteraction(bool masked) {
         foreach(SpriteRenderer sr in GetComponentsInChildren<SpriteRenderer>()) {
-            if (x) {
+            if (masked) {
                 sr.maskInteraction = SpriteMaskInteraction.VisibleOutsideMask;
             } else {
                 sr.maskInteraction = SpriteMaskInteraction.None;
@@ -167,14 +167,14 @@ public class BeepBoopBehavior : MonoBehaviour
         transform.DOMove(destination, duration).SetEase(Ease.Linear).OnComplete(() => {}).onComplete += callback;
     }
 
-    public void SetDirection(bool x) {
+    public void SetDirection(bool faceRight) {
         if (!lockDirection) {
-            transform.localScale = new Vector3(x ? 1 : -1, 1, 1);
+            transform.localScale = new Vector3(faceRight ? 1 : -1, 1, 1);
         }
     }
 
-    public void SetLockDirection(bool x) {
-        lockDirection = x;
+    public void SetLockDirection(bool locked) {
+        lockDirection = locked;
     }
 
     public void GetHitByRock() {
@@ -228,8 +228,8 @@ public class BeepBoopBehavior : MonoBehaviour
         });
     }
 
-    private void SetShadowY(float y, float t) {
-        shadow.transform.DOLocalMoveY(y, t);
+    private void SetShadowY(float y, float duration) {
+        shadow.transform.DOLocalMoveY(y, duration);
     }
 
     private void CrashIntoStage() {
@@ -247,8 +247,8 @@ public class BeepBoopBehavior : MonoBehaviour
         shadow.transform.DOLocalMoveY(-0.05f, 2).SetEase(Ease.Linear);
     }
 
-    private IEnumerator DelayTurnAround(float t, bool dir) {
-        yield return new WaitForSeconds(t);
+    private IEnumerator DelayTurnAround(float delay, bool dir) {
+        yield return new WaitForSeconds(delay);
         transform.localScale = new Vector3(dir ? 1 : -1, 1, 1);
     }
 
@@ -264,9 +264,9 @@ public class BeepBoopBehavior : MonoBehaviour
 
     }
 
-    private IEnumerator DelayTrigger(float t, string x) {
-        yield return new WaitForSeconds(t);
-        animator.SetTrigger(x);
+    private IEnumerator DelayTrigger(float delay, string trigger) {
+        yield return new WaitForSeconds(delay);
+        animator.SetTrigger(trigger);
     }
 
     public void Watered() {
@@ -319,11 +319,11 @@ public class BeepBoopBehavior : MonoBehaviour
         NPCManager.Instance.RemoveCameraTarget(transform);
     }
 
-    private void SetShadowEnabled(bool x) {
+    private void SetShadowEnabled(bool visible) {
         if (shadow == null) {
             return;
         }
         
-        shadow.enabled = x;
+        shadow.enabled = visible;
     }
 }
