@@ -202,7 +202,7 @@ public class Janitor : NPCBehavior
         }
     }
 
-    private void StartBeatingPlayer(string x)
+    private void StartBeatingPlayer(string status)
     {
         beatingPlayer = true;
 
@@ -210,18 +210,18 @@ public class Janitor : NPCBehavior
 
         animEvents.SetMopTarget("Player");
 
-        if(x == "LindaMessage")
+        if(status == "LindaMessage")
         {
             beatingStatus = "LindaMessage2";
         }
 
-        if (x.Contains("Death"))
+        if (status.Contains("Death"))
         {
-            beatingStatus = x;
+            beatingStatus = status;
         }
         SetLockDirection(true);
 
-        UpdateNPCStatus(x);
+        UpdateNPCStatus(status);
         SetAnimatorTrigger("SingleAttack");
 
         Vector3 dest = NPCManager.Instance.GetPlayerController().transform.position - new Vector3(0.2f, 0);
@@ -376,9 +376,9 @@ public class Janitor : NPCBehavior
         });
     }
 
-    public void SetApplesoftBox(bool x)
+    public void SetApplesoftBox(bool visible)
     {
-        applesoftBox.enabled = x;
+        applesoftBox.enabled = visible;
     }
 
     private void PickUpBag()
@@ -1239,7 +1239,7 @@ public class Janitor : NPCBehavior
         transform.localPosition = new Vector3(-0.061f, 0.015f);
     }
 
-    private void JumpOffRoofKillPlayer(string x)
+    private void JumpOffRoofKillPlayer(string status)
     {
         SetLockDirection(true);
 
@@ -1255,16 +1255,16 @@ public class Janitor : NPCBehavior
 
             SetJumpPath();
 
-            StartCoroutine(WaitKillFromRoofJump(x));
+            StartCoroutine(WaitKillFromRoofJump(status));
         }, false); //run
     }
 
-    private IEnumerator WaitKillFromRoofJump(string x)
+    private IEnumerator WaitKillFromRoofJump(string status)
     {
         yield return new WaitForSeconds(1);
         animEvents.UpdateBloodCollision();
         SetAnimatorBool("Attack", true);
-        StartBeatingPlayer(x);
+        StartBeatingPlayer(status);
     }
 
 
@@ -1366,9 +1366,9 @@ public class Janitor : NPCBehavior
         SetAnimatorTrigger("BitInHalf");
     }
 
-    public void SetDraggable(bool x)
+    public void SetDraggable(bool isDraggable)
     {
-        draggable = x;
+        draggable = isDraggable;
     }
 
     public void StartGatorDrag()
