@@ -69,9 +69,9 @@ public class BoobooBehavior : MonoBehaviour
             }
         }
     }
-    private void SetShotBody(bool x)
+    private void SetShotBody(bool shot)
     {
-        if (x == false )
+        if (shot == false )
         {
             bodySpriteRenderer.sprite = defaultBodySprite;
             return;
@@ -104,28 +104,28 @@ public class BoobooBehavior : MonoBehaviour
     {
         transform.position = position;
     }
-    public void SetSortingGroup(int x)
+    public void SetSortingGroup(int sortingOrder)
     {
-        GetComponent<SortingGroup>().sortingOrder = x;
+        GetComponent<SortingGroup>().sortingOrder = sortingOrder;
     }
-    private void SetDirection(string x)
+    private void SetDirection(string faceRight)
     {
-        SetDirection(x == "true" || x == "True");
+        SetDirection(faceRight == "true" || faceRight == "True");
     }
-    public void SetDirection(bool x)
+    public void SetDirection(bool faceRight)
     {
         if (!lockDirection)
         {
-            transform.localScale = new Vector3(x ? 1 : -1, 1, 1);
+            transform.localScale = new Vector3(faceRight ? 1 : -1, 1, 1);
         }
     }
-    public void SetAnimatorBool(string x, bool y)
+    public void SetAnimatorBool(string parameter, bool value)
     {
-        animator.SetBool(x, y);
+        animator.SetBool(parameter, value);
     }
-    public void SetAnimatorTrigger(string x)
+    public void SetAnimatorTrigger(string trigger)
     {
-        animator.SetTrigger(x);
+        animator.SetTrigger(trigger);
     }
     public void WalkStraightLine(Vector2 destination, float duration = 0, TweenCallback del = null)
     {
@@ -299,9 +299,9 @@ public class BoobooBehavior : MonoBehaviour
         });
     }
 
-    private void SetOverrideWalk(bool x)
+    private void SetOverrideWalk(bool overrideWalk)
     {
-        animator.SetBool("OverrideWalk", x);
+        animator.SetBool("OverrideWalk", overrideWalk);
     }
 
     private IEnumerator DragAlice()
@@ -327,13 +327,13 @@ public class BoobooBehavior : MonoBehaviour
         yield return null;
     }
 
-    private void SetMaskInteraction(bool x)
+    private void SetMaskInteraction(bool masked)
     {
         foreach (SpriteRenderer spriteRenderer in gameObject.GetComponentsInChildren<SpriteRenderer>())
         {
             if (spriteRenderer.transform.name != "ExclamationSprite")
             {
-                if (x)
+                if (masked)
                 {
                     spriteRenderer.maskInteraction = SpriteMaskInteraction.VisibleInsideMask;
                 }
