@@ -202,9 +202,9 @@ public class Felix : NPCBehavior
         eyeExplosion2.Play();
     }
 
-    public void SetEyeParticleCollision(bool x)
+    public void SetEyeParticleCollision(bool collided)
     {
-        if (x)
+        if (collided)
         {
             SFXManager.instance.PlayEnvironmentSFX("SubtleHit");
         }

@@ -97,9 +97,9 @@ public class Austin : NPCBehavior
         }
     }
 
-    public void SetStone(bool x)
+    public void SetStone(bool active)
     {
-        stone.SetActive(x);
+        stone.SetActive(active);
     }
 
     private void WalkToEmmyRockPoint()
