@@ -650,11 +650,11 @@ public class Regis : NPCBehavior
         GameObject.Find("PlaygroundWindowBroken").GetComponent<SpriteRenderer>().enabled = true;
         if (DialogueLua.GetVariable("Env.NuggetKilledNurse").asBool)
         {
-            Transform t = GameObject.Find("DeadNurse").transform;
-            t.localPosition = new Vector2(-0.444f, -0.329f);
-            t.GetChild(0).GetComponent<ParticleSystem>().Play();
-            t.GetChild(1).GetComponent<ParticleSystem>().Play();
-            t.GetChild(2).GetComponent<ParticleSystem>().Play();
+            Transform deadNurse = GameObject.Find("DeadNurse").transform;
+            deadNurse.localPosition = new Vector2(-0.444f, -0.329f);
+            deadNurse.GetChild(0).GetComponent<ParticleSystem>().Play();
+            deadNurse.GetChild(1).GetComponent<ParticleSystem>().Play();
+            deadNurse.GetChild(2).GetComponent<ParticleSystem>().Play();
         }
 
         

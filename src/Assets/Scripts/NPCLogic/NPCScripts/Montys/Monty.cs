@@ -190,9 +190,9 @@ public class Monty : NPCBehavior
     {
         environmentDataController.SetPlayerState(PlayerState.Dead, false);
 
-        PlayerController p = GetPlayerController();
+        PlayerController player = GetPlayerController();
 
-        p.SetPlayerAsCameraTarget();
+        player.SetPlayerAsCameraTarget();
 
         SFXManager.instance.PlayEnvironmentSFX("MontyArms");
 
@@ -204,13 +204,13 @@ public class Monty : NPCBehavior
 
         SFXManager.instance.PlayEnvironmentSFX("BasicHit");
 
-        p.OverrideWalk(true);
+        player.OverrideWalk(true);
 
-        p.SetAnimatorTrigger("Flail");
-        p.transform.eulerAngles = new Vector3(0, 0, 40);
-        p.SetLockDirection(true);
-        p.SetShadowEnabled(false);
-        p.WalkStraightLine(new Vector2(-2.466f, 0.244f), 0.5f, () => { SFXManager.instance.PlayEnvironmentSFX("WindowThud"); SFXManager.instance.PlayEnvironmentSFX("GoreSplat2"); GameObject.Find("KickedExplosion").GetComponent<ParticleSystem>().Play(); GameObject.Find("KickedGibbets").GetComponent<ParticleSystem>().Play(); p.SetPlayerSpritesEnabled(false); p.transform.eulerAngles = Vector3.zero;});
+        player.SetAnimatorTrigger("Flail");
+        player.transform.eulerAngles = new Vector3(0, 0, 40);
+        player.SetLockDirection(true);
+        player.SetShadowEnabled(false);
+        player.WalkStraightLine(new Vector2(-2.466f, 0.244f), 0.5f, () => { SFXManager.instance.PlayEnvironmentSFX("WindowThud"); SFXManager.instance.PlayEnvironmentSFX("GoreSplat2"); GameObject.Find("KickedExplosion").GetComponent<ParticleSystem>().Play(); GameObject.Find("KickedGibbets").GetComponent<ParticleSystem>().Play(); player.SetPlayerSpritesEnabled(false); player.transform.eulerAngles = Vector3.zero;});
 
         yield return new WaitForSeconds(1);
 
@@ -218,7 +218,7 @@ public class Monty : NPCBehavior
 
         yield return new WaitForSeconds(2);
 
-        p.CallDeath("Kicked");
+        player.CallDeath("Kicked");
     }
 
     public override void WalkHomeEndDay(float duration)
