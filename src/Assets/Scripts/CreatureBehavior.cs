@@ -27,29 +27,29 @@ public class CreatureBehavior : MonoBehaviour
         transform.position = position;
     }
 
-    public void SetSortingGroup(int x)
+    public void SetSortingGroup(int order)
     {
-        GetComponent<SortingGroup>().sortingOrder = x;
+        GetComponent<SortingGroup>().sortingOrder = order;
     }
 
-    private void SetDirection(string x)
+    private void SetDirection(string faceRight)
     {
-        SetDirection((x == "true" || x == "True") ? true : false);
+        SetDirection((faceRight == "true" || faceRight == "True") ? true : false);
     }
 
-    public void SetDirection(bool x)
+    public void SetDirection(bool faceRight)
     {
-        transform.localScale = new Vector3((x) ? 1.0f : -1.0f, 1.0f, 1.0f);
+        transform.localScale = new Vector3((faceRight) ? 1.0f : -1.0f, 1.0f, 1.0f);
     }
 
-    public void SetAnimatorBool(string x, bool y)
+    public void SetAnimatorBool(string parameter, bool value)
     {
-        animator.SetBool(x, y);
+        animator.SetBool(parameter, value);
     }
 
-    public void SetAnimatorTrigger(string x)
+    public void SetAnimatorTrigger(string trigger)
     {
-        animator.SetTrigger(x);
+        animator.SetTrigger(trigger);
     }
 
     public void WalkStraightLine(Vector2 destination, float duration, TweenCallback del = null)

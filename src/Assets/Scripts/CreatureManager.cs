@@ -8,8 +8,8 @@ public class CreatureManager : MonoBehaviour
     public GameObject birdOnChamber;
     public GameObject birdOnBooboo;
 
-    public void SetAllCureFlares(bool x) {
-        bunny.SetCureFlare(x);
-        booboo.SetCureFlare(x);
+    public void SetAllCureFlares(bool visible) {
+        bunny.SetCureFlare(visible);
+        booboo.SetCureFlare(visible);
     }
 }
