@@ -36,9 +36,9 @@ public class FinalBirdBehavior : WalkingCreature
         SetShadowY(-0.191f, 1f);
     }
 
-    void SetShadowY(float y, float t)
+    void SetShadowY(float y, float duration)
     {
-        shadow.transform.DOLocalMoveY(y, t);
+        shadow.transform.DOLocalMoveY(y, duration);
     }
 
     IEnumerator AttackBeep()

@@ -15,11 +15,11 @@ public class FinalBunnyBehavior : WalkingCreature
         ResetCreature();
     }
 
-    public void SetCureFlare(bool x)
+    public void SetCureFlare(bool visible)
     {
         if (cureFlare != null)
         {
-            cureFlare.enabled = x;
+            cureFlare.enabled = visible;
         }
     }
 
@@ -43,9 +43,9 @@ public class FinalBunnyBehavior : WalkingCreature
         }
     }
 
-    public override void SetDirection(bool x)
+    public override void SetDirection(bool faceRight)
     {
-        transform.localScale = new Vector3(x ? -1 : 1, 1, 1);
+        transform.localScale = new Vector3(faceRight ? -1 : 1, 1, 1);
     }
 
     void BringOut1()

@@ -17,16 +17,16 @@ public class FinalGooDogBehavior : WalkingCreature
         ResetCreature();
     }
 
-    public void SetCureFlare(bool x)
+    public void SetCureFlare(bool visible)
     {
         if (cureFlare != null)
         {
-            cureFlare.enabled = x;
+            cureFlare.enabled = visible;
         }
 
         if (birdCureFlare != null)
         {
-            birdCureFlare.enabled = x;
+            birdCureFlare.enabled = visible;
         }
     }
 

@@ -40,65 +40,65 @@ public class WalkingCreature : MonoBehaviour
         SetAnimatorBool("IsMoving", false);
     }
 
-    protected NPCBehavior GetNPC(string x) { return NPCManager.Instance.GetNPC(x); }
+    protected NPCBehavior GetNPC(string npcName) { return NPCManager.Instance.GetNPC(npcName); }
 
-    public void SetPosition(Vector3 v)
+    public void SetPosition(Vector3 position)
     {
-        transform.localPosition = v;
+        transform.localPosition = position;
     }
 
-    public virtual void SetDirection(bool x)
+    public virtual void SetDirection(bool faceRight)
     {
-        transform.localScale = new Vector3(x ? 1 : -1, 1, 1);
+        transform.localScale = new Vector3(faceRight ? 1 : -1, 1, 1);
     }
 
-    public void SetLockDirection(bool x)
+    public void SetLockDirection(bool locked)
     {
-        lockDirection = x;
+        lockDirection = locked;
     }
 
-    public void SetWalkDelay(float x)
+    public void SetWalkDelay(float delay)
     {
-        walkDelay = x;
+        walkDelay = delay;
     }
 
-    public void SetShadow(bool x)
+    public void SetShadow(bool visible)
     {
-        shadow.GetComponent<SpriteRenderer>().enabled = x;
+        shadow.GetComponent<SpriteRenderer>().enabled = visible;
     }
 
-    public void SetSortingOrder(int x)
+    public void SetSortingOrder(int order)
     {
-        GetComponent<SortingGroup>().sortingOrder = x;
+        GetComponent<SortingGroup>().sortingOrder = order;
     }
 
-    public void SetMaskInteraction(bool x)
+    public void SetMaskInteraction(bool visibleOutsideMask)
     {
         foreach (var sprite in GetComponentsInChildren<SpriteRenderer>())
         {
-            sprite.maskInteraction = x ? SpriteMaskInteraction.VisibleOutsideMask : SpriteMaskInteraction.None;
+            sprite.maskInteraction = visibleOutsideMask ? SpriteMaskInteraction.VisibleOutsideMask : SpriteMaskInteraction.None;
         }
     }
 
-    public void SetAnimatorTrigger(string x)
+    public void SetAnimatorTrigger(string trigger)
     {
-        animator.SetTrigger(x);
+        animator.SetTrigger(trigger);
     }
 
-    public void SetAnimatorBool(string x, bool y)
+    public void SetAnimatorBool(string parameter, bool value)
     {
-        animator.SetBool(x, y);
+        animator.SetBool(parameter, value);
     }
 
-    public void DelayAnimatorTrigger(string x, float delay)
+    public void DelayAnimatorTrigger(string trigger, float delay)
     {
-        StartCoroutine(DelayTrigger(x, delay));
+        StartCoroutine(DelayTrigger(trigger, delay));
     }
 
-    IEnumerator DelayTrigger(string x, float delay)
+    IEnumerator DelayTrigger(string trigger, float delay)
     {
         yield return new WaitForSeconds(delay);
-        SetAnimatorTrigger(x);
+        SetAnimatorTrigger(trigger);
     }
 
     // Walks straight to a point; a duration of 0 takes as long as the distance.
