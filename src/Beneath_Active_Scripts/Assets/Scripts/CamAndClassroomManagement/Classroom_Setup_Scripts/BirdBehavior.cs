@@ -127,9 +127,9 @@ public class BirdBehavior : MonoBehaviour
         shadow.DOLocalMove(shadowStartPoint, 1).SetEase(Ease.Linear);
     }
 
-    void SetShadowY(float y, float t)
+    void SetShadowY(float y, float duration)
     {
-        shadow.transform.DOLocalMoveY(y, t);
+        shadow.transform.DOLocalMoveY(y, duration);
     }
 
     void SetShadowY(float y)
@@ -215,8 +215,8 @@ public class BirdBehavior : MonoBehaviour
     
     }
 
-    void StartPickUpNPC(string x) {
-        StartCoroutine(FlyToNPC(x));
+    void StartPickUpNPC(string npcName) {
+        StartCoroutine(FlyToNPC(npcName));
     }
 
     IEnumerator FlyToNPC(string npc)
@@ -234,14 +234,14 @@ public class BirdBehavior : MonoBehaviour
         environmentDataController.RemoveWait();
     }
 
-    void StartFlyAwayWithNPC(string x) {
-        StartCoroutine(FlyAwayWithNPC(x));
+    void StartFlyAwayWithNPC(string npcName) {
+        StartCoroutine(FlyAwayWithNPC(npcName));
     }
 
-    IEnumerator FlyAwayWithNPC(string x)
+    IEnumerator FlyAwayWithNPC(string npcName)
     {
         environmentDataController.AddWait();
-        NPCBehavior targetNPC = NPCManager.Instance.GetNPC(x);
+        NPCBehavior targetNPC = NPCManager.Instance.GetNPC(npcName);
         targetNPC.transform.parent = birdFlying;
 
         targetNPC.SetColliders(false);
@@ -321,13 +321,13 @@ public class BirdBehavior : MonoBehaviour
         }
     }
 
-    void DropNPC(string x) {
-        StartCoroutine(DropNPCCoroutine(x));
+    void DropNPC(string npcName) {
+        StartCoroutine(DropNPCCoroutine(npcName));
     }
 
-    IEnumerator DropNPCCoroutine(string x) {
+    IEnumerator DropNPCCoroutine(string npcName) {
         environmentDataController.AddWait();
-        Transform targetTransform = NPCManager.Instance.GetNPC(x).transform;
+        Transform targetTransform = NPCManager.Instance.GetNPC(npcName).transform;
         targetTransform.position = new Vector3(0.525f, 1.5f);
         targetTransform.DOMove(new Vector3(0.525f, -0.9f), 0.5f).SetEase(Ease.Linear);
         yield return new WaitForSeconds(0.5f);
@@ -498,9 +498,9 @@ public class BirdBehavior : MonoBehaviour
         });
     }
 
-   public void AttachNPC(Transform t) {
-        t.position = birdFlying.position - new Vector3(0, 0.15f);
-        t.parent = birdFlying;
+   public void AttachNPC(Transform npcTransform) {
+        npcTransform.position = birdFlying.position - new Vector3(0, 0.15f);
+        npcTransform.parent = birdFlying;
         StartCoroutine(FlyNuggetAcrossPlayground(false));
     }
 }
