@@ -65,9 +65,9 @@ public class RCCarBehavior : MonoBehaviour
         if (direction.x != 0)
             SetDirection(direction.x < 0);
     }
-    private void SetDirection(bool x)
+    private void SetDirection(bool faceLeft)
     {
-        spriteRenderer.flipX = x;
+        spriteRenderer.flipX = faceLeft;
     }
 
     public void ActivateCar()

@@ -77,9 +77,9 @@ public class RegisMonsterBehavior : WalkingCreature
     }
     private void ChangeHead(Sprite head)
     {
-        foreach (SpriteRenderer s in allSprites)
+        foreach (SpriteRenderer sprite in allSprites)
         {
-            s.DOColor(Color.yellow, 1f).SetLoops(2, LoopType.Yoyo);
+            sprite.DOColor(Color.yellow, 1f).SetLoops(2, LoopType.Yoyo);
         }
 
 
@@ -120,13 +120,13 @@ public class RegisMonsterBehavior : WalkingCreature
         environmentDataController.RemoveWait();
     }
 
-    private IEnumerator StabLinda(string x)
+    private IEnumerator StabLinda(string message)
     {
 
         environmentDataController.AddWait();
         yield return new WaitForSeconds(0.5f);
         SetAnimatorTrigger("Stab");
-        deathMessage = x;
+        deathMessage = message;
     }
 
     public string GetDeathMessage()

@@ -61,9 +61,9 @@ public class SpotlightBehavior : MonoBehaviour
         SFXManager.instance.PlayEnvironmentSFX("SpotLightStart");
         learSpotlight.enabled = true;
     }
-    public void SetSpotlightTarget(string t)
+    public void SetSpotlightTarget(string npcName)
     {
-        SetSpotlightTarget(NPCManager.Instance.GetNPC(t).transform);
+        SetSpotlightTarget(NPCManager.Instance.GetNPC(npcName).transform);
     }
 
     public void EndSpotlight()

@@ -16,14 +16,14 @@ public class TitleNPCBehavior : MonoBehaviour
             animator.Play("Idle", 0, Random.Range(0f, 1f));
     }
 
-    public void SetToStartPoint(int x)
+    public void SetToStartPoint(int index)
     {
-        if (startPoints[x] != null)
-            transform.position = startPoints[x].position;
+        if (startPoints[index] != null)
+            transform.position = startPoints[index].position;
         else
             transform.position = new Vector2(0, 10);
 
         if (overrideAnims != null)
-            animator.SetTrigger(overrideAnims[x]);
+            animator.SetTrigger(overrideAnims[index]);
     }
 }
