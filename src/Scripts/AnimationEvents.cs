@@ -19,16 +19,16 @@ public class AnimationEvents : MonoBehaviour
     public void TurnAround() {
         if (!isPlayer) { GetComponentInParent<NPCBehavior>().SetDirection(true); }
     }
-    public void PlaySfx(string x) {
+    public void PlaySfx(string sfxName) {
         if (isPlayer) {
-            SFXManager.instance.PlayEnvironmentSFX(x);
+            SFXManager.instance.PlayEnvironmentSFX(sfxName);
         }
         else if (transform.GetComponentInParent<NPCBehavior>().GetMyRoom() == EnvironmentManager.Instance.GetCurrentRoom())
         {
-            SFXManager.instance.PlayEnvironmentSFX(x);
+            SFXManager.instance.PlayEnvironmentSFX(sfxName);
         }
     }
-    public void ShakeCamera(int x) {
-        NPCManager.Instance.ShakeCamera(x);
+    public void ShakeCamera(int preset) {
+        NPCManager.Instance.ShakeCamera(preset);
     }
 }

@@ -14,12 +14,12 @@ public class BeepBoopAnimationEvents : AnimationEvents
     [SerializeField] private ParticleSystem chainParticles;
     [SerializeField] private ParticleSystem glassParticles;
 
-    public void SetTarget(string t) {
-        target = t;
+    public void SetTarget(string targetName) {
+        target = targetName;
     }
 
-    public void SetDeathMessage(string t) {
-        deathMessage = t;
+    public void SetDeathMessage(string message) {
+        deathMessage = message;
     }
 
     public void FireProjectile() {

@@ -6,8 +6,8 @@ public class DaveyAnimationEvents : MonoBehaviour
     [SerializeField] private EnvironmentDataController environmentDataController;
     private string axeTarget;
 
-    public void SetAxeTarget(string x) {
-        axeTarget = x;
+    public void SetAxeTarget(string targetName) {
+        axeTarget = targetName;
     }
 
     public void EmbedAxe() {

@@ -60,8 +60,8 @@ public class GooDogAnimationEvents : MonoBehaviour
             transform.parent.Find("Shadow").GetComponent<SpriteRenderer>().enabled = true;
     }
 
-    public void SetTarget(string x) {
-        target = x;
+    public void SetTarget(string targetName) {
+        target = targetName;
     }
 
     public void Swipe() {

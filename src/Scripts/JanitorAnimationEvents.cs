@@ -10,8 +10,8 @@ public class JanitorAnimationEvents : AnimationEvents
     [SerializeField] private Transform bloodCollision;
     [SerializeField] private Transform shadow;
 
-    public void SetMopTarget(string x) {
-        mopTarget = x;
+    public void SetMopTarget(string targetName) {
+        mopTarget = targetName;
         totalHits = 0;
     }
 
