@@ -31,66 +31,66 @@ public class InteractableObjectBehavior : MonoBehaviour, IInteractable
         SetInteractableObject(true);
     }
 
-    public void HideOtherRenderer(string x)
+    public void HideOtherRenderer(string objectName)
     {
-        GameObject.Find(x).GetComponent<SpriteRenderer>().enabled = false;
+        GameObject.Find(objectName).GetComponent<SpriteRenderer>().enabled = false;
     }
 
-    public void SetInteractableObject(bool x)
-    {
-        if (!myRenderer)
-        {
-            GetObjectComponents();
-        }
-
-        myRenderer.enabled = x;
-
-        foreach (Collider2D c in myColliders)
-        {
-            c.enabled = x;
-        }
-    }
-
-    private void SetInteractableObject(string x)
-    {
-        SetInteractableObject(x == "true");
-    }
-
-    public void SetSprite(int x)
+    public void SetInteractableObject(bool active)
     {
         if (!myRenderer)
         {
             GetObjectComponents();
         }
 
-        myRenderer.sprite = alternateSprites[x];
+        myRenderer.enabled = active;
+
+        foreach (Collider2D myCollider in myColliders)
+        {
+            myCollider.enabled = active;
+        }
     }
 
-    public void SetSpriteLayer(int x)
+    private void SetInteractableObject(string active)
+    {
+        SetInteractableObject(active == "true");
+    }
+
+    public void SetSprite(int index)
     {
         if (!myRenderer)
         {
             GetObjectComponents();
         }
 
-        myRenderer.sortingOrder = x;
+        myRenderer.sprite = alternateSprites[index];
     }
 
-    private void SetSprite(string x)
+    public void SetSpriteLayer(int order)
     {
-        SetSprite(int.Parse(x));
+        if (!myRenderer)
+        {
+            GetObjectComponents();
+        }
+
+        myRenderer.sortingOrder = order;
     }
 
-    private void SetCollider(string x)
+    private void SetSprite(string index)
+    {
+        SetSprite(int.Parse(index));
+    }
+
+    private void SetCollider(string active)
     {
         if (myColliders == null)
         {
             GetObjectComponents();
         }
 
-        foreach (Collider2D c in myColliders)
+        foreach (Collider2D myCollider in myColliders)
         {
-            c.enabled = (x == "true");
+            myCollider.enabled = (active == "true");
         }
     }
 

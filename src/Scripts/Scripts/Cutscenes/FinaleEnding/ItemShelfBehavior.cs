@@ -13,13 +13,13 @@ public class ItemShelfBehavior : MonoBehaviour
         }
     }
 
-    public void DarkenItem(int x)
+    public void DarkenItem(int itemIndex)
     {
-        itemSprites[x].color = Color.black;
+        itemSprites[itemIndex].color = Color.black;
     }
 
-    public void LightenItem(int x)
+    public void LightenItem(int itemIndex)
     {
-        itemSprites[x].color = Color.white;
+        itemSprites[itemIndex].color = Color.white;
     }
 }
