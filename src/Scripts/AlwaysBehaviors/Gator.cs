@@ -587,9 +587,9 @@ public class Gator : MonoBehaviour
         animator.SetTrigger("Die");
     }
 
-    public void SetAnimatorTrigger(string x)
+    public void SetAnimatorTrigger(string trigger)
     {
-        animator.SetTrigger(x);
+        animator.SetTrigger(trigger);
     }
 
     public void EatJanitor()
