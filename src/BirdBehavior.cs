@@ -493,7 +493,7 @@ public class BirdBehavior : MonoBehaviour
             playerController.SetAnimatorTrigger("Idle");
             playerController.SetShadowEnabled(true);
             playerController.SetCollider2D(true);
-            playerController.SetSortingGroup(0);
+            playerController.SetSortingGroup(SortingGroupID.Player);
             SFXManager.instance.PlayEnvironmentSFX("BasicHit");
         });
     }

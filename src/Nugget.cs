@@ -1466,7 +1466,7 @@ public class Nugget : NPCBehavior
         yield return new WaitForSeconds(1.5f);
         GetPlayerController().SetPosition(new Vector2(-1.282f, 0));
         GetPlayerController().SetAnimatorTrigger("Jump");
-        GetPlayerController().SetSortingGroup(0);
+        GetPlayerController().SetSortingGroup(SortingGroupID.Player);
         SFXManager.instance.PlayEnvironmentSFX("PlantPop");
         np.Play();
         GetNPC("Lily").SetLockDirection(false);

@@ -368,7 +368,7 @@ public class Gator : MonoBehaviour
         player.WalkStraightLine(landingPoint, 0.5f);
         yield return new WaitForSeconds(0.5f);
         player.SetLockDirection(false);
-        player.SetSortingGroup(0);
+        player.SetSortingGroup(SortingGroupID.Player);
         player.OverrideWalk(false);
         player.SetCollider2D(true);
 
